@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Analytics;
+using UnityEngine.SceneManagement;
+
+public class UnityAnalyticsIntegration : MonoBehaviour {
+	void Awake() 
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class FBCanvas : MonoBehaviour {
+
+	void Awake () {
+        Destroy(gameObject);
+	}	
+
+}
