@@ -45,9 +45,9 @@ public class Tournament
         }
 
         number = data["numPlayers"].AsInt;
-        type = data["type"].Value.Contains("SINGLEPLAYER") ? TournamentType.Singleplayer : TournamentType.Multiplayer;
+        type = data["type"].Value.Contains("SINGLEPLAYER") ? TournamentType.SinglePlayer : TournamentType.Multiplayer;
         int st = data["scoreType"].AsInt;
-        scoreType = st == 0 ? TournamentScoreType.Number : TournamentScoreType.Percentage;
+        scoreType = st == 0 ? TournamentScoreType.Score : TournamentScoreType.Wins;
         leaderboardID = data["id_leaderboard"].Value;
 
         if (!DateTime.TryParseExact(data["start"].Value, "MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out start))

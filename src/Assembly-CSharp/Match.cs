@@ -88,7 +88,7 @@ public class Match
 			Teams 	= new Team[2];
 			Teams [0] = new Team ("Team 1", new Player[]{ Players [0], Players [2] });
 			Teams [1] = new Team ("Team 2", new Player[]{ Players [1], Players [3] });
-			Players [2].level = Players [2].level == AI.AILevel.Easy ? AI.AILevel.Meduim : AI.AILevel.Hard;
+			Players [2].level = Players [2].level == AI.AILevel.Easy ? AI.AILevel.Medium : AI.AILevel.Hard;
 		} else if (players == 2) {
 			Teams 	= new Team[2];
 			Teams [0] = new Team ("Team 1", new Player[]{ Players [0] });

@@ -550,7 +550,7 @@ namespace Daltebex.Dynamo
 			}
 		}
 
-		public static void RemoveSocialMapping (SocialProfile profile, Action<bool> callback)
+		public static void RemoveSocialMapping (SocialProfile profile, Action<bool> callback = null)
 		{
 			Common.Log ("Called Remove Social Mapping " + profile.network + " " + profile.ID);
 			
@@ -1223,7 +1223,7 @@ namespace Daltebex.Dynamo
 		#endregion
 		//Users Deletion
 		
-		public static void DeleteUser(string username, Action<bool> callback)
+		public static void DeleteUser(string username, Action<bool> callback = null)
 		{
 			Common.Init ();
 			

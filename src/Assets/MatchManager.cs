@@ -240,7 +240,7 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
 
     public static void ResetMultiMatchData(int players)
     {
-        players = 2;
+        players = players == 3 ? 3 : 2;
         MultiMatchData = new int[players];
         for (int i = 0; i < players; i++)
         {
@@ -493,7 +493,7 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
                         count++;
                     }
                 }
-                Tournament activeTournament = TournamentsManager.GetActiveTournament((MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.MultiPlayer);
+                Tournament activeTournament = TournamentsManager.GetActiveTournament((MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.Multiplayer);
                 if (StorieNatale.currentProgress < 0 && activeTournament != null && MatchManager.CurrentMatch.NumberOfPlayers == activeTournament.number && ((MatchManager.CurrentMatch.Winners != null && MatchManager.CurrentMatch.Me.GetTeam(null) != null && MatchManager.CurrentMatch.Me.GetTeam(null) == MatchManager.CurrentMatch.Winners && activeTournament.scoreType == TournamentScoreType.Wins) || activeTournament.scoreType == TournamentScoreType.Score))
                 {
                     count++;
@@ -702,7 +702,7 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
                 MultiMatchData[i] += CurrentMatch.Teams[i].Points;
             }
         }
-        Tournament activeTournament = TournamentsManager.GetActiveTournament((MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.MultiPlayer);
+        Tournament activeTournament = TournamentsManager.GetActiveTournament((MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.Multiplayer);
         if (activeTournament != null && IsMultiMatchOver() && !TournamentsManager.IsExpired(activeTournament) && TournamentsManager.IsRightTime(activeTournament) && CurrentMatch.NumberOfPlayers == activeTournament.number)
         {
             StatisticsManager.MyStatistics.PlayedT++;
@@ -1096,7 +1096,7 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
                     }
                     if (nextM < 0)
                     {
-                        if (currentPlayer == CurrentMatch.Me && currentPlayer.type == Player.Type.Human)
+                        if (currentPlayer == CurrentMatch.Me && currentPlayer.type == Player.Type.Me)
                         {
                             GameInput.WaitingForCard = true;
                         }

@@ -186,7 +186,7 @@ public class DeckSelection : MonoBehaviour
     {
         try
         {
-            if (OrientationManager.CurrentOrientation==myOrientation && UIManager.CurrentPage == UIElements.Page.Graphics && UIManager.CurrentSubPage == UIManager.SubPage.GraphicSettings)
+            if (OrientationManager.CurrentOrientation==myOrientation && UIManager.CurrentPage == UIPage.MainMenu && UIManager.CurrentSubPage == UIManager.SubPage.GraphicSettings)
             {
                 int asInt = -1;
                 int.TryParse(obj.name, out asInt);

@@ -22,6 +22,8 @@ public class CardManager : BetterMonoBehaviour<CardManager> {
 	public bool ForceKeepOnMovingLayer = false;
 	[System.NonSerialized]
 	public bool moving = false;
+	[System.NonSerialized]
+	public System.Action ChangeTween;
 	
 	private int Animations = 0;
 	
@@ -129,6 +131,12 @@ public class CardManager : BetterMonoBehaviour<CardManager> {
 		if (this != null && d != null) {
 			d.Execute();
 		}
+	}
+	
+	public void TweenTransform() {
+		move.from = transform.localPosition;
+		rot.from = transform.localEulerAngles;
+		scale.from = transform.localScale;
 	}
 	
 	public void SetSprite(int id) {

@@ -195,7 +195,7 @@ public class ChatUI : BetterMonoBehaviour<ChatUI> {
 	
 	public static UISprite[] GetEmoticonSprite(int player) {
 		
-		if (MatchManager.CurrentMatch == null || MatchManager.CurrentMatch.Type == MatchManager.Type.Practice || !BetterPrefs.GetBool("Chat", true)) {
+		if (MatchManager.CurrentMatch == null || MatchManager.CurrentMatch.Type != MatchManager.Type.MultiPlayer || !BetterPrefs.GetBool("Chat", true)) {
 			return null;
 		}
 		

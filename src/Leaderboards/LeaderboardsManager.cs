@@ -1,17 +1,10 @@
-using Ere;
 using VelteVio;
 using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Daltebex.Economics;
-using Daltebex.Google;
-using Daltebex.Storage;
-using Daltebex.SocialModule;
 using Daltebex.Dynamo;
-using Daltebex.Amazon;
-using Daltebex.Collections;
 using Amazon;
 using Amazon.DynamoDBv2;
 using Amazon.DynamoDBv2.DataModel;
@@ -127,9 +120,9 @@ namespace Daltebex.Dynamo
             return ret;
         }
 
-        private static Daltebex.SocialModule.SocialProfile GetMyProfile()
+        private static SocialProfile GetMyProfile()
         {
-            Daltebex.SocialModule.SocialProfile sp = null;
+            SocialProfile sp = null;
 
             if (UsersManager.Me != null)
             {
@@ -152,7 +145,7 @@ namespace Daltebex.Dynamo
 
         private static string GetMyName()
         {
-            Daltebex.SocialModule.SocialProfile sp = GetMyProfile();
+            SocialProfile sp = GetMyProfile();
 
             if (sp != null)
             {
@@ -164,7 +157,7 @@ namespace Daltebex.Dynamo
 
         private static string GetMyPic()
         {
-            Daltebex.SocialModule.SocialProfile sp = GetMyProfile();
+            SocialProfile sp = GetMyProfile();
 
             if (sp != null)
             {

@@ -35,7 +35,7 @@ public class Invite {
 	public	static bool TryParseInvite(string json, out Invite invite){
 		JSONNode node					= null;
 		invite							= null;
-		if (json.TryParseJSON(out node)) {
+		if (Utils.TryParseJSON(json, out node)) {
 			if (node[TO_ID] != null &&
 			    node[FROM_ID] != null &&
 			    node[NAME] != null &&

@@ -10,6 +10,8 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
     const bool DisableOtherOrientation = false;
 #endregion
 
+    public enum OrientationType { Portrait, Landscape }
+
     public UIWidget PortraitContainer;
     public UIWidget LandscapeContainer;
 

@@ -331,7 +331,7 @@ public class Player
             Vector3[] pos = new Vector3[2];
 
             bool hasPigliatutto = BetterPrefs.GetBool("AssoPigliatutto", false) &&
-                       MatchManager.CurrentMatch.Type == MatchManager.Type.Cinque &&
+                       MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer &&
                        c.card == Card.Value.ASSO;
             if(possibilities[0].Count == 1 && !hasPigliatutto)
             {
@@ -396,7 +396,7 @@ public class Player
             List<List<TableCard>> possibilities = new List<List<TableCard>>();
             if(toTake != null && toTake.Count > 0)
                 possibilities.Add(toTake);
-            else if(BetterPrefs.GetBool("AssoPigliatutto", false) && MatchManager.CurrentMatch.Type == MatchManager.Type.Cinque && c.card == Card.Value.ASSO)
+            else if(BetterPrefs.GetBool("AssoPigliatutto", false) && MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer && c.card == Card.Value.ASSO)
                 possibilities.Add(new List<TableCard>{ new TableCard(c, index)});
 
             bool allOtherEmpty = true;
@@ -412,7 +412,7 @@ public class Player
             else
                 allOtherEmpty = false;
 
-            if(!BetterPrefs.GetBool("AssoPigliatutto", false) || MatchManager.CurrentMatch.Type != MatchManager.Type.Cinque || c.card != Card.Value.ASSO)
+            if(!BetterPrefs.GetBool("AssoPigliatutto", false) || MatchManager.CurrentMatch.Type != MatchManager.Type.SinglePlayer || c.card != Card.Value.ASSO)
                 if(!allOtherEmpty && toTake != null && toTake.Count > 0 && toTake.Count == MatchManager.CurrentMatch.GetTableCount())
                     UIManager.PlayScopaAnimation();
 
@@ -447,7 +447,7 @@ public class Player
             else if(possibilities.Count == 1)
             {
                 List<Card> taken = new List<Card>();
-                bool hasPigliatutto = BetterPrefs.GetBool("AssoPigliatutto", false) && MatchManager.CurrentMatch.Type == MatchManager.Type.Cinque && c.card == Card.Value.ASSO;
+                bool hasPigliatutto = BetterPrefs.GetBool("AssoPigliatutto", false) && MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer && c.card == Card.Value.ASSO;
                 Vector3[] pos = new Vector3[2];
                 foreach(TableCard tc in possibilities[0])
                     taken.Add(tc.Card);

@@ -19,12 +19,12 @@ public class VelteVioInApp
 					if(purch.productId == skus[i])
 					{
 						skus.RemoveAt(i);
-						UIManager.OpenSpinner();
+						UIManager.OpenSpinner(UIManager.SFIDE_SPINNER_ID);
 						Daltebex.Dynamo.IAPDBManager.AddPurchase ("n15", AppLoader.DefaultVIPdays,
 							(s) => {
 								if(debug)
 									Debug.Log("addpurchase " + s);
-								UIManager.CloseSpinner();
+								UIManager.CloseSpinner(UIManager.SFIDE_SPINNER_ID);
 								UIManager.HideBanners(ScreenHelper.ScreenOrientation.Portrait);
 								UIManager.HideBanners(ScreenHelper.ScreenOrientation.Landscape);
 							});

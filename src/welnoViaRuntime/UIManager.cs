@@ -240,7 +240,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
 	public void ChatSendButton(){
 		if (UIElements.ChatInputs [0] != null && UIElements.ChatInputs [0].value.Length > 0) {
 			StatisticsManager.MyStatistics.ChatSent++;
-			AchievementsManager.Instance.UpdateProgressable (Achievement.Chat, StatisticsManager.MyStatistics.ChatSent / 50f);
+			AchievementsManager.Instance.UpdateProgressable (Achievement.Chat, StatisticsManager.MyStatistics.ChatSent / 50f, true);
 			Move m = new Move (0, Move.Type.CHAT_MESSAGE, MultiplayerManager.Instance.MyID, UIElements.ChatInputs [0].value, "-");
 			MultiplayerManager.Instance.SendMove (m);
 			foreach (UIInput i in UIElements.ChatInputs) {

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GoogleMobileAds.Api;
-using WPresage;
+using static WPresage;
 using Daltebex.Dynamo;
 
 public class AdsManager : MonoBehaviour {
@@ -248,7 +248,7 @@ public class AdsManager : MonoBehaviour {
 
 	public static void ShowPresage(IADHandler handler) {
 		if(debug){ Debug.Log("[PRESAGE] ShowPresage " + handler.GetType().ToString());}
-		Presage.AdToServe ("interstitial", handler);
+		WPresage.AdToServe ("interstitial", handler);
 	}
 
 	/**

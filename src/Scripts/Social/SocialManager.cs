@@ -137,6 +137,11 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
         }
     }
 
+    string GetVoidOpened()
+    {
+        return DateTime.Now.Hour.ToString("00") + ":" + DateTime.Now.Minute.ToString("00");
+    }
+
     public static DateTime GetAverageOpeningTime(DateTime day)
     {
         string day_key = day.DayOfWeek.ToString().Substring(0, 2);

@@ -347,7 +347,7 @@ public class MM_Photon : IMultiplayerManager
 
 	public bool NeedConnection() {
 
-		if (UIManager.IsSpinnerOpen(SpinnerName.CallingFacebook) || DynamoAddSocialNetwork.IsRunning ||
+		if (UIManager.IsSpinnerOpen(UIManager.SN_LOGIN_SPINNER_ID) || DynamoAddSocialNetwork.IsRunning ||
 			MultiplayerManager.Instance.CurrentState == MultiplayerManager.State.Disconnecting) {
 			return false;
 		}
@@ -355,7 +355,7 @@ public class MM_Photon : IMultiplayerManager
 		if (UIManager.CurrentPage == UIPage.Game && MatchManager.CurrentMatch != null && MatchManager.CurrentMatch.Type == MatchManager.Type.MultiPlayer) {
 			return true;
 		}
-		if (UIManager.CurrentPage == UIPage.MatchSelection) {
+		if (UIManager.CurrentPage == UIPage.MainMenu) {
 			if (UIManager.CurrentSubPage == UIManager.SubPage.MultiPlayer || UIManager.CurrentSubPage == UIManager.SubPage.MultiDetails) {
 				return true;
 			}

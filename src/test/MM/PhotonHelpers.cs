@@ -8,12 +8,13 @@ using Daltebex;
 using UnityEngine;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Random = UnityEngine.Random;
+using PhotonPlayer = ExitGames.Client.Photon.LoadBalancing.Player;
 
 public static class PhotonHelpers
 {
     //users
 
-    public static MultiplayerUser ToMultiplayerUser(this Player p)
+    public static MultiplayerUser ToMultiplayerUser(this PhotonPlayer p)
     {
         Hashtable ht = p.CustomProperties;
 
@@ -66,7 +67,7 @@ public static class PhotonHelpers
         return false;
     }
 
-    public static Player ToPhotonPlayer(this MultiplayerUser user)
+    public static PhotonPlayer ToPhotonPlayer(this MultiplayerUser user)
     {
         Hashtable ht = new Hashtable();
 
@@ -78,7 +79,7 @@ public static class PhotonHelpers
 
         ht.Add("s", user.socialIDs);
 
-        Player p = new Player(user.ID, UnityEngine.Random.Range(0, Int32.MaxValue), false, ht);
+        PhotonPlayer p = new PhotonPlayer(user.ID, UnityEngine.Random.Range(0, Int32.MaxValue), false, ht);
         return p;
     }
 
@@ -127,7 +128,7 @@ public static class PhotonHelpers
 
             JSONArray bots = JSON.Parse(b as String).AsArray;
             var ids = new List<string>();
-			foreach (KeyValuePair<int, Player> p in room.Players) {
+			foreach (KeyValuePair<int, PhotonPlayer> p in room.Players) {
 				MultiplayerUser user = p.Value.ToMultiplayerUser();
 				if (user != null && !MultiplayerManager.Instance.cachedUsers.ContainsKey(user.ID)) MultiplayerManager.Instance.cachedUsers[user.ID] = user;
 				if (user != null)

@@ -41,7 +41,7 @@ public class StatisticsManager : BetterMonoBehaviour<StatisticsManager> {
 		bool re = myTeam.ReBello;
 		if(MatchManager.IsMultiMatchOver()) {
 			Team winnerMulti = Evaluation.GetTotalWinnerTeam(match);
-			if(type == MatchManager.Type.Single) {
+			if(type == MatchManager.Type.SinglePlayer) {
 				if(numberOfPlayers == 2) {
 					++MyStatistics.SinglePlayed2p;
 					if(winnerMulti == myTeam) {
@@ -99,7 +99,7 @@ public class StatisticsManager : BetterMonoBehaviour<StatisticsManager> {
 				}
 			}
 		}
-		if(type == MatchManager.Type.Single) {
+		if(type == MatchManager.Type.SinglePlayer) {
 			if(winnerTeam == null) {
 				++MyStatistics.SingleDrawn;
 			}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Daltebex;
 
 public class AchievementsScrollView : AdaptiveScrollView<Achievement> {
 

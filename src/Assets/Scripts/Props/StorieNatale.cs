@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Daltebex.Dynamo;
 using UnityEngine;
-using VelteVioInApp;
+using static VelteVioInApp;
 
 public class StorieNatale : MonoBehaviour
 {
@@ -221,7 +221,7 @@ public class StorieNatale : MonoBehaviour
 			string pAS = "-";
 			if (sp != null)
 			{
-				pAS = sp.pic.SafeGet();
+				pAS = StorageUser.SafeGet(sp.pic);
 			}
 			StartCoroutine(UIManager.Instance.FillTexture(pic, pAS));
 
@@ -652,7 +652,7 @@ public class StorieNatale : MonoBehaviour
 		}
 		
 
-		oldAILevel = BetterPrefs.GetInt("AILevel");
+		oldAILevel = BetterPrefs.GetInt("AILevel", 1);
 		oldNapola = BetterPrefs.GetBool("Napola") ? 1 : 0;
 		oldReBello = BetterPrefs.GetBool("ReBello") ? 1 : 0;
 		oldAssoPigliatutto = BetterPrefs.GetBool("AssoPigliatutto") ? 1 : 0;

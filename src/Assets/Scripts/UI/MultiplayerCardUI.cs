@@ -559,7 +559,7 @@ public class MultiplayerCardUI : MonoBehaviour {
 			return "facebook";
 		case SocialNetwork.Twitter:
 			return "twitter";
-		case SocialNetwork.Google:
+		case SocialNetwork.GooglePlus:
 			return "google";
 		}
 		

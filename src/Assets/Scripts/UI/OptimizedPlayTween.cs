@@ -98,7 +98,7 @@ public class OptimizedPlayTween : MonoBehaviour
 
 	private bool OrientationPanelIsActive(UITweener tw) {
 		try {
-			return tw.gameObject.layer == OrientationManager.PortraitLayer ? transform.Find(Daltebex.UIElements.Portrait).gameObject.activeSelf : transform.Find(Daltebex.UIElements.Landscape).gameObject.activeSelf;
+			return tw.gameObject.layer == OrientationManager.PortraitLayer ? transform.Find(UIElements.Portrait).gameObject.activeSelf : transform.Find(UIElements.Landscape).gameObject.activeSelf;
 		} catch(Exception e) {
 			Debug.LogError(e.StackTrace);
 			return true;

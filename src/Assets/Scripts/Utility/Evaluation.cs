@@ -73,7 +73,7 @@ public static class  Evaluation
         if(MatchManager.CurrentMatch==null)
             return returnList;
         bool specialRule = (BetterPrefs.GetBool("AssoPigliatutto", false)
-             && MatchManager.CurrentMatch.Type == MatchType.CinqueDenari
+             && MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer
             && c.card == Card.Value.ASSO);
 
         foreach(TableCard table in MatchManager.CurrentMatch.Table)

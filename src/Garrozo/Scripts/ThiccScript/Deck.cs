@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using UnityEngine;
-using PennyTemplate;
 using Daltebex;
 
 public class Deck {
@@ -229,7 +228,7 @@ public class Deck {
     /// <returns><c>true</c> if needs reshuffle the specified cards; otherwise, <c>false</c>.</returns>
     /// <param name="cards">Cards.</param>
     private bool NeedsReshuffle(List<Card> cards) {
-        int start = 6;
+        int start = MatchManager.CurrentMatch != null ? 3 * MatchManager.CurrentMatch.NumberOfPlayers : 6;
         int counter = 0;
         for (int i = start; i < start + 4; i++) {
             if (cards[i].card == Card.Value.RE) {
@@ -239,7 +238,7 @@ public class Deck {
         if (counter >= 3) {
             return true;
         }
-        start = 12;
+        start = MatchManager.CurrentMatch != null ? start : 12;
         counter = 0;
         for (int i = start; i < start + 4; i++) {
             if (cards[i].card == Card.Value.RE) {

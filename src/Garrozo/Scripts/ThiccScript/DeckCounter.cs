@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using PennyTemplate;
 using Daltebex;
 
 public class DeckCounter : BetterMonoBehaviour<DeckCounter> {

@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Collections;
 using System.Text;
 using System.Linq;
+using Daltebex;
 using Daltebex.Dynamo;
 
 public partial class UIManager : BetterMonoBehaviour<UIManager>
@@ -389,7 +390,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
         {
             ShowConfirm(user.name + " " + LocalizationManager.GetString("left_continue"),
                 new EventDelegate(() => { MultiplayerManager.Instance.OnMoveReceived(new Move(-1, Move.Type.RESTART, user.ID, "-", "-")); }),
-                new EventDelegate(() => { GoToMainMenu(forced: false, recoverDeck: false); }));
+                new EventDelegate(() => { GoToMainMenu(false, false); }));
         }
     }
 

@@ -294,7 +294,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager> {
 
 	public void LeaderboardsFriends () {
 		if (CurrentSubPage == SubPage.Leaderboard) {
-			StartCoroutine (_LeaderboardsFriends ());
+			StartCoroutine (UpdateLeaderboardsOnOpening ());
 		}
 	}
 
@@ -528,8 +528,6 @@ public partial class UIManager : BetterMonoBehaviour<UIManager> {
 							pan.GetDataOnce (string.Empty, null);
 						} else if (v == 1) {
 							SocialManager.Instance.LoadBuddies (true, false, delegate {
-								MenuManager.Instance.localizeFriends = true;
-								pan.GetFriendOnly = true;
 								pan.GetDataOnce(string.Empty, null);
 							});
 						}

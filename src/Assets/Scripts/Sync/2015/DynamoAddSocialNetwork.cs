@@ -629,8 +629,8 @@ public class DynamoAddSocialNetwork {
 	void SaveUser (StorageUser finalUser)
 	{
 		SyncManager.Instance.Log ("Saving final user " + finalUser.id);
-		UsersManager.SaveUser (finalUser, s => {
-			if (s) {
+		UsersManager.SaveUser (finalUser, saved => {
+			if (saved) {
 				if(accountToDeleteOnMerge != null)
 				{
 					kept = accountToDeleteOnMerge != SyncManager.MyUsername;

@@ -89,7 +89,7 @@ public class TournamentUI : MonoBehaviour
         foreach (TournamentUI u in Instances)
         {
             if (
-                (UIManager.CurrentSubPage == UIManager.SubPage.Singleplayer && u.type == TournamentType.Singleplayer) ||
+                (UIManager.CurrentSubPage == UIManager.SubPage.Singleplayer && u.type == TournamentType.SinglePlayer) ||
                 (UIManager.CurrentSubPage == UIManager.SubPage.MultiPlayer && u.type == TournamentType.Multiplayer)
                 )
             {

@@ -317,6 +317,10 @@ namespace VelteVio
 			}
 		}
 
+		public static string TryReadJSON(JSONNode value)
+		{
+			return TryReadJSON(value, (string)null);
+		}
 		public static string TryReadJSON(JSONNode value, string fallback)
 		{
 			if(value != null)

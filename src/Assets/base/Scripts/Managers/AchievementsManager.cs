@@ -595,7 +595,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                 {
                     UnlockAchievement(Achievement.Play21, true);
                 }
-                Tournament activeTournament = TournamentsManager.GetActiveTournament((matchType == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.MultiPlayer);
+                Tournament activeTournament = TournamentsManager.GetActiveTournament((matchType == MatchManager.Type.SinglePlayer) ? TournamentType.SinglePlayer : TournamentType.Multiplayer);
                 if (activeTournament != null && TournamentsManager.IsRightTime(activeTournament))
                 {
                     IncreaseProgressable(Achievement.Play10T, 1, true);

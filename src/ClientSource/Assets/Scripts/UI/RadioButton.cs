@@ -1,4 +1,5 @@
 using UnityEngine;
+using Daltebex;
 
 public class RadioButton : BetterMonoBehaviour<RadioButton> {
     public string Pref;

@@ -42,7 +42,7 @@ public class ShowPoints : MonoBehaviour
 
     void Update()
     {
-        if (!(((MatchManager.CurrentMatch != null) && (MatchManager.CurrentMatch.Players != null)) && (BetterPrefs.GetBool("ShowPoints", false) && ((MatchManager.CurrentMatch == null) || (MatchManager.CurrentMatch.Type == MatchType.Public)))))
+        if (!(((MatchManager.CurrentMatch != null) && (MatchManager.CurrentMatch.Players != null)) && (BetterPrefs.GetBool("ShowPoints", false) && ((MatchManager.CurrentMatch == null) || (MatchManager.CurrentMatch.Type == MatchManager.Type.SinglePlayer)))))
         {
             this.HideAll();
             return;

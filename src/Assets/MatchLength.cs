@@ -1,0 +1,5 @@
+public enum MatchLength
+{
+    Points11,
+    Points21
+}

@@ -1,0 +1,6 @@
+public class GoogleAchievement
+{
+    public string id;
+    public bool unlocked;
+    public int steps;
+}

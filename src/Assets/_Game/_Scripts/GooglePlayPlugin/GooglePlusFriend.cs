@@ -1,0 +1,6 @@
+public class GooglePlusFriend
+{
+    public string id;
+    public string name;
+    public string pic;
+}

@@ -1,0 +1,6 @@
+public enum LeaderboardType
+{
+    Normal,
+    ResetDaily,
+    ResetWeekly
+}

@@ -1,0 +1,6 @@
+public enum UIPage
+{
+    MainMenu,
+    Game,
+    SubMenu = Game
+}

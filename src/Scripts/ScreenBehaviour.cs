@@ -1,0 +1,6 @@
+public enum ScreenBehaviour
+{
+    Portrait = 0,
+    Landscape = 1,
+    Automatic = 2
+}

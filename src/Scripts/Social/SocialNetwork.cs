@@ -1,0 +1,6 @@
+public enum SocialNetwork
+{
+    Facebook = 1,
+    Twitter = 2,
+    GooglePlus = 3
+}

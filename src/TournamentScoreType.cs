@@ -1,0 +1,5 @@
+public enum TournamentScoreType
+{
+    Score,
+    Wins
+}

@@ -1,0 +1,6 @@
+public interface IMultiplayerManager
+{
+    string MyID { get; }
+    bool Recovering();
+    bool NeedConnection();
+}
