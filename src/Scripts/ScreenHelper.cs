@@ -61,5 +61,5 @@ public static class ScreenHelper
         return Mathf.RoundToInt(dp * Dpi / 160f);
     }
 
-    static float Dpi { get { return 160f; } }
+    static float Dpi { get { return Screen.dpi > 0 ? Screen.dpi : 160f; } }
 }

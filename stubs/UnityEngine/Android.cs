@@ -1,24 +1,33 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject/Class: no Java here, calls reach nothing) and UnityEngine.Analytics.
+// Stand-in for Unity's Android bridge (AndroidJavaObject/Class: no Java here, calls reach nothing; Calls records them) and UnityEngine.Analytics.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
+        // "class.method(arg, ...)" for every call made, in order.
+        public static readonly List<string> Calls = new List<string>();
+        internal string className = "object";
+
         internal AndroidJavaObject() { }
 
-        public T Call<T>(string methodName, params object[] args) => Result<T>();
-        public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) => Result<T>();
-        public T GetStatic<T>(string fieldName) => Result<T>();
+        public T Call<T>(string methodName, params object[] args) => Result<T>(methodName, args);
+        public void CallStatic(string methodName, params object[] args) => Result<object>(methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) => Result<T>(methodName, args);
+        public T GetStatic<T>(string fieldName) => Result<T>(fieldName, null);
         public void Dispose() { }
 
-        static T Result<T>() => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject() : default;
+        T Result<T>(string member, object[] args)
+        {
+            Calls.Add(className + "." + member + "(" + string.Join(", ", args ?? new object[0]) + ")");
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject { className = className + "." + member } : default;
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) { }
+        public AndroidJavaClass(string className) { this.className = className; }
     }
 }
 

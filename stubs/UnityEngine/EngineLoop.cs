@@ -175,6 +175,7 @@ namespace UnityEngine
             AudioSource.Played.Clear();
             RenderTexture.active = null;
             Analytics.Analytics.UserGender = null;
+            AndroidJavaObject.Calls.Clear();
             Network.Clear();
         }
 

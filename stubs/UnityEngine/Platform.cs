@@ -72,11 +72,13 @@ namespace UnityEngine
         public static bool autorotateToLandscapeLeft { get; set; }
         public static bool autorotateToLandscapeRight { get; set; }
         public static int sleepTimeout { get; set; }
+        public static float dpi { get; set; }
 
         internal static void Clear()
         {
             width = 720;
             height = 1280;
+            dpi = 320;
             orientation = ScreenOrientation.Portrait;
             autorotateToPortrait = autorotateToLandscapeLeft = autorotateToLandscapeRight = true;
             sleepTimeout = -2;
