@@ -27,13 +27,14 @@ namespace Daltebex.Dynamo
 		public static DateTime today;
 
 		public static bool IsInited { get; private set; }
+		static string initedEndpoint;
 		public static AmazonDynamoDBClient client { get; private set; }
 		public static CallbackDynamoDBContext context { get; private set; }
 		public static MonoBehaviour mono { get { return Threader.Mono != null ? Threader.Mono : (MonoBehaviour)SyncManager.Instance; } }
 
 		public static void Init()
 		{
-			if (IsInited)
+			if (IsInited && initedEndpoint == Endpoint)
 				return;
 			client = CallbackDynamoDBContext.CreateClient(Endpoint, AccessKey, SecretKey);
 			context = new CallbackDynamoDBContext(client);
@@ -45,6 +46,7 @@ namespace Daltebex.Dynamo
 					a();
 			};
 			IsInited = true;
+			initedEndpoint = Endpoint;
 			try
 			{
 				CreateMissingTables();

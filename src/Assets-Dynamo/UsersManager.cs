@@ -1135,7 +1135,7 @@ namespace Daltebex.Dynamo
 							go = false;
 							BatchGet<StorageUser> get = Common.context.CreateBatchGet<StorageUser>();
 							for(int i = app42IDs.Count-1; i >= 0; i--) {
-								get.AddKey(app42IDs[i]);
+								get.AddKey(app42IDs[i], "0");
 								app42IDs.RemoveAt(i);
 								if(get.Keys.Count == 100)
 									break;

@@ -350,6 +350,11 @@ namespace VelteVio
 				return fallback;
 			}
 		}
+		public static long TryReadJSON(JSONNode value, long fallback)
+		{
+			long ret;
+			return value != null && long.TryParse(value.Value, out ret) ? ret : fallback;
+		}
 		public static float TryReadJSON(JSONNode value, float fallback)
 		{
 			if(value != null)

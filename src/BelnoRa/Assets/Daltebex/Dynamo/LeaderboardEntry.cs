@@ -47,10 +47,10 @@ namespace Daltebex.Dynamo
 			Name = Utils.TryReadJSON(json["nam"], EMPTY_STRING);
 			Pic = Utils.TryReadJSON(json["pic"], EMPTY_STRING);
 			
-			sco = Utils.TryReadJSON(json["sco"], 0);
-			day = Utils.TryReadJSON(json["day"], 0);
-			wek = Utils.TryReadJSON(json["wek"], 0);
-			dat = Utils.TryReadJSON(json["dat"], 0);
+			sco = Utils.TryReadJSON(json["sco"], 0L);
+			day = Utils.TryReadJSON(json["day"], 0L);
+			wek = Utils.TryReadJSON(json["wek"], 0L);
+			dat = Utils.TryReadJSON(json["dat"], 0L);
 		}
 		
 		public static string SafeGet(string value)
