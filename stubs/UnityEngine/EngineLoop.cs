@@ -203,7 +203,7 @@ namespace UnityEngine
         static void RunCoroutines(bool endOfFrame)
         {
             foreach (var c in coroutines.ToArray())
-                if (!c.done && (endOfFrame ? c.eof && c.eofFrame <= Frame : !c.eof && c.ready())) c.Resume();
+                if (!c.done && (endOfFrame ? c.eof && c.eofFrame <= Frame : !c.eof && c.ready != null && c.ready())) c.Resume();
             coroutines.RemoveAll(c => c.done);
         }
 

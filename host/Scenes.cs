@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Scopa.Host
+{
+    /// <summary>
+    /// Unity's part: the objects that the Table, UI and Managers scenes hold for a match (scenes are not written),
+    /// with the references the scenes and AppLoader.FillParameters1 give them; art is blank.
+    /// </summary>
+    public static class Scenes
+    {
+        // "path:Component,Component" under "UI Root"; {o} stands for Portrait and Landscape (on their layers).
+        static readonly string[] Root =
+        {
+            ":UIRoot",
+            "Camera:Camera,UICamera",
+            "Portrait Container:UIWidget",
+            "Landscape Container:UIWidget",
+            "Table:UIPanel",
+            "Table/{o}:UIPanel",
+            "Table/{o}/Background:UISprite",
+            "Table/{o}/P1:UISprite", "Table/{o}/P1/Rotation", "Table/{o}/P1/Sprite:UISprite",
+            "Table/{o}/P2:UISprite", "Table/{o}/P2/Rotation", "Table/{o}/P2/Sprite:UISprite",
+            "Table/{o}/P3:UISprite", "Table/{o}/P3/Rotation", "Table/{o}/P3/Sprite:UISprite",
+            "Table/{o}/P4:UISprite", "Table/{o}/P4/Rotation", "Table/{o}/P4/Sprite:UISprite",
+            "Table/{o}/Center:UIWidget",
+            "Table/{o}/Deck Counter:DeckCounter", "Table/{o}/Deck Counter/Frame", "Table/{o}/Deck Counter/Frame/Counter:UILabel",
+            "Moving:UIPanel",
+            "Moving/{o}:UIPanel",
+            "Moving/{o}/Overlay:UISprite,UIDragScrollView",
+            "UI:OptimizedPlayTween,ButtonsRelay",
+            "UI/{o}:UIPanel",
+            "UI/{o}/Main Menu",
+            "UI/{o}/Game",
+            "UI/{o}/Game/Timer:UILabel",
+            "UI/{o}/Game/Chat Button Container:UIWidget",
+            "UI/{o}/Game/Players Button Container:UIWidget",
+            "UI/{o}/Game/Match End",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Slider:UISlider",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Selected/0",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Selected/1",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Unselected/0",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Unselected/1",
+            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Slider:UISlider",
+            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Selected/0",
+            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Selected/1",
+            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Unselected/0",
+            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Unselected/1",
+            "Popups:OptimizedPlayTween",
+            "Popups/{o}:UIPanel",
+            "Popups/{o}/Spinner", "Popups/{o}/Spinner/Text:UILabel", "Popups/{o}/Spinner/Cancel:UIButton",
+            "Popups/{o}/Toast:UILabel",
+            "Popups/{o}/Share/Frame/SubTitle",
+            "Popups/{o}/Spinner/Background:UISprite",
+            "UI/{o}/Main Menu/Header/Logo:UISprite",
+        };
+
+        /// <summary>
+        /// UI/{o}/Game/Match End: the totals of the hand, and the New Match button (to ButtonsRelay.RepeatMatch)
+        /// </summary>
+        static IEnumerable<string> EndScreen()
+        {
+            const string E = "UI/{o}/Game/Match End";
+            yield return E + ":MatchEndUI";
+            foreach (string n in new[] { "Overlay", "Cards/Title:UILabel", "Share/Label:UILabel", "Share/Button Container/Button/Label:UILabel", "Share/Button Container:UIWidget", "Won/Sprite:UISprite,TweenPosition", "Lost/Sprite:UISprite,TweenPosition", "Drawn/Sprite:UISprite,TweenPosition", "Partial/Sprite:UISprite,TweenPosition", "Teams/P1:UISprite", "Teams/P2:UISprite", "Teams/P3:UISprite", "Teams/P4:UISprite",
+                "New Match Container/New Match:UIButton,BoxCollider", "New Match Container/New Match/Label:UILabel", "Points/Cup/SeparatorU", "Points/Cup/SeparatorD", "Points/Cup/PointsBG:UISprite" })
+                yield return E + "/" + n;
+            foreach (string side in new[] { "Player", "Opponent" })
+            {
+                yield return E + "/Points/Cup/" + side + ":UILabel";
+                yield return E + "/Points/Cup/" + side + "/Cup:UISprite";
+                foreach (string n in new[] { "Points", "SubPoints", "PrecPoints", "Cock", "Carte", "Primiera", "SetteBello", "Denari", "Scope", "Napola", "ReBello" })
+                    yield return E + "/Points/Cup/" + side + "/" + n + ":UILabel";
+                foreach (string n in new[] { "Carte", "Primiera", "Denari", "Scope", "Napola" })
+                    yield return E + "/Points/Cup/" + side + "/" + n + "/Win:UISprite";
+            }
+            foreach (string n in new[] { "Total", "Partial", "Precedent", "Carte", "Primiera", "SetteBello", "Denari", "Scope", "Napola", "ReBello" })
+                yield return E + "/Points/Cup/Titles/" + n + "/Button:UIButton";
+        }
+
+        static readonly string[] Managers =
+        {
+            "Ads Manager:AdsManager",
+            "Multiplayer Manager:MultiplayerManager",
+            "UI Manager:UIManager",
+            "Match Manager:MatchManager",
+            "Table Manager Portrait:TableManager",
+            "Table Manager Landscape:TableManager",
+            "Orientation Manager:OrientationManager",
+            "Sound Manager:SoundManager",
+            "Sync Manager:SyncManager",
+            "Tournaments Manager:TournamentsManager",
+        };
+
+        public const int Common = 8, PortraitLayer = 9, LandscapeLayer = 10;
+
+        /// <summary>
+        /// Builds the scenes' objects for a match, wired, and wakes them; returns "UI Root"
+        /// </summary>
+        public static Transform BuildMatch()
+        {
+            LayerMask.SetLayerName(Common, "Common");
+            LayerMask.SetLayerName(PortraitLayer, UIElements.Portrait);
+            LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
+            Resources.Register("Cards/NapoletanePrefab", CardPrefab());
+
+            GameObject root = Build("UI Root", Root.Concat(EndScreen()).ToArray());
+            GameObject ms = Build("Managers", Managers);
+            root.transform.Find("Camera").tag = "MainCamera";
+            Wire(root.transform, ms.transform);
+            root.SetActive(true);
+            ms.SetActive(true);
+            return root.transform;
+        }
+
+        static void Wire(Transform root, Transform ms)
+        {
+            UIManager ui = ms.Find("UI Manager").GetComponent<UIManager>();
+            ui.Linear = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.Smoothed = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.Scaling = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.AtlasNapoletane = new GameObject("Napoletane").AddComponent<UIAtlas>();
+            ui.GameAtlas = ui.AtlasNapoletane;
+            ui.MainMenuPanels = new List<GameObject>();
+            ui.GameplayPanels = new List<GameObject> { root.Find("Table").gameObject, root.Find("Moving").gameObject, root.Find("UI/Portrait/Game").gameObject, root.Find("UI/Landscape/Game").gameObject };
+
+            OrientationManager om = ms.Find("Orientation Manager").GetComponent<OrientationManager>();
+            om.PortraitContainer = root.Find("Portrait Container").GetComponent<UIWidget>();
+            om.LandscapeContainer = root.Find("Landscape Container").GetComponent<UIWidget>();
+            om.Portraits = new[] { "Table", "Moving", "UI", "Popups" }.Select(p => root.Find(p + "/Portrait").GetComponent<UIPanel>()).ToArray();
+            om.Landscapes = new[] { "Table", "Moving", "UI", "Popups" }.Select(p => root.Find(p + "/Landscape").GetComponent<UIPanel>()).ToList();
+
+            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
+            {
+                TableManager tm = ms.Find("Table Manager " + o).GetComponent<TableManager>();
+                tm.Orientation = o;
+                tm.TablePanel = root.Find("Table");
+                tm.MovingPanel = root.Find("Moving");
+                tm.InterfacePanel = root.Find("UI/" + o + "/Game");
+                tm.Overlay = root.Find("Moving/" + o + "/Overlay").GetComponent<UISprite>();
+                Transform newMatch = root.Find("UI/" + o + "/Game/Match End/New Match Container/New Match");
+                newMatch.GetComponent<UIButton>().onClick.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "RepeatMatch"));
+            }
+        }
+
+        /// <summary>
+        /// The deck's card (Resources/Cards/NapoletanePrefab): root with CardManager and its tweens, Front and Back sprites
+        /// </summary>
+        static GameObject CardPrefab()
+        {
+            GameObject card = new GameObject("NapoletanePrefab");
+            Resources.Register("Cards/NapoletanePrefab", card);
+            card.AddComponent<BoxCollider>();
+            foreach (UITweener t in new UITweener[] { card.AddComponent<TweenPosition>(), card.AddComponent<TweenRotation>(), card.AddComponent<TweenScale>() })
+            {
+                t.enabled = false;
+            }
+            card.AddComponent<UIPlayTween>().tweenTarget = card;
+            card.AddComponent<CardManager>();
+            foreach (string side in new[] { "Front", "Back" })
+            {
+                UISprite s = NGUITools.AddChild(card).AddComponent<UISprite>();
+                s.name = side;
+                s.SetDimensions(side == "Front" ? 136 : 174, side == "Front" ? 226 : 280);
+            }
+            return card;
+        }
+
+        /// <summary>
+        /// An inactive root with the given paths, components and layers
+        /// </summary>
+        static GameObject Build(string name, string[] spec)
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            root.layer = Common;
+            foreach (string line in spec)
+            {
+                string[] parts = line.Split(':');
+                foreach (string o in parts[0].Contains("{o}") ? new[] { UIElements.Portrait, UIElements.Landscape } : new[] { "" })
+                {
+                    Transform t = root.transform;
+                    if (parts[0].Length > 0)
+                    {
+                        foreach (string n in parts[0].Replace("{o}", o).Split('/'))
+                        {
+                            Transform c = t.Find(n);
+                            if (c == null)
+                            {
+                                c = new GameObject(n).transform;
+                                c.parent = t;
+                                c.gameObject.layer = n == UIElements.Portrait ? PortraitLayer : n == UIElements.Landscape ? LandscapeLayer : t.gameObject.layer;
+                            }
+                            t = c;
+                        }
+                    }
+                    if (parts.Length > 1)
+                    {
+                        foreach (string comp in parts[1].Split(','))
+                        {
+                            t.gameObject.AddComponent(Type(comp));
+                        }
+                    }
+                }
+            }
+            foreach (UITweener t in root.GetComponentsInChildren<UITweener>(true))
+            {
+                t.enabled = false;
+            }
+            return root;
+        }
+
+        static Type Type(string name)
+        {
+            return typeof(UIManager).Assembly.GetType(name) ?? typeof(UIWidget).Assembly.GetType(name) ?? typeof(UIWidget).Assembly.GetType("UnityEngine." + name);
+        }
+    }
+}
