@@ -52,6 +52,8 @@ namespace Scopa.Host
             "Popups/{o}:UIPanel",
             "Popups/{o}/Spinner", "Popups/{o}/Spinner/Text:UILabel", "Popups/{o}/Spinner/Cancel:UIButton",
             "Popups/{o}/Toast:UILabel",
+            "Popups/{o}/Toast/Background:UISprite",
+            "Popups/{o}/Invite/Title:UILabel", "Popups/{o}/Invite/Details:UILabel", "Popups/{o}/Invite/Yes", "Popups/{o}/Invite/Texture:UITexture",
             "Popups/{o}/Share/Frame/SubTitle",
             "Popups/{o}/Spinner/Background:UISprite",
             "UI/{o}/Main Menu/Header/Logo:UISprite",
