@@ -75,7 +75,7 @@ namespace Scopa.Host
         /// </summary>
         static Match continued;
 
-        static void Tap(Match m)
+        public static void Tap(Match m)
         {
             if (m == null) return;
             if (m.MatchEnded)

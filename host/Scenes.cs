@@ -51,7 +51,7 @@ namespace Scopa.Host
             "Popups:OptimizedPlayTween",
             "Popups/{o}:UIPanel",
             "Popups/{o}/Spinner", "Popups/{o}/Spinner/Text:UILabel", "Popups/{o}/Spinner/Cancel:UIButton",
-            "Popups/{o}/Toast:UILabel",
+            "Popups/{o}/Toast:UILabel", "Popups/{o}/Toast/Background:UISprite",
             "Popups/{o}/Share/Frame/SubTitle",
             "Popups/{o}/Spinner/Background:UISprite",
             "UI/{o}/Main Menu/Header/Logo:UISprite",
@@ -80,6 +80,19 @@ namespace Scopa.Host
                 yield return E + "/Points/Cup/Titles/" + n + "/Button:UIButton";
         }
 
+        /// <summary>
+        /// The Bluetooth card of the main menu: its main page and the host's lobby (the devices, Play to ButtonsRelay.StartBTGame)
+        /// </summary>
+        static IEnumerable<string> Lobby()
+        {
+            const string L = "UI/{o}/Main Menu/Cards/Bluetooth";
+            yield return L + ":LocalMultiplayerUI";
+            yield return L + "/Main";
+            yield return L + "/Host/Play:UIButton,BoxCollider";
+            for (int i = 1; i <= 4; i++)
+                yield return L + "/Host/Devices/" + i + "/Label:UILabel";
+        }
+
         static readonly string[] Managers =
         {
             "Ads Manager:AdsManager",
@@ -92,6 +105,7 @@ namespace Scopa.Host
             "Sound Manager:SoundManager",
             "Sync Manager:SyncManager",
             "Tournaments Manager:TournamentsManager",
+            "Local Multiplayer Manager:NetworkView,LocalMultiplayerManager",
         };
 
         public const int Common = 8, PortraitLayer = 9, LandscapeLayer = 10;
@@ -106,7 +120,7 @@ namespace Scopa.Host
             LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
             Resources.Register("Cards/NapoletanePrefab", CardPrefab());
 
-            GameObject root = Build("UI Root", Root.Concat(EndScreen()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Lobby()).ToArray());
             GameObject ms = Build("Managers", Managers);
             root.transform.Find("Camera").tag = "MainCamera";
             Wire(root.transform, ms.transform);
@@ -142,6 +156,14 @@ namespace Scopa.Host
                 tm.Overlay = root.Find("Moving/" + o + "/Overlay").GetComponent<UISprite>();
                 Transform newMatch = root.Find("UI/" + o + "/Game/Match End/New Match Container/New Match");
                 newMatch.GetComponent<UIButton>().onClick.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "RepeatMatch"));
+
+                LocalMultiplayerUI lobby = root.Find("UI/" + o + "/Main Menu/Cards/Bluetooth").GetComponent<LocalMultiplayerUI>();
+                lobby.main = lobby.transform.Find("Main").gameObject;
+                lobby.host = lobby.transform.Find("Host").gameObject;
+                lobby.host.SetActive(false);
+                lobby.connectedItems = Enumerable.Range(1, 4).Select(i => lobby.transform.Find("Host/Devices/" + i).gameObject).ToArray();
+                lobby.playButton = lobby.transform.Find("Host/Play").GetComponent<UIButton>();
+                lobby.playButton.onClick.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "StartBTGame"));
             }
         }
 

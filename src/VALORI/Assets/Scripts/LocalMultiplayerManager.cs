@@ -141,7 +141,7 @@ public class LocalMultiplayerManager : BetterMonoBehaviour<LocalMultiplayerManag
 
 		Move move = new Move(0, Move.Type.INITIALIZE, "HOST", o.ToString(), nextTurn);
 
-		try{Instance.mNetworkView.RPC("InitMatch", RPCMode.Others, move.JSON.ToString());}catch{}
+		try{Instance.mNetworkView.RPC("InitMatch", RPCMode.All, move.JSON.ToString());}catch{}
 	}
     /* Receive god settings */
 	[RPC]
@@ -189,7 +189,7 @@ public class LocalMultiplayerManager : BetterMonoBehaviour<LocalMultiplayerManag
 		Log ("Init match done");
 
 		if (ImHost) {
-			try{mNetworkView.RPC ("StartMatch", RPCMode.Others, MatchManager.CurrentMatch.Players [nextTurn].ID);}catch (Exception e){Log(e.Message+e.StackTrace);}
+			try{mNetworkView.RPC ("StartMatch", RPCMode.All, MatchManager.CurrentMatch.Players [nextTurn].ID);}catch (Exception e){Log(e.Message+e.StackTrace);}
 		}
 	}
     /* Send that he's ready to play */
@@ -225,7 +225,7 @@ public class LocalMultiplayerManager : BetterMonoBehaviour<LocalMultiplayerManag
 		Move m = new Move(-10, Move.Type.PLAY_CARD, p.ID, dat.ToString(), "-");
 
 		if (MatchManager.CurrentMatch.Players [player].type == Player.Type.Me) {
-			try{Instance.mNetworkView.RPC ("GotMove", RPCMode.Others, m.JSON.ToString());}catch{}
+			try{Instance.mNetworkView.RPC ("GotMove", RPCMode.All, m.JSON.ToString());}catch{}
 		}
 	}
 
