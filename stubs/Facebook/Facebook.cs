@@ -1,4 +1,5 @@
-// Stands in for the Facebook SDK for Unity: no Facebook here; it answers what the run or the test set and records what it was asked.
+// Stands in for the Facebook SDK for Unity: no Facebook here; it answers what the run or the test set and records what it was asked,
+// on the next frame as the SDK's plugin does.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -60,15 +61,19 @@ namespace Facebook.Unity
         static void LogIn(string what, IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Calls.Add(what + " " + string.Join(",", permissions ?? new string[0]));
-            var r = new Result();
-            if (LoginUserId == null) r.Cancelled = true;
-            else
+            string userId = LoginUserId;
+            UnityEngine.EngineLoop.Post(() =>
             {
-                AccessToken.CurrentAccessToken = new AccessToken(LoginUserId);
-                r.Token = AccessToken.CurrentAccessToken;
-                r.Set("{\"user_id\":\"" + LoginUserId + "\"}");
-            }
-            if (callback != null) callback(r);
+                var r = new Result();
+                if (userId == null) r.Cancelled = true;
+                else
+                {
+                    AccessToken.CurrentAccessToken = new AccessToken(userId);
+                    r.Token = AccessToken.CurrentAccessToken;
+                    r.Set("{\"user_id\":\"" + userId + "\"}");
+                }
+                if (callback != null) callback(r);
+            });
         }
 
         public static void LogOut()
@@ -85,7 +90,7 @@ namespace Facebook.Unity
             if (!IsLoggedIn) r.Error = "Not logged in";
             else if (GraphAnswers.TryGetValue(query, out raw)) r.Set(raw);
             else r.Error = "No answer for " + query;
-            if (callback != null) callback(r);
+            if (callback != null) UnityEngine.EngineLoop.Post(() => callback(r));
         }
 
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null,
@@ -93,7 +98,7 @@ namespace Facebook.Unity
             FacebookDelegate<IAppRequestResult> callback = null)
         {
             Calls.Add("AppRequest " + title + ": " + message);
-            if (callback != null) callback(new Result { Cancelled = true });
+            if (callback != null) UnityEngine.EngineLoop.Post(() => callback(new Result { Cancelled = true }));
         }
     }
 

@@ -1,4 +1,5 @@
-// Stands in for Prime31's Twitter plugin: no Twitter here; it answers what the run or the test set and records what it was asked.
+// Stands in for Prime31's Twitter plugin: no Twitter here; it answers what the run or the test set and records what it was asked,
+// on the next frame as the plugin's events do.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,9 +42,13 @@ namespace Prime31
         public static void showLoginDialog()
         {
             Calls.Add("showLoginDialog");
-            loggedIn = LoginUsername != null;
-            if (loggedIn) TwitterManager.loginSucceededEvent?.Invoke(LoginUsername);
-            else TwitterManager.loginFailedEvent?.Invoke("Login cancelled");
+            string username = LoginUsername;
+            UnityEngine.EngineLoop.Post(() =>
+            {
+                loggedIn = username != null;
+                if (loggedIn) TwitterManager.loginSucceededEvent?.Invoke(username);
+                else TwitterManager.loginFailedEvent?.Invoke("Login cancelled");
+            });
         }
 
         public static void performRequest(string methodType, string path, Dictionary<string, string> parameters = null)
@@ -66,9 +71,13 @@ namespace Prime31
         static void Answer(string path)
         {
             string answer;
-            if (!loggedIn) TwitterManager.requestDidFailEvent?.Invoke("Not logged in");
-            else if (Answers.TryGetValue(path, out answer)) TwitterManager.requestDidFinishEvent?.Invoke(answer);
-            else TwitterManager.requestDidFailEvent?.Invoke("No answer for " + path);
+            bool known = Answers.TryGetValue(path, out answer), ok = loggedIn;
+            UnityEngine.EngineLoop.Post(() =>
+            {
+                if (!ok) TwitterManager.requestDidFailEvent?.Invoke("Not logged in");
+                else if (known) TwitterManager.requestDidFinishEvent?.Invoke(answer);
+                else TwitterManager.requestDidFailEvent?.Invoke("No answer for " + path);
+            });
         }
     }
 }

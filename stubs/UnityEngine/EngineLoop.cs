@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop and clock: frames, Start/Update phases, Invoke by name, coroutines, end-of-frame Destroy.
+// Stand-in for Unity's player loop and clock: frames, Start/Update phases, Invoke by name, coroutines, end-of-frame Destroy, plugin answers on the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,6 +81,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Object> doomed = new List<Object>();
+        internal static readonly List<Action> posted = new List<Action>();
         internal static bool inEof;
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
@@ -94,6 +95,9 @@ namespace UnityEngine
             Time.t += deltaTime;
             Time.rt += deltaTime;
             Input.NewFrame();
+            var answers = posted.ToArray();
+            posted.Clear();
+            foreach (var a in answers) try { a(); } catch (Exception e) { Debug.LogException(e); }
             RunStarts();
             Each("FixedUpdate");
             RunStarts();
@@ -160,6 +164,7 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             doomed.Clear();
+            posted.Clear();
             Frame = 0;
             Time.t = Time.rt = 0;
             Time.deltaTime = 0;
@@ -178,6 +183,9 @@ namespace UnityEngine
             AndroidJavaObject.Calls.Clear();
             Network.Clear();
         }
+
+        // A native plugin's answer (UnitySendMessage): delivered on the main thread at the start of the next frame.
+        internal static void Post(Action answer) => posted.Add(answer);
 
         static void RunStarts()
         {
