@@ -24,7 +24,7 @@ namespace Scopa.Host
             BetterPrefs.SetInt("AnimationSpeed", -100);
             BetterPrefs.SetBool("Mtutorial", true);
             PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
 
             Match match = Play(players, scopone, (m, hand) =>
             {

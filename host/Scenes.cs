@@ -117,12 +117,8 @@ namespace Scopa.Host
 
         static void Wire(Transform root, Transform ms)
         {
+            Inspector(root, ms);
             UIManager ui = ms.Find("UI Manager").GetComponent<UIManager>();
-            ui.Linear = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-            ui.Smoothed = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-            ui.Scaling = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-            ui.AtlasNapoletane = new GameObject("Napoletane").AddComponent<UIAtlas>();
-            ui.GameAtlas = ui.AtlasNapoletane;
             ui.MainMenuPanels = new List<GameObject>();
             ui.GameplayPanels = new List<GameObject> { root.Find("Table").gameObject, root.Find("Moving").gameObject, root.Find("UI/Portrait/Game").gameObject, root.Find("UI/Landscape/Game").gameObject };
 
@@ -135,14 +131,114 @@ namespace Scopa.Host
             foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
             {
                 TableManager tm = ms.Find("Table Manager " + o).GetComponent<TableManager>();
-                tm.Orientation = o;
                 tm.TablePanel = root.Find("Table");
                 tm.MovingPanel = root.Find("Moving");
                 tm.InterfacePanel = root.Find("UI/" + o + "/Game");
                 tm.Overlay = root.Find("Moving/" + o + "/Overlay").GetComponent<UISprite>();
+            }
+        }
+
+        /// <summary>
+        /// The values the scenes' inspector gives the managers and buttons (AppLoader sets the rest)
+        /// </summary>
+        static void Inspector(Transform root, Transform ms)
+        {
+            UIManager ui = ms.Find("UI Manager").GetComponent<UIManager>();
+            ui.Linear = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.Smoothed = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.Scaling = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+            ui.AtlasNapoletane = new GameObject("Napoletane").AddComponent<UIAtlas>();
+            ui.GameAtlas = ui.AtlasNapoletane;
+            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
+            {
+                ms.Find("Table Manager " + o).GetComponent<TableManager>().Orientation = o;
                 Transform newMatch = root.Find("UI/" + o + "/Game/Match End/New Match Container/New Match");
                 newMatch.GetComponent<UIButton>().onClick.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "RepeatMatch"));
             }
+            SoundManager sound = ms.Find("Sound Manager").GetComponent<SoundManager>();
+            sound.TakeCard = Clip("TakeCard");
+            sound.PlayCard = Clip("PlayCard");
+            sound.GiveCard = Clip("GiveCard");
+            sound.Achievement = Clip("Achievement");
+            sound.Background = Clip("Background");
+            LocalizationManager strings = ms.Find("Localization Manager")?.GetComponent<LocalizationManager>();
+            if (strings != null) strings.xml = Resources.Load<TextAsset>("strings");
+            foreach (TableSelection t in root.gameObject.GetComponentsInChildren<TableSelection>(true))
+            {
+                t.centerOnChild = t.GetComponent<UICenterOnChild>();
+            }
+        }
+
+        static AudioClip Clip(string name)
+        {
+            return Resources.Load<AudioClip>("Sounds/" + name);
+        }
+
+        // The main menu as UIManager.DeviceDependantUI and AppLoader.FillParameters1 find it; the splash
+        static readonly string[] Menu =
+        {
+            ":UIPanel",
+            "Splash:UITexture",
+            "UI/{o}/Main Menu/BackgroundTL:UISprite", "UI/{o}/Main Menu/BackgroundTR:UISprite", "UI/{o}/Main Menu/BackgroundBL:UISprite", "UI/{o}/Main Menu/BackgroundBR:UISprite",
+            "UI/{o}/Main Menu/Footer/Main:UIGrid,GridToWidth", "UI/{o}/Main Menu/Footer/Main/Exit",
+            "UI/{o}/Main Menu/Cards/Bluetooth", "UI/{o}/Main Menu/Multiplayer/Multiplayer", "UI/{o}/Main Menu/Cards/SinglePlayer/Card:UIPanel",
+            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Slider:UIWidget", "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Slider:UIWidget",
+            "UI/Portrait/Main Menu/Messages Container/Messages:TweenRotation", "UI/Portrait/Main Menu/Messages Container/TutorialBG:UISprite", "UI/Portrait/Main Menu/Messages Container/TutorialText:UILabel",
+            "UI/Landscape/Main Menu/Header/Logo/Messages:TweenRotation", "UI/Landscape/Main Menu/Header/Logo/TutorialBG:UISprite", "UI/Landscape/Main Menu/Header/Logo/TutorialText:UILabel",
+            "Popups/{o}/Messages/Title:UILabel", "Popups/{o}/Messages/Message:UILabel", "Popups/{o}/Messages/ButtonL/Label:UILabel", "Popups/{o}/Messages/ButtonR/Label:UILabel",
+            "Popups/{o}/Disclaimer", "Popups/{o}/Vote", "Popups/{o}/Toast/Background:UISprite",
+        };
+
+        // The in-game table pickers (UI/{o}/Game/InGame Settings), their tables 0..4
+        static IEnumerable<string> InGameTables()
+        {
+            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
+            {
+                string t = "UI/" + o + "/Game/InGame Settings/Card/Table";
+                yield return t + ":UIPanel,UIScrollView";
+                yield return t + "/Table Game " + o[0] + ":UICenterOnChild,TableSelection";
+                for (int i = 0; i < 5; i++) yield return t + "/Table Game " + o[0] + "/" + i + ":UIWidget";
+            }
+        }
+
+        // The Managers scene's objects that only the start uses
+        static readonly string[] Shell = { "GAv3:GoogleAnalyticsV3,Daltebex.Analytics", "Local Multiplayer Manager:LocalMultiplayerManager", "Localization Manager:LocalizationManager", "Push Manager:Daltebex.Dynamo.PushManager" };
+
+        /// <summary>
+        /// The start as Unity leaves it: "UI Root" with AppLoader and the splash, and the roots of the UI, Table and Managers
+        /// scenes ("UIs", "Ts", "Ms", their objects inactive) that AppLoader joins to it; wakes AppLoader; returns "UI Root"
+        /// </summary>
+        public static Transform BuildStart()
+        {
+            LayerMask.SetLayerName(Common, "Common");
+            LayerMask.SetLayerName(PortraitLayer, UIElements.Portrait);
+            LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
+            Resources.Register("Cards/NapoletanePrefab", CardPrefab());
+
+            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Menu).Concat(InGameTables()).ToArray());
+            GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
+            root.transform.Find("Camera").tag = "MainCamera";
+            Inspector(root.transform, ms.transform);
+            foreach (Transform p in root.transform.Find("Popups"))
+            {
+                p.Find("Disclaimer").gameObject.SetActive(false);
+                p.Find("Vote").gameObject.SetActive(false);
+            }
+            foreach (var (scene, objects) in new[] { ("Ts", new[] { "Table", "Moving" }), ("UIs", new[] { "UI", "Popups" }) })
+            {
+                Transform t = new GameObject(scene).transform;
+                foreach (string o in objects)
+                {
+                    root.transform.Find(o).gameObject.SetActive(false);
+                    root.transform.Find(o).parent = t;
+                }
+            }
+            ms.transform.parent = new GameObject("Ms").transform;
+            AppLoader loader = root.AddComponent<AppLoader>();
+            loader.splash = root.transform.Find("Splash").GetComponent<UITexture>();
+            loader.splash16_9 = loader.splash4_3 = new Texture2D(720, 1280);
+            root.SetActive(true);
+            return root.transform;
         }
 
         /// <summary>
@@ -171,7 +267,7 @@ namespace Scopa.Host
         /// <summary>
         /// An inactive root with the given paths, components and layers
         /// </summary>
-        static GameObject Build(string name, string[] spec)
+        public static GameObject Build(string name, string[] spec)
         {
             GameObject root = new GameObject(name);
             root.SetActive(false);

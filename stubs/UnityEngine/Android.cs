@@ -1,4 +1,5 @@
-// Stand-in for Unity's Android bridge (AndroidJavaObject/Class: no Java here, calls reach nothing; Calls records them) and UnityEngine.Analytics.
+// Stand-in for Unity's Android bridge (AndroidJavaObject/Class: no Java here, calls reach nothing; Calls records them;
+// Answers holds what the device answers, set by the host or a test) and UnityEngine.Analytics.
 using System;
 using System.Collections.Generic;
 
@@ -8,6 +9,8 @@ namespace UnityEngine
     {
         // "class.method(arg, ...)" for every call made, in order.
         public static readonly List<string> Calls = new List<string>();
+        // The device's answer by "class.member" path, as Calls names them (e.g. "java/util/Locale.getDefault.getDisplayLanguage").
+        public static readonly Dictionary<string, object> Answers = new Dictionary<string, object>();
         internal string className = "object";
 
         internal AndroidJavaObject() { }
@@ -21,6 +24,7 @@ namespace UnityEngine
         T Result<T>(string member, object[] args)
         {
             Calls.Add(className + "." + member + "(" + string.Join(", ", args ?? new object[0]) + ")");
+            if (Answers.TryGetValue(className + "." + member, out var a)) return (T)a;
             return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject { className = className + "." + member } : default;
         }
     }

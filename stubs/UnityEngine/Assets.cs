@@ -1,4 +1,4 @@
-// Stand-in for Unity's assets and built-in components: Resources, TextAsset, blank textures/sprites/clips, AudioSource, Camera, colliders, UI.RawImage.
+// Stand-in for Unity's assets and built-in components: Resources, TextAsset, blank textures/sprites/clips, AssetBundle (holds what it is given), AudioSource, Camera, colliders, UI.RawImage.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -119,7 +119,12 @@ namespace UnityEngine
 
     public class Sprite : Object { }
     public class AudioClip : Object { public float length { get; set; } = 1f; }
-    public class AssetBundle : Object { public Object[] LoadAllAssets() => new Object[0]; }
+    public class AssetBundle : Object
+    {
+        readonly Object[] assets;
+        public AssetBundle(params Object[] assets) { this.assets = assets; }
+        public Object[] LoadAllAssets() => assets;
+    }
 
     public class AudioSource : Behaviour
     {

@@ -176,6 +176,7 @@ namespace UnityEngine
             RenderTexture.active = null;
             Analytics.Analytics.UserGender = null;
             AndroidJavaObject.Calls.Clear();
+            AndroidJavaObject.Answers.Clear();
             Network.Clear();
         }
 

@@ -25,6 +25,13 @@ namespace UnityEngine
 
         public WWW(string url, WWWForm form)
         {
+            // Only this machine is reached: any other host fails at once, as an unreachable one does.
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || !uri.IsLoopback)
+            {
+                err = "Cannot resolve destination host";
+                done = true;
+                return;
+            }
             Interlocked.Increment(ref pending);
             Task.Run(async () =>
             {

@@ -25,14 +25,22 @@ namespace Scopa.Tests
 
         protected EngineTest()
         {
+            PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "scopa-tests-" + GetType().Name + ".json");
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Save();
+            Restart();
+        }
+
+        /// <summary>
+        /// A new start of the game: an empty engine, the game's statics fresh, PlayerPrefs as last saved
+        /// </summary>
+        protected static void Restart()
+        {
             EngineLoop.Reset();
             foreach (var (field, value) in statics)
             {
                 field.SetValue(null, Copy(value));
             }
-            PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "scopa-tests-" + GetType().Name + ".json");
-            PlayerPrefs.DeleteAll();
-            PlayerPrefs.Save();
         }
 
         static object Copy(object value)
