@@ -107,7 +107,7 @@ namespace Scopa.Host
             "Sound Manager:SoundManager",
             "Sync Manager:SyncManager",
             "Tournaments Manager:TournamentsManager",
-            "Local Multiplayer Manager:NetworkView,LocalMultiplayerManager",
+            "Local Multiplayer Manager",
         };
 
         public const int Common = 8, PortraitLayer = 9, LandscapeLayer = 10;
@@ -124,6 +124,8 @@ namespace Scopa.Host
 
             GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Lobby()).ToArray());
             GameObject ms = Build("Managers", Managers);
+            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<NetworkView>();
+            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<LocalMultiplayerManager>();
             root.transform.Find("Camera").tag = "MainCamera";
             Wire(root.transform, ms.transform);
             root.SetActive(true);
@@ -239,7 +241,7 @@ namespace Scopa.Host
             LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
             Resources.Register("Cards/NapoletanePrefab", CardPrefab());
 
-            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Menu).Concat(InGameTables()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).ToArray());
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
