@@ -31,7 +31,7 @@ namespace Prime31
         static Action supported;
         static bool supportedPending;
 
-        // The plugin reports this after init returns: a subscriber that comes after init still hears it once.
+        // The plugin reports this after init returns: to its subscribers, and once to one that comes after init.
         public static event Action billingSupportedEvent
         {
             add
@@ -53,8 +53,8 @@ namespace Prime31
 
         internal static void BillingSupported()
         {
+            supportedPending = true;
             if (supported != null) supported();
-            else supportedPending = true;
         }
     }
 

@@ -401,7 +401,7 @@ namespace Daltebex.Dynamo
                 {
                     request.AttributeUpdates["ad"] = new AttributeValueUpdate();
 
-                    if (thisDevice == null || thisDevice.adsUntil == 0)
+                    if (thisDevice == null || thisDevice.adsUntil < AppLoader.SafeNow.Ticks)
                     {
                         request.AttributeUpdates["ad"].Value = new AttributeValue { N = AppLoader.SafeNow.AddDays(days).Ticks.ToString() };
                         request.AttributeUpdates["ad"].Action = AttributeAction.PUT;
@@ -469,7 +469,7 @@ namespace Daltebex.Dynamo
             {
                 form.AddField("attributes[1]", "ad");
                 form.AddField("types[1]", "N");
-                if (thisDevice == null || thisDevice.adsUntil == 0)
+                if (thisDevice == null || thisDevice.adsUntil < AppLoader.SafeNow.Ticks)
                 {
                     form.AddField("actions[1]", "PUT");
                     form.AddField("values[1]", AppLoader.SafeNow.AddDays(days).Ticks.ToString());

@@ -1,0 +1,157 @@
+using System;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using System.Threading;
+using Amazon.DynamoDBv2.DataModel;
+using Daltebex.Dynamo;
+using GoogleMobileAds.Api;
+using Prime31;
+using Scopa.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Scopa.Tests
+{
+    /// <summary>
+    /// Interstitials picked by CPM at match start, the ad-free check, and purchases through billing and receipt validation,
+    /// on the scenes the host builds, with the user's purchases on DynamoDB (dynalite).
+    /// </summary>
+    public class AdsTests : EngineTest, IClassFixture<Dynalite>
+    {
+        // The CPM configuration as the game caches it after a download: AdMob High and Medium at match start.
+        const string Config = "{\"admobHighCPM\":4,\"admobMediumCPM\":3,\"admobLowCPM\":1,\"HoursBetweenOpenApps\":16,\"SecondsBetweenInterstitials\":180,\"HoursBetweenStartMatches\":192,\"StartMatch\":[\"AdmobMedium\",\"AdmobHigh\"]}";
+        const string High = "InterstitialAd ca-app-pub-0000000000000000/HIGH_CPM_UNIT_ID ";
+        readonly string device = "dev-" + Guid.NewGuid().ToString("N");
+
+        public AdsTests(Dynalite dynalite)
+        {
+            Common.Endpoint = dynalite.Endpoint;
+            SystemInfo.deviceUniqueIdentifier = device;
+            Debug.Quiet = true;
+            BetterPrefs.SetBool("Mtutorial", true);
+            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            BetterPrefs.SetString("l_c", Config);
+            Ad.Calls.Clear();
+            IAP.Calls.Clear();
+            IAP.Products.Clear();
+            Threader.Init();
+        }
+
+        static bool Until(Func<bool> done)
+        {
+            for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
+            {
+                if (sw.Elapsed.TotalSeconds > 20) return false;
+                EngineLoop.Step();
+            }
+            return true;
+        }
+
+        static T Await<T>(Action<Action<T>> call)
+        {
+            bool done = false;
+            T got = default;
+            call(r => { got = r; done = true; });
+            Assert.True(Until(() => done));
+            return got;
+        }
+
+        // The game starts (with the Managers scene's StatisticsManager, which the host leaves out): menu shown, the user's purchases loaded.
+        static ButtonsRelay Start()
+        {
+            new GameObject("Statistics Manager").AddComponent<StatisticsManager>();
+            Scenes.BuildMatch();
+            Assert.True(Until(() => UIManager.menuReady && IAPDBManager.LoadedUser));
+            return UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
+        }
+
+        [Fact]
+        public void At_match_start_a_player_without_VIP_sees_the_ready_interstitial_with_the_best_CPM()
+        {
+            ButtonsRelay menu = Start();
+            Ad.Calls.Clear();
+
+            menu.SinglePlayer2();
+
+            Assert.Equal(new[] { High + "Show", High + "LoadAd" }, Ad.Calls.FindAll(c => c.StartsWith("InterstitialAd") && !c.Contains("/INTERSTITIAL_UNIT_ID")));
+        }
+
+        [Fact]
+        public void With_an_ad_free_record_no_interstitial_is_shown()
+        {
+            ButtonsRelay menu = Start();
+            Assert.True(Await<bool>(cb => IAPDBManager.AddPurchase(StorieNatale.PACK_ID, 30, cb)));
+            Ad.Calls.Clear();
+
+            menu.SinglePlayer2();
+            EngineLoop.Run(2);
+
+            Assert.DoesNotContain(Ad.Calls, c => c.StartsWith("InterstitialAd"));
+        }
+
+        [Fact]
+        public void A_purchase_after_the_ad_free_days_ran_out_counts_its_days_from_today()
+        {
+            Common.Init();
+            var expired = new IAPEntry { deviceID = device, adsUntil = DateTime.Now.AddDays(-60).Ticks, packs = { StorieNatale.PACK_ID } };
+            Assert.Null(Await<AmazonDynamoDBResult>(cb => Common.context.SaveAsync(expired, r => cb(r))).Exception);
+            Start();
+            Assert.True(IAPDBManager.IsPaidUser && !IAPDBManager.AdsDisabled);
+
+            Assert.True(Await<bool>(cb => IAPDBManager.AddPurchase(StorieNatale.PACK_ID, 30, cb)));
+
+            Assert.True(IAPDBManager.AdsDisabled);
+        }
+
+        // The VIP page's offer card, once the store's products are in
+        static StorieNatale Shop()
+        {
+            IAP.Products.Add(new IAPProduct { productId = AppLoader.DefaultVIPsku, title = "VIP", price = "2,99 €", currencyCode = "EUR" });
+            Start();
+            new GameObject("IAP Manager").AddComponent<IAPManager>();
+            GameObject page = new GameObject("VIP");
+            page.SetActive(false);
+            foreach (string path in new[] { "Container/Y", "Container/N/Restore", "Container/N/Card/Button/Spinner", "Container/N/Card/Button/Label", "Container/N/Card/Extra" })
+            {
+                Transform t = page.transform;
+                foreach (string n in path.Split('/'))
+                    t = t.Find(n) ?? new GameObject(n) { transform = { parent = t } }.transform;
+            }
+            Transform card = page.transform.Find("Container/N/Card");
+            UIButton buy = card.Find("Button").gameObject.AddComponent<UIButton>();
+            buy.gameObject.AddComponent<BoxCollider>();
+            card.Find("Button/Label").gameObject.AddComponent<UILabel>();
+            card.Find("Extra").gameObject.AddComponent<UILabel>();
+            StorieNatale vip = page.AddComponent<StorieNatale>();
+            page.SetActive(true);
+            Assert.True(Until(() => buy.isEnabled));
+            return vip;
+        }
+
+        [Fact]
+        public void A_purchase_on_the_unpaid_store_grants_nothing()
+        {
+            StorieNatale vip = Shop();
+
+            vip.Buy();
+
+            Assert.True(Until(() => !UIManager.IsSpinnerOpen(14)));
+            Assert.Contains("purchaseConsumableProduct " + AppLoader.DefaultVIPsku, IAP.Calls);
+            Assert.False(IAPDBManager.IsPaidUser);
+        }
+
+        [Fact]
+        public void A_purchase_the_store_grants_is_refused_by_receipt_validation_and_grants_nothing()
+        {
+            using var validator = new ReceiptServer();
+            IAPHelper.ValidationURL = validator.Url;
+            StorieNatale vip = Shop();
+            IAP.TestPurchase(AppLoader.DefaultVIPsku, "{\"orderId\":\"GPA.1234\",\"productId\":\"" + AppLoader.DefaultVIPsku + "\"}", "signature");
+
+            vip.Buy();
+
+            Assert.True(Until(() => !UIManager.IsSpinnerOpen(14)));
+            Assert.Contains("\"orderId\":\"GPA.1234\"", Assert.Single(validator.Posted));
+            Assert.False(IAPDBManager.IsPaidUser);
+        }
+    }
+}
