@@ -55,6 +55,8 @@ namespace Scopa.Host
             "Popups/{o}/Share/Frame/SubTitle",
             "Popups/{o}/Spinner/Background:UISprite",
             "UI/{o}/Main Menu/Header/Logo:UISprite",
+            "Popups/{o}/Achievement/Title", "Popups/{o}/Achievement/Element/Title:UILabel", "Popups/{o}/Achievement/Element/Description:UILabel", "Popups/{o}/Achievement/Element/Back:UISprite",
+            "Popups/{o}/Achievement/Element/Progress:UISprite", "Popups/{o}/Achievement/Element/Progress/Percent:UILabel", "Popups/{o}/Achievement/Element/Icon:UISprite", "Popups/{o}/Achievement/Element/Icon/Number:UILabel",
         };
 
         /// <summary>
@@ -92,6 +94,8 @@ namespace Scopa.Host
             "Sound Manager:SoundManager",
             "Sync Manager:SyncManager",
             "Tournaments Manager:TournamentsManager",
+            "Statistics Manager:StatisticsManager",
+            "Achievements Manager:AchievementsManager",
         };
 
         public const int Common = 8, PortraitLayer = 9, LandscapeLayer = 10;

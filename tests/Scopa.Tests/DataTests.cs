@@ -57,7 +57,7 @@ namespace Scopa.Tests
         }
 
         // Frames go on (callbacks come back on the main thread) until done, for at most 10 s of wall-clock time.
-        static bool Until(Func<bool> done)
+        internal static bool Until(Func<bool> done)
         {
             for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
             {
@@ -67,7 +67,7 @@ namespace Scopa.Tests
             return true;
         }
 
-        static T Await<T>(Action<Action<T>> call)
+        internal static T Await<T>(Action<Action<T>> call)
         {
             bool done = false;
             T got = default;

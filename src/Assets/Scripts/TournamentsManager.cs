@@ -10,6 +10,7 @@ using UnityEngine;
 public class TournamentsManager: BetterMonoBehaviour<TournamentsManager>, IPropertyConverter
 {
     const string DATE_FORMAT = "d/M/yyyy";
+    public static string TournamentsURL = Environment.GetEnvironmentVariable("SCOPA_TOURNAMENTS") ?? "http://127.0.0.1:8080/game_data/tournaments.json";
 
     private static bool LoadedLocal = false;
     public static bool GotTournamentData = false;
@@ -278,7 +279,7 @@ public class TournamentsManager: BetterMonoBehaviour<TournamentsManager>, IPrope
     }
     static IEnumerator _GetTournamentData()
     {
-        WWW w = new WWW("https://storage.example/game_data/tournaments.json");
+        WWW w = new WWW(TournamentsURL);
         yield return w;
         if (w != null && (w.error == null || w.error.ToLowerInvariant().Equals("null")))
         {
