@@ -1,5 +1,4 @@
-// Stands in for Prime31.Utils: logObject prints the object as JSON.
-using System;
+// Stands in for Prime31.Utils: logObject logs the object as JSON.
 using System.Text.Json;
 
 namespace Prime31
@@ -8,7 +7,7 @@ namespace Prime31
     {
         public static void logObject(object obj)
         {
-            Console.WriteLine(JsonSerializer.Serialize(obj));
+            UnityEngine.Debug.Log(JsonSerializer.Serialize(obj));
         }
     }
 }

@@ -55,10 +55,9 @@ namespace Scopa.Tests
             return got;
         }
 
-        // The game starts (with the Managers scene's StatisticsManager, which the host leaves out): menu shown, the user's purchases loaded.
+        // The game starts: menu shown, the user's purchases loaded.
         static ButtonsRelay Start()
         {
-            new GameObject("Statistics Manager").AddComponent<StatisticsManager>();
             Scenes.BuildMatch();
             Assert.True(Until(() => UIManager.menuReady && IAPDBManager.LoadedUser));
             return UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
@@ -107,7 +106,6 @@ namespace Scopa.Tests
         {
             IAP.Products.Add(new IAPProduct { productId = AppLoader.DefaultVIPsku, title = "VIP", price = "2,99 €", currencyCode = "EUR" });
             Start();
-            new GameObject("IAP Manager").AddComponent<IAPManager>();
             GameObject page = new GameObject("VIP");
             page.SetActive(false);
             foreach (string path in new[] { "Container/Y", "Container/N/Restore", "Container/N/Card/Button/Spinner", "Container/N/Card/Button/Label", "Container/N/Card/Extra" })
