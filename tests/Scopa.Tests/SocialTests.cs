@@ -55,14 +55,13 @@ namespace Scopa.Tests
             lock (AmazonSimpleNotificationServiceClient.Requests) AmazonSimpleNotificationServiceClient.Requests.Clear();
         }
 
-        // The match scenes with the Managers scene's statistics, push and social managers; the user is ready.
+        // The match scenes with the Managers scene's push and social managers; the user is ready.
         static void StartScenes()
         {
             Threader.Init();
             Scenes.BuildMatch();
             Transform ms = GameObject.Find("Managers").transform;
-            UnityEngine.Object.Destroy(ms.Find("Multiplayer Manager").gameObject);  // not written yet: as if never connected
-            foreach (Type t in new[] { typeof(StatisticsManager), typeof(PushManager), typeof(SocialManager) })
+            foreach (Type t in new[] { typeof(PushManager), typeof(SocialManager) })
                 new GameObject(t.Name).AddComponent(t).transform.parent = ms;
             Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && UIManager.menuReady));
         }
