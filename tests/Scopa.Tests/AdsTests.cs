@@ -36,24 +36,7 @@ namespace Scopa.Tests
             Threader.Init();
         }
 
-        static bool Until(Func<bool> done)
-        {
-            for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
-            {
-                if (sw.Elapsed.TotalSeconds > 20) return false;
-                EngineLoop.Step();
-            }
-            return true;
-        }
 
-        static T Await<T>(Action<Action<T>> call)
-        {
-            bool done = false;
-            T got = default;
-            call(r => { got = r; done = true; });
-            Assert.True(Until(() => done));
-            return got;
-        }
 
         // The game starts: menu shown, the user's purchases loaded.
         static ButtonsRelay Start()

@@ -56,25 +56,7 @@ namespace Scopa.Tests
             Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && IAPDBManager.LoadedUser));
         }
 
-        // Frames go on (callbacks come back on the main thread) until done, for at most 10 s of wall-clock time.
-        internal static bool Until(Func<bool> done)
-        {
-            for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
-            {
-                if (sw.Elapsed.TotalSeconds > 10) return false;
-                EngineLoop.Step();
-            }
-            return true;
-        }
 
-        internal static T Await<T>(Action<Action<T>> call)
-        {
-            bool done = false;
-            T got = default;
-            call(r => { got = r; done = true; });
-            Assert.True(Until(() => done));
-            return got;
-        }
 
         static void SaveEntry(string id, string leaderboard, long score)
         {

@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +43,26 @@ namespace Scopa.Tests
             {
                 field.SetValue(null, Copy(value));
             }
+        }
+
+        // Frames go on (callbacks come back on the main thread) until done, for at most 20 s of wall-clock time.
+        protected static bool Until(Func<bool> done)
+        {
+            for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
+            {
+                if (sw.Elapsed.TotalSeconds > 20) return false;
+                EngineLoop.Step();
+            }
+            return true;
+        }
+
+        protected static T Await<T>(Action<Action<T>> call)
+        {
+            bool done = false;
+            T got = default;
+            call(r => { got = r; done = true; });
+            Assert.True(Until(() => done));
+            return got;
         }
 
         static object Copy(object value)

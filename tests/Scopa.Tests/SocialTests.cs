@@ -66,24 +66,7 @@ namespace Scopa.Tests
             Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && UIManager.menuReady));
         }
 
-        static bool Until(Func<bool> done)
-        {
-            for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(2))
-            {
-                if (sw.Elapsed.TotalSeconds > 10) return false;
-                EngineLoop.Step();
-            }
-            return true;
-        }
 
-        static T Await<T>(Action<Action<T>> call)
-        {
-            bool done = false;
-            T got = default;
-            call(r => { got = r; done = true; });
-            Assert.True(Until(() => done));
-            return got;
-        }
 
         // Ann taps the network's button in Settings; of her friends there Bob plays Scopa (his id is mapped to his user), Eve doesn't.
         void LogIn(SocialNetwork network)
