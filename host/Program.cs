@@ -21,9 +21,7 @@ namespace Scopa.Host
             UnityEngine.Random.InitState(int.Parse(Arg(args, "--seed", Environment.TickCount.ToString())));
             BetterPrefs.SetInt("MatchLength", Arg(args, "--length", "11") == "21" ? 1 : 0);
             BetterPrefs.SetInt("AILevel", int.Parse(Arg(args, "--ai", "1")));
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            ReturningPlayer();
             Scenes.BuildStart();
 
             Match match = Play(players, scopone, (m, hand) =>
@@ -41,15 +39,33 @@ namespace Scopa.Host
         }
 
         /// <summary>
+        /// The player's own state: disclaimer accepted, messages tutorial seen, instant animations
+        /// </summary>
+        public static void ReturningPlayer()
+        {
+            BetterPrefs.SetInt("AnimationSpeed", -100);
+            BetterPrefs.SetBool("Mtutorial", true);
+            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+        }
+
+        /// <summary>
+        /// Runs frames until the main menu is up and the player has looked at it; returns the menu's buttons
+        /// </summary>
+        public static ButtonsRelay Menu()
+        {
+            EngineLoop.RunUntil(() => UIManager.menuReady, 30);
+            EngineLoop.Run(2);
+            return UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
+        }
+
+        /// <summary>
         /// Starts the match as the single-player button does and runs frames, playing your turns, until one side wins
         /// </summary>
         public static Match Play(int players, bool scopone, Action<Match, int> handEnded = null, float maxSeconds = 3600)
         {
             int hands = 0;
-            EngineLoop.RunUntil(() => UIManager.menuReady, 30);
-            EngineLoop.Run(2);
+            ButtonsRelay menu = Menu();
             MatchManager.OnMatchEnd += (type, n, winner) => handEnded?.Invoke(MatchManager.CurrentMatch, ++hands);
-            ButtonsRelay menu = UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
             if (scopone) menu.SingleScopone();
             else if (players == 2) menu.SinglePlayer2();
             else if (players == 3) menu.SinglePlayer3();

@@ -38,16 +38,6 @@ namespace Scopa.Host
             "UI/{o}/Game/Chat Button Container:UIWidget",
             "UI/{o}/Game/Players Button Container:UIWidget",
             "UI/{o}/Game/Match End",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Slider:UISlider",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Selected/0",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Selected/1",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Unselected/0",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Unselected/1",
-            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Slider:UISlider",
-            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Selected/0",
-            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Selected/1",
-            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Unselected/0",
-            "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Unselected/1",
             "Popups:OptimizedPlayTween",
             "Popups/{o}:UIPanel",
             "Popups/{o}/Spinner", "Popups/{o}/Spinner/Text:UILabel", "Popups/{o}/Spinner/Cancel:UIButton",
@@ -60,6 +50,20 @@ namespace Scopa.Host
             "Popups/{o}/Achievement/Title", "Popups/{o}/Achievement/Element/Title:UILabel", "Popups/{o}/Achievement/Element/Description:UILabel", "Popups/{o}/Achievement/Element/Back:UISprite",
             "Popups/{o}/Achievement/Element/Progress:UISprite", "Popups/{o}/Achievement/Element/Progress/Percent:UILabel", "Popups/{o}/Achievement/Element/Icon:UISprite", "Popups/{o}/Achievement/Element/Icon/Number:UILabel",
         };
+
+        /// <summary>
+        /// The match-length selectors of the main menu's single and multiplayer cards (UIElements.MatchLengthSliders)
+        /// </summary>
+        static IEnumerable<string> LengthSelectors()
+        {
+            foreach (string card in new[] { "SinglePlayer", "Multiplayer" })
+            {
+                string s = "UI/{o}/Main Menu/Cards/" + card + "/Card/Content/Main/Fast Match/Length Selector/";
+                yield return s + "Slider:UISlider,UIWidget";
+                foreach (string n in new[] { "Selected/0", "Selected/1", "Unselected/0", "Unselected/1" })
+                    yield return s + n;
+            }
+        }
 
         /// <summary>
         /// UI/{o}/Game/Match End: the totals of the hand, and the New Match button (to ButtonsRelay.RepeatMatch)
@@ -109,7 +113,7 @@ namespace Scopa.Host
             "Sound Manager:SoundManager",
             "Sync Manager:SyncManager",
             "Tournaments Manager:TournamentsManager",
-            "Local Multiplayer Manager",
+            "Local Multiplayer Manager:LocalMultiplayerManager",
             "Statistics Manager:StatisticsManager",
             "Achievements Manager:AchievementsManager",
             "IAP Manager:IAPManager",
@@ -122,15 +126,11 @@ namespace Scopa.Host
         /// </summary>
         public static Transform BuildMatch()
         {
-            LayerMask.SetLayerName(Common, "Common");
-            LayerMask.SetLayerName(PortraitLayer, UIElements.Portrait);
-            LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
-            Resources.Register("Cards/NapoletanePrefab", CardPrefab());
+            Project();
 
-            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Lobby()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).ToArray());
             GameObject ms = Build("Managers", Managers);
-            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<NetworkView>();
-            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<LocalMultiplayerManager>();
+            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<NetworkView>();  // AppLoader's part at start
             root.transform.Find("Camera").tag = "MainCamera";
             Wire(root.transform, ms.transform);
             root.SetActive(true);
@@ -212,12 +212,11 @@ namespace Scopa.Host
             "Splash:UITexture",
             "UI/{o}/Main Menu/BackgroundTL:UISprite", "UI/{o}/Main Menu/BackgroundTR:UISprite", "UI/{o}/Main Menu/BackgroundBL:UISprite", "UI/{o}/Main Menu/BackgroundBR:UISprite",
             "UI/{o}/Main Menu/Footer/Main:UIGrid,GridToWidth", "UI/{o}/Main Menu/Footer/Main/Exit",
-            "UI/{o}/Main Menu/Cards/Bluetooth", "UI/{o}/Main Menu/Multiplayer/Multiplayer", "UI/{o}/Main Menu/Cards/SinglePlayer/Card:UIPanel",
-            "UI/{o}/Main Menu/Cards/SinglePlayer/Card/Content/Main/Fast Match/Length Selector/Slider:UIWidget", "UI/{o}/Main Menu/Cards/Multiplayer/Card/Content/Main/Fast Match/Length Selector/Slider:UIWidget",
+            "UI/{o}/Main Menu/Multiplayer/Multiplayer", "UI/{o}/Main Menu/Cards/SinglePlayer/Card:UIPanel",
             "UI/Portrait/Main Menu/Messages Container/Messages:TweenRotation", "UI/Portrait/Main Menu/Messages Container/TutorialBG:UISprite", "UI/Portrait/Main Menu/Messages Container/TutorialText:UILabel",
             "UI/Landscape/Main Menu/Header/Logo/Messages:TweenRotation", "UI/Landscape/Main Menu/Header/Logo/TutorialBG:UISprite", "UI/Landscape/Main Menu/Header/Logo/TutorialText:UILabel",
             "Popups/{o}/Messages/Title:UILabel", "Popups/{o}/Messages/Message:UILabel", "Popups/{o}/Messages/ButtonL/Label:UILabel", "Popups/{o}/Messages/ButtonR/Label:UILabel",
-            "Popups/{o}/Disclaimer", "Popups/{o}/Vote", "Popups/{o}/Toast/Background:UISprite",
+            "Popups/{o}/Disclaimer", "Popups/{o}/Vote",
         };
 
         // The in-game table pickers (UI/{o}/Game/InGame Settings), their tables 0..4
@@ -233,7 +232,7 @@ namespace Scopa.Host
         }
 
         // The Managers scene's objects that only the start uses
-        static readonly string[] Shell = { "GAv3:GoogleAnalyticsV3,Daltebex.Analytics", "Local Multiplayer Manager:LocalMultiplayerManager", "Localization Manager:LocalizationManager", "Push Manager:Daltebex.Dynamo.PushManager" };
+        static readonly string[] Shell = { "GAv3:GoogleAnalyticsV3,Daltebex.Analytics", "Localization Manager:LocalizationManager", "Push Manager:Daltebex.Dynamo.PushManager" };
 
         /// <summary>
         /// The start as Unity leaves it: "UI Root" with AppLoader and the splash, and the roots of the UI, Table and Managers
@@ -241,12 +240,9 @@ namespace Scopa.Host
         /// </summary>
         public static Transform BuildStart()
         {
-            LayerMask.SetLayerName(Common, "Common");
-            LayerMask.SetLayerName(PortraitLayer, UIElements.Portrait);
-            LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
-            Resources.Register("Cards/NapoletanePrefab", CardPrefab());
+            Project();
 
-            GameObject root = Build("UI Root", Root.Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).ToArray());
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
@@ -273,9 +269,20 @@ namespace Scopa.Host
         }
 
         /// <summary>
+        /// The project's layers, and its card prefab among the assets
+        /// </summary>
+        static void Project()
+        {
+            LayerMask.SetLayerName(Common, "Common");
+            LayerMask.SetLayerName(PortraitLayer, UIElements.Portrait);
+            LayerMask.SetLayerName(LandscapeLayer, UIElements.Landscape);
+            CardPrefab();
+        }
+
+        /// <summary>
         /// The deck's card (Resources/Cards/NapoletanePrefab): root with CardManager and its tweens, Front and Back sprites
         /// </summary>
-        static GameObject CardPrefab()
+        static void CardPrefab()
         {
             GameObject card = new GameObject("NapoletanePrefab");
             Resources.Register("Cards/NapoletanePrefab", card);
@@ -292,7 +299,6 @@ namespace Scopa.Host
                 s.name = side;
                 s.SetDimensions(side == "Front" ? 136 : 174, side == "Front" ? 226 : 280);
             }
-            return card;
         }
 
         /// <summary>

@@ -26,15 +26,15 @@ namespace Daltebex.Dynamo
 		public static long realTimeLastDate = -1;
 		public static DateTime today;
 
-		public static bool IsInited { get; private set; }
 		static string initedEndpoint;
+		public static bool IsInited { get { return initedEndpoint == Endpoint; } }
 		public static AmazonDynamoDBClient client { get; private set; }
 		public static CallbackDynamoDBContext context { get; private set; }
 		public static MonoBehaviour mono { get { return Threader.Mono != null ? Threader.Mono : (MonoBehaviour)SyncManager.Instance; } }
 
 		public static void Init()
 		{
-			if (IsInited && initedEndpoint == Endpoint)
+			if (IsInited)
 				return;
 			client = CallbackDynamoDBContext.CreateClient(Endpoint, AccessKey, SecretKey);
 			context = new CallbackDynamoDBContext(client);
@@ -45,7 +45,6 @@ namespace Daltebex.Dynamo
 				else
 					a();
 			};
-			IsInited = true;
 			initedEndpoint = Endpoint;
 			try
 			{

@@ -21,12 +21,7 @@ public class UIGrid : MonoBehaviour
     protected void Start() { Reposition(); enabled = false; }
     protected void Update() { Reposition(); enabled = false; }
 
-    public List<Transform> GetChildList()
-    {
-        var list = new List<Transform>();
-        foreach (Transform t in transform) if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-        return list;
-    }
+    public List<Transform> GetChildList() => NGUITools.Children(transform, hideInactive);
 
     public virtual void Reposition()
     {
@@ -51,12 +46,7 @@ public class UITable : MonoBehaviour
 
     protected void Start() => Reposition();
 
-    public List<Transform> GetChildList()
-    {
-        var list = new List<Transform>();
-        foreach (Transform t in transform) if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
-        return list;
-    }
+    public List<Transform> GetChildList() => NGUITools.Children(transform, hideInactive);
 
     // Rows downwards, each child's widget bounds top-left at its cell's corner; cells as wide and tall as their column and row.
     public virtual void Reposition()

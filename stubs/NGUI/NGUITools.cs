@@ -1,5 +1,6 @@
 // Stand-in for NGUI's NGUITools: adding children, active state and layers, widget bounds.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class NGUITools
@@ -18,6 +19,14 @@ public static class NGUITools
         t.localScale = Vector3.one;
         go.layer = parent.layer;
         return go;
+    }
+
+    // The children a grid or table lays out: all of them, or the active ones when it hides the inactive.
+    internal static List<Transform> Children(Transform parent, bool hideInactive)
+    {
+        var list = new List<Transform>();
+        foreach (Transform t in parent) if (!hideInactive || t.gameObject.activeSelf) list.Add(t);
+        return list;
     }
 
     public static bool GetActive(GameObject go) => go != null && go.activeInHierarchy;

@@ -202,7 +202,15 @@ public class MultiplayerManager : BetterMonoBehaviour<MultiplayerManager>
 	public void NextTurn()
 	{
 		if (CurrentRoom == null || !CurrentRoom.AmIHost() || CurrentRoom.currentTurn >= 0) return;
-		photon.UpdateProperty(MultiplayerRoom.CURRENT_TURN, 0);
+		SetTurn(0);
+	}
+
+	/// <summary>
+	/// The host moves the turn on and gives it the full time
+	/// </summary>
+	void SetTurn(int turn)
+	{
+		photon.UpdateProperty(MultiplayerRoom.CURRENT_TURN, turn);
 		photon.UpdateProperty(MultiplayerRoom.TURN_TIMEOUT, TURN_TIME);
 	}
 
@@ -290,12 +298,11 @@ public class MultiplayerManager : BetterMonoBehaviour<MultiplayerManager>
 		if (CurrentInvite != null && CurrentInvite.friends && humans.Count == 2 && bots.Count == 2) order = new List<string> { humans[0], bots[0], humans[1], bots[1] };
 		else order.AddRange(bots);
 		if (CurrentInvite == null) order = order.OrderBy(id => UnityEngine.Random.value).ToList();
-		List<int> deck = Enumerable.Range(0, 40).OrderBy(c => UnityEngine.Random.value).ToList();
 
 		JSONArray o = new JSONArray();
 		foreach (string id in order) o[-1] = id;
 		JSONArray d = new JSONArray();
-		foreach (int c in deck) d[-1].AsInt = c;
+		foreach (Card c in new Deck().Cards) d[-1].AsInt = c.globalID;
 		JSONClass init = new JSONClass();
 		init[Move.INIT_ORDER] = o;
 		init[Move.INIT_DECK] = d;
@@ -413,8 +420,7 @@ public class MultiplayerManager : BetterMonoBehaviour<MultiplayerManager>
 		if (OnMoveReceivedEvent != null) OnMoveReceivedEvent(move);
 		if (move.type == Move.Type.PLAY_CARD && CurrentRoom != null && CurrentRoom.AmIHost() && move.id + 1 > CurrentRoom.currentTurn)
 		{
-			photon.UpdateProperty(MultiplayerRoom.CURRENT_TURN, move.id + 1);
-			photon.UpdateProperty(MultiplayerRoom.TURN_TIMEOUT, TURN_TIME);
+			SetTurn(move.id + 1);
 		}
 	}
 
