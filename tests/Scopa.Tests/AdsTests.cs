@@ -15,17 +15,14 @@ namespace Scopa.Tests
     /// Interstitials picked by CPM at match start, the ad-free check, and purchases through billing and receipt validation,
     /// on the scenes the host builds, with the user's purchases on DynamoDB (dynalite).
     /// </summary>
-    public class AdsTests : EngineTest, IClassFixture<Dynalite>
+    public class AdsTests : DynamoTest
     {
         // The CPM configuration as the game caches it after a download: AdMob High and Medium at match start.
         const string Config = "{\"admobHighCPM\":4,\"admobMediumCPM\":3,\"admobLowCPM\":1,\"HoursBetweenOpenApps\":16,\"SecondsBetweenInterstitials\":180,\"HoursBetweenStartMatches\":192,\"StartMatch\":[\"AdmobMedium\",\"AdmobHigh\"]}";
         const string High = "InterstitialAd ca-app-pub-0000000000000000/HIGH_CPM_UNIT_ID ";
-        readonly string device = "dev-" + Guid.NewGuid().ToString("N");
 
-        public AdsTests(Dynalite dynalite)
+        public AdsTests(Dynalite dynalite) : base(dynalite)
         {
-            Common.Endpoint = dynalite.Endpoint;
-            SystemInfo.deviceUniqueIdentifier = device;
             Debug.Quiet = true;
             BetterPrefs.SetBool("Mtutorial", true);
             PlayerPrefs.SetInt("DisclaimerPopupPref", 1);

@@ -20,13 +20,9 @@ namespace Scopa.Tests
         {
             Debug.Quiet = true;
             UnityEngine.Random.InitState(11);
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            Program.ReturningPlayer();
             Scenes.BuildMatch();
-            EngineLoop.RunUntil(() => UIManager.menuReady, 30);
-            EngineLoop.Run(2);
-            menu = UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
+            menu = Program.Menu();
         }
 
         public void Dispose()

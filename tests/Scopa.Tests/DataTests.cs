@@ -18,30 +18,14 @@ namespace Scopa.Tests
     /// Users, scores, social links, purchases and push on DynamoDB (dynalite), through SyncManager and the game's managers,
     /// with the Managers scene's objects and a frame loop.
     /// </summary>
-    public class DataTests : EngineTest, IClassFixture<Dynalite>, IDisposable
+    public class DataTests : DynamoTest
     {
         const string SP = "Single Player Production";
-        readonly string device = "dev-" + Guid.NewGuid().ToString("N");
 
-        public DataTests(Dynalite dynalite)
+        public DataTests(Dynalite dynalite) : base(dynalite)
         {
-            Common.Endpoint = dynalite.Endpoint;
-            Common.usePHP = false;
-            SystemInfo.deviceUniqueIdentifier = device;
             BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(1));
             BetterPrefs.SetString("TournamentsList", "{\"tournaments\":[]}");
-        }
-
-        public void Dispose()
-        {
-            UsersManager.SetMe(null);
-            LeaderboardsManager.MyScores.Clear();
-            TournamentsManager.myTournamentsData.Clear();
-            AchievementsManager.Progress.Clear();
-            SyncManager.SocialNetworksOnDevice.Clear();
-            SyncManager.Buddies.Clear();
-            SyncManager.SetReady(false);
-            Common.usePHP = false;
         }
 
         // The Managers scene: the user is loaded (or created) at start.

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Scopa.Host;
 using UnityEngine;
 using Xunit;
 
@@ -70,6 +71,20 @@ namespace Scopa.Tests
             if (value is Array a) return a.Clone();
             if (value is IList || value is IDictionary) return Activator.CreateInstance(value.GetType(), value);
             return value;
+        }
+    }
+
+    /// <summary>
+    /// Tests on DynamoDB: dynalite on loopback, and a device of their own.
+    /// </summary>
+    public abstract class DynamoTest : EngineTest, IClassFixture<Dynalite>
+    {
+        protected readonly string device = "dev-" + Guid.NewGuid().ToString("N");
+
+        protected DynamoTest(Dynalite dynalite)
+        {
+            Daltebex.Dynamo.Common.Endpoint = dynalite.Endpoint;
+            SystemInfo.deviceUniqueIdentifier = device;
         }
     }
 }

@@ -16,9 +16,7 @@ namespace Scopa.Tests
         {
             Debug.Quiet = true;
             UnityEngine.Random.InitState(7);
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            Program.ReturningPlayer();
             Scenes.BuildMatch();
         }
 
@@ -100,31 +98,27 @@ namespace Scopa.Tests
         [Fact]
         public void Cards_denari_primiera_and_settebello_score_a_point_each()
         {
-            Match m = Table();
-            m.MatchEnded = true;
             // team 1: 21 cards, 6 denari and the settebello, the sevens; team 2 the rest
             int[] mine = { 26, 6, 16, 36, 20, 21, 22, 23, 24, 0, 1, 2, 3, 4, 5, 7, 8, 9, 10, 11, 12 };
-            m.Teams[0].Taken = mine.Select(i => new Card(i)).ToList();
-            m.Teams[1].Taken = Enumerable.Range(0, 40).Except(mine).Select(i => new Card(i)).ToList();
 
+            Assert.Equal(new[] { 4, 0 }, Points(mine, Enumerable.Range(0, 40).Except(mine).ToArray()));
+        }
+
+        // The points of a hand that ended with the teams holding these cards
+        int[] Points(int[] team1, int[] team2)
+        {
+            Match m = Table();
+            m.MatchEnded = true;
+            m.Teams[0].Taken = team1.Select(i => new Card(i)).ToList();
+            m.Teams[1].Taken = team2.Select(i => new Card(i)).ToList();
             MatchManager.CalculatePoints(m);
-
-            Assert.Equal(4, m.Teams[0].Points);
-            Assert.Equal(0, m.Teams[1].Points);
+            return m.Teams.Select(t => t.Points).ToArray();
         }
 
         [Fact]
         public void Primiera_tied_scores_for_nobody()
         {
-            Match m = Table();
-            m.MatchEnded = true;
-            m.Teams[0].Taken = new[] { 6, 16, 25, 35 }.Select(i => new Card(i)).ToList();   // 7, 7, 6, 6
-            m.Teams[1].Taken = new[] { 36, 26, 5, 15 }.Select(i => new Card(i)).ToList();   // 7, 7 (settebello), 6, 6
-
-            MatchManager.CalculatePoints(m);
-
-            Assert.Equal(0, m.Teams[0].Points);
-            Assert.Equal(1, m.Teams[1].Points);
+            Assert.Equal(new[] { 0, 1 }, Points(new[] { 6, 16, 25, 35 }, new[] { 36, 26, 5, 15 }));   // 7, 7, 6, 6 against 7, 7 (settebello), 6, 6
         }
 
         [Fact]

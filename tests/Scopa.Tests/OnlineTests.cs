@@ -165,9 +165,7 @@ namespace Scopa.Tests
             UnityEngine.Random.InitState(7);
             PhotonServer.Reset();
             PhotonServer.Clock = () => (long)(Time.realtimeSinceStartup * 1000) + Offline;
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            Program.ReturningPlayer();
             PlayerPrefs.SetString("App42Username", "me");
             PlayerPrefs.SetString("Nickname", "Mario");
             Scenes.BuildMatch();

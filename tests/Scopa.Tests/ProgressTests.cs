@@ -18,23 +18,18 @@ namespace Scopa.Tests
     /// Achievements, statistics, tournaments and Google Play Games fed by the end of a match, through the Managers scene's
     /// objects, with the users and leaderboards on dynalite.
     /// </summary>
-    public class ProgressTests : EngineTest, IClassFixture<Dynalite>, IDisposable
+    public class ProgressTests : DynamoTest, IDisposable
     {
         // 21 cards, 6 denari, the settebello and the four sevens: carte, denari, primiera and settebello (4 points)
         static readonly int[] Best = { 26, 6, 16, 36, 20, 21, 22, 23, 24, 0, 1, 2, 3, 4, 5, 7, 8, 9, 10, 11, 12 };
-        readonly string device = "dev-" + Guid.NewGuid().ToString("N");
         HttpListener feed;
 
-        public ProgressTests(Dynalite dynalite)
+        public ProgressTests(Dynalite dynalite) : base(dynalite)
         {
             Debug.Quiet = true;
-            Common.Endpoint = dynalite.Endpoint;
-            SystemInfo.deviceUniqueIdentifier = device;
             PlayGamesClient.Clear();
             Threader.Init();
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            Program.ReturningPlayer();
             Cache("{\"tournaments\":[]}");
         }
 
@@ -78,9 +73,8 @@ namespace Scopa.Tests
         // hand, and my team ends it holding these cards (the last taker takes the card left on the table).
         static Match EndHand(int[] mine, int[] totals, Action start = null)
         {
-            EngineLoop.RunUntil(() => UIManager.menuReady, 30);
-            EngineLoop.Run(2);
-            (start ?? UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().SinglePlayer2)();
+            ButtonsRelay menu = Program.Menu();
+            (start ?? menu.SinglePlayer2)();
             Assert.True(Until(() => GameInput.WaitingForCard));
             Match m = MatchManager.CurrentMatch;
             Card last = m.Me.Hand[0];

@@ -22,20 +22,14 @@ namespace Scopa.Tests
     /// SocialManager and SocialCommon, on the Facebook, Twitter, SNS and Android bridge stand-ins and dynalite.
     /// Google Play Games sign-in is left untested here (its wrapper is another issue's).
     /// </summary>
-    public class SocialTests : EngineTest, IClassFixture<Dynalite>, IDisposable
+    public class SocialTests : DynamoTest, IDisposable
     {
-        readonly string device = "dev-" + Guid.NewGuid().ToString("N");
 
-        public SocialTests(Dynalite dynalite)
+        public SocialTests(Dynalite dynalite) : base(dynalite)
         {
-            Common.Endpoint = dynalite.Endpoint;
-            Common.usePHP = false;
-            SystemInfo.deviceUniqueIdentifier = device;
             BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(1));
             BetterPrefs.SetString("TournamentsList", "{\"tournaments\":[]}");
-            BetterPrefs.SetInt("AnimationSpeed", -100);
-            BetterPrefs.SetBool("Mtutorial", true);
-            PlayerPrefs.SetInt("DisclaimerPopupPref", 1);
+            Program.ReturningPlayer();
             Dispose();
         }
 
