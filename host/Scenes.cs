@@ -9,7 +9,7 @@ namespace Scopa.Host
     /// Unity's part: the objects that the Table, UI and Managers scenes hold for a match (scenes are not written),
     /// with the references the scenes and AppLoader.FillParameters1 give them; art is blank.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         // "path:Component,Component" under "UI Root"; {o} stands for Portrait and Landscape (on their layers).
         static readonly string[] Root =
@@ -58,6 +58,7 @@ namespace Scopa.Host
         {
             foreach (string card in new[] { "SinglePlayer", "Multiplayer" })
             {
+                yield return "UI/{o}/Main Menu/Cards/" + card + "/Card:UIPanel";
                 string s = "UI/{o}/Main Menu/Cards/" + card + "/Card/Content/Main/Fast Match/Length Selector/";
                 yield return s + "Slider:UISlider,UIWidget";
                 foreach (string n in new[] { "Selected/0", "Selected/1", "Unselected/0", "Unselected/1" })
@@ -194,9 +195,15 @@ namespace Scopa.Host
             sound.Background = Clip("Background");
             LocalizationManager strings = ms.Find("Localization Manager")?.GetComponent<LocalizationManager>();
             if (strings != null) strings.xml = Resources.Load<TextAsset>("strings");
-            foreach (TableSelection t in root.gameObject.GetComponentsInChildren<TableSelection>(true))
+            TableSelection[] pickers = root.gameObject.GetComponentsInChildren<TableSelection>(true);
+            foreach (TableSelection t in pickers)
             {
                 t.centerOnChild = t.GetComponent<UICenterOnChild>();
+                t.centersOnChild = pickers.Where(x => x != t).Select(x => x.centerOnChild ?? x.GetComponent<UICenterOnChild>()).ToList();
+            }
+            foreach (UISlider length in root.gameObject.GetComponentsInChildren<UISlider>(true))
+            {
+                length.onChange.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "SelectMatchLength"));
             }
         }
 
@@ -212,12 +219,101 @@ namespace Scopa.Host
             "Splash:UITexture",
             "UI/{o}/Main Menu/BackgroundTL:UISprite", "UI/{o}/Main Menu/BackgroundTR:UISprite", "UI/{o}/Main Menu/BackgroundBL:UISprite", "UI/{o}/Main Menu/BackgroundBR:UISprite",
             "UI/{o}/Main Menu/Footer/Main:UIGrid,GridToWidth", "UI/{o}/Main Menu/Footer/Main/Exit",
-            "UI/{o}/Main Menu/Multiplayer/Multiplayer", "UI/{o}/Main Menu/Cards/SinglePlayer/Card:UIPanel",
+            "UI/{o}/Main Menu/Multiplayer/Multiplayer",
             "UI/Portrait/Main Menu/Messages Container/Messages:TweenRotation", "UI/Portrait/Main Menu/Messages Container/TutorialBG:UISprite", "UI/Portrait/Main Menu/Messages Container/TutorialText:UILabel",
             "UI/Landscape/Main Menu/Header/Logo/Messages:TweenRotation", "UI/Landscape/Main Menu/Header/Logo/TutorialBG:UISprite", "UI/Landscape/Main Menu/Header/Logo/TutorialText:UILabel",
             "Popups/{o}/Messages/Title:UILabel", "Popups/{o}/Messages/Message:UILabel", "Popups/{o}/Messages/ButtonL/Label:UILabel", "Popups/{o}/Messages/ButtonR/Label:UILabel",
             "Popups/{o}/Disclaimer", "Popups/{o}/Vote",
+            "UI/{o}/Main Menu/Cards/SinglePlayer:CardButton,MenuAnimationHelper,BoxCollider2D", "UI/{o}/Main Menu/Cards/Multiplayer:CardButton,MenuAnimationHelper,BoxCollider2D",
+            "UI/{o}/Main Menu/Cards/Bluetooth:CardButton,MenuAnimationHelper,BoxCollider2D", "UI/{o}/Main Menu/Cards/Settings:CardButton,MenuAnimationHelper,BoxCollider2D",
+            "UI/{o}/Main Menu/Placeholder/Info",
+            "UI/{o}/Main Menu/Back Container/Back:UISprite,UIButton,BoxCollider",
+            "UI/{o}/Main Menu/Footer/Main/Info:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/Storie:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/Storie Natale:UIButton,BoxCollider",
+            "UI/{o}/Main Menu/Footer:SwapNataleObjects", "UI/{o}/Main Menu/Footer/Main/d:UIButton,BoxCollider",
+            "UI/{o}/Main Menu/Footer/Main/d/Ls/Single:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/d/Ls/Multi:UIButton,BoxCollider",
+            "UI/{o}/Main Menu/Footer/Main/d/Ls/Fortunato:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/d/Ls/Abbandoni:UIButton,BoxCollider",
+            "UI/{o}/Game/InGame Settings:UIPanel", "Popups/{o}/Info/Title:UILabel", "Popups/{o}/Info/Text:UILabel", "Popups/{o}/Info/OK:UIButton,BoxCollider", "Popups/{o}/Info/Again:UIButton,BoxCollider",
         };
+
+        /// <summary>
+        /// The menu as the UI scene's inspector wires it: the cards and their page transitions (a tween per group that the
+        /// UIManagers play, art blank: a transition keeps the look and takes its time), Back, the footer's buttons, the
+        /// leaderboards list, the in-game settings page, the tournament info popup
+        /// </summary>
+        static void MenuInspector(Transform root)
+        {
+            ButtonsRelay relay = root.Find("UI").GetComponent<ButtonsRelay>();
+            root.Find("UI").GetComponent<OptimizedPlayTween>().includeChildren = true;
+            root.Find("Popups").GetComponent<OptimizedPlayTween>().includeChildren = true;
+            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
+            {
+                Transform menu = root.Find("UI/" + o + "/Main Menu"), cards = menu.Find("Cards");
+                Tween<TweenAlpha>(cards, 10);
+                foreach (var (card, group) in new[] { ("SinglePlayer", 100), ("Multiplayer", 101), ("Bluetooth", 102), ("Settings", 103) })
+                {
+                    MenuAnimationHelper helper = cards.Find(card).GetComponent<MenuAnimationHelper>();
+                    helper.PressedTween = helper.EntranceTween = helper.SelectedTween = new UITweener[0];
+                    Tween<TweenAlpha>(helper.transform, group);
+                    Tween<TweenAlpha>(helper.transform, group + 100);
+                }
+                Tween<TweenAlpha>(cards.Find("Multiplayer"), 111);
+                Tween<TweenAlpha>(cards.Find("Multiplayer"), 212);
+                Tween<TweenAlpha>(menu.Find("Multiplayer/Multiplayer"), 112);
+                Tween<TweenAlpha>(menu.Find("Multiplayer/Multiplayer"), 211);
+                Transform back = menu.Find("Back Container/Back");
+                back.localScale = Vector3.zero;
+                foreach (int page in new[] { 103, 106, 107, 108, 109, 712 })
+                {
+                    Tween<TweenAlpha>(menu.Find("Header"), page);
+                    Tween<TweenAlpha>(menu.Find("Header"), page + 100);
+                    TweenScale show = Tween<TweenScale>(back, page), hide = Tween<TweenScale>(back, page + 100);
+                    (show.from, show.to, hide.from, hide.to) = (Vector3.zero, Vector3.one, Vector3.one, Vector3.zero);
+                }
+                Click(back, relay, "DeselectedElement");
+                Transform footer = menu.Find("Footer/Main");
+                Click(footer.Find("Info"), relay, "Info");
+                SwapNataleObjects swap = menu.Find("Footer").GetComponent<SwapNataleObjects>();
+                swap.natale = new[] { footer.Find("Storie Natale").gameObject };
+                swap.normale = new[] { footer.Find("Storie").gameObject };
+                foreach (GameObject g in swap.natale.Concat(swap.normale))
+                {
+                    Click(g.transform, relay, "StorieEvent");
+                    Click(g.transform, relay, "Storie");
+                }
+                Click(footer.Find("d"), relay, "LeaderboardsList");
+                foreach (Transform l in footer.Find("d/Ls"))
+                {
+                    Click(l, relay, "Leaderboards" + l.name);
+                    Tween<TweenAlpha>(l, 309);
+                    Tween<TweenAlpha>(l, 409);
+                }
+                Transform settings = root.Find("UI/" + o + "/Game/InGame Settings");
+                TweenAlpha open = Tween<TweenAlpha>(settings, 300), close = Tween<TweenAlpha>(settings, 350);
+                (open.from, open.to, close.from, close.to) = (0f, 1f, 1f, 0f);
+                Transform info = root.Find("Popups/" + o + "/Info");
+                info.gameObject.SetActive(false);
+                Click(info.Find("OK"), relay, "InfoOK");
+                Click(info.Find("Again"), relay, "InfoAgain");
+            }
+        }
+
+        /// <summary>
+        /// A tween of the given group, stopped, as the scene holds it
+        /// </summary>
+        static T Tween<T>(Transform t, int group, float duration = 0.3f) where T : UITweener
+        {
+            T tween = t.gameObject.AddComponent<T>();
+            (tween.tweenGroup, tween.duration, tween.enabled) = (group, duration, false);
+            return tween;
+        }
+
+        /// <summary>
+        /// A button's onClick to a method of the given target
+        /// </summary>
+        static void Click(Transform button, MonoBehaviour target, string method)
+        {
+            button.GetComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+        }
 
         // The in-game table pickers (UI/{o}/Game/InGame Settings), their tables 0..4
         static IEnumerable<string> InGameTables()
@@ -246,6 +342,8 @@ namespace Scopa.Host
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
+            MenuInspector(root.transform);
+            Pages();
             foreach (Transform p in root.transform.Find("Popups"))
             {
                 p.Find("Disclaimer").gameObject.SetActive(false);

@@ -40,7 +40,14 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => OpenedURLs.Add(url);
         public static void Quit() => QuitRequested = true;
-        public static AsyncOperation LoadLevelAdditiveAsync(string levelName) => new AsyncOperation { isDone = true };
+        // The scenes by name: the host hands the stand-in a builder per scene (scenes are not written); loading one runs it.
+        public static readonly Dictionary<string, Action> Levels = new Dictionary<string, Action>();
+
+        public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
+        {
+            if (Levels.TryGetValue(levelName, out Action build)) build();
+            return new AsyncOperation { isDone = true };
+        }
 
         static string DataPath()
         {
@@ -57,6 +64,7 @@ namespace UnityEngine
             targetFrameRate = -1;
             runInBackground = false;
             OpenedURLs.Clear();
+            Levels.Clear();
             QuitRequested = false;
         }
     }

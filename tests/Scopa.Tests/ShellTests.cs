@@ -16,7 +16,6 @@ namespace Scopa.Tests
     {
         static readonly string[] Toggles = { "SoundEffects", "SoundMusic", "Notifications", "ReorderHand", "RotateOnTable", "Chat" };
         static readonly string[] TogglesFalse = { "ShowPoints", "Napola", "ReBello", "AssoPigliatutto" };
-        static readonly (string pref, int def)[] Radios = { ("Orientation", 2), ("AILevel", 1), ("AnimationSpeed", 1) };
         const string DeviceLanguage = "java/util/Locale.getDefault.getDisplayLanguage";
 
         public ShellTests()
@@ -90,88 +89,22 @@ namespace Scopa.Tests
         }
 
         /// <summary>
-        /// The Settings scene as AppLoader.LoadSettings finds it: under "UIs", an inactive "Settings" per orientation with the
-        /// general card (toggles, radio groups, language) and the graphics card (table and deck pickers), as the inspector wires them
-        /// </summary>
-        static void SettingsScene()
-        {
-            List<string> spec = new List<string>();
-            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
-            {
-                string g = o + "/General Card", c = o + "/Graphics Card" + (o == UIElements.Portrait ? "/Scroll View" : "");
-                spec.AddRange(Toggles.Select(t => g + "/" + t + ":UISprite,UIButton,BoxCollider,ToggleButton"));
-                spec.AddRange(TogglesFalse.Select(t => g + "/" + t + ":UISprite,UIButton,BoxCollider,ToggleButtonFalse"));
-                foreach (var (pref, def) in Radios)
-                {
-                    spec.Add(g + "/" + pref + ":RadioButton");
-                    spec.AddRange(Enumerable.Range(0, 3).Select(i => g + "/" + pref + "/" + i + ":UISprite,UIButton,BoxCollider"));
-                }
-                spec.Add(g + "/Keyboard");
-                spec.Add(g + "/Language:UIPopupList,LanguageSelection");
-                spec.Add(c + "/Table:UIPanel,UIScrollView");
-                spec.Add(c + "/Table/Table Main " + o[0] + ":UICenterOnChild,TableSelection");
-                spec.AddRange(Enumerable.Range(0, 5).Select(i => c + "/Table/Table Main " + o[0] + "/" + i + ":UIWidget"));
-                spec.Add(c + "/Deck:UIPanel,UIScrollView");
-                spec.Add(c + "/Deck/Download Button Panel/Button:UISprite,UIButton,BoxCollider");
-                spec.Add(c + "/Deck/Deck Main " + o[0] + ":UICenterOnChild,DeckSelection");
-                spec.AddRange(Enumerable.Range(0, 3).Select(i => c + "/Deck/Deck Main " + o[0] + "/" + i + ":UIWidget"));
-            }
-            GameObject uis = Scenes.Build("UIs", spec.ToArray());
-            foreach (ToggleButton t in uis.GetComponentsInChildren<ToggleButton>(true))
-            {
-                (t.Pref, t.button, t.circle, t.icon, t.iconOnSprite, t.iconOffSprite) = (t.name, t.GetComponent<UIButton>(), t.GetComponent<UISprite>(), t.GetComponent<UISprite>(), "on", "off");
-            }
-            foreach (ToggleButtonFalse t in uis.GetComponentsInChildren<ToggleButtonFalse>(true))
-            {
-                (t.Pref, t.button, t.circle, t.icon, t.iconOnSprite, t.iconOffSprite) = (t.name, t.GetComponent<UIButton>(), t.GetComponent<UISprite>(), t.GetComponent<UISprite>(), "on", "off");
-            }
-            foreach (RadioButton r in uis.GetComponentsInChildren<RadioButton>(true))
-            {
-                r.Pref = r.name;
-                r.def = Radios.First(x => x.pref == r.name).def;
-                r.buttons = r.gameObject.GetComponentsInChildren<UIButton>(true);
-                r.circles = r.gameObject.GetComponentsInChildren<UISprite>(true);
-                foreach (UIButton b in r.buttons)
-                {
-                    b.normalSprite = "radio";
-                    b.onClick.Add(new EventDelegate(r, "OnClickRadio"));
-                }
-            }
-            DeckSelection[] decks = uis.GetComponentsInChildren<DeckSelection>(true);
-            foreach (DeckSelection d in decks)
-            {
-                d.centerOnChild = d.GetComponent<UICenterOnChild>();
-                d.centersOnChild = decks.Where(x => x != d).Select(x => x.GetComponent<UICenterOnChild>()).ToList();
-                d.tag = "MainMenu";
-            }
-            foreach (TableSelection t in uis.GetComponentsInChildren<TableSelection>(true))
-            {
-                t.centerOnChild = t.GetComponent<UICenterOnChild>();
-                t.tag = "MainMenu";
-            }
-            foreach (Transform s in uis.transform)
-            {
-                s.name = "Settings";
-                s.gameObject.SetActive(false);
-            }
-            uis.SetActive(true);
-        }
-
-        /// <summary>
-        /// The player opens the settings: the page loads once (AppLoader.LoadSettings) and its pickers settle
+        /// The player taps the menu's Settings card: the page loads once (AppLoader.LoadSettings) and its pickers settle
         /// </summary>
         static void OpenSettings()
         {
-            SettingsScene();
-            bool loaded = false;
-            AppLoader.LoadSettings(() => loaded = true);
+            Transform card = UIElements.MainMenu[0].Find("Cards/Settings");
+            UICamera.Notify(card.gameObject, "OnPress", true);
+            UICamera.Notify(card.gameObject, "OnPress", false);
+            Assert.True(EngineLoop.RunUntil(() => AppLoader.Settings, 5));
             EngineLoop.Run(2);
-            Assert.True(loaded && AppLoader.Settings);
+            Assert.Equal(UIManager.SubPage.Settings, UIManager.CurrentSubPage);
         }
 
         static void Click(Transform t) => UICamera.Notify(t.gameObject, "OnClick", null);
 
         static Transform General => UIElements.MainMenu[0].Find("Settings/General Card");
+        static Transform Game => UIElements.MainMenu[0].Find("Settings/Game Card");
 
         [Fact]
         public void Each_setting_is_stored_under_the_name_the_game_reads_and_survives_a_restart()
@@ -184,13 +117,17 @@ namespace Scopa.Tests
             // a toggle flips what it shows (ReorderHand and RotateOnTable: off, as AppLoader sets them at each start)
             Dictionary<string, bool> shown = Toggles.ToDictionary(t => t, t => BetterPrefs.GetBool(t, true));
             foreach (string t in TogglesFalse) shown[t] = BetterPrefs.GetBool(t, false);
-            foreach (string t in shown.Keys) Click(General.Find(t));
-            Click(General.Find("Orientation/0"));
-            Click(General.Find("AILevel/2"));
-            Click(General.Find("AnimationSpeed/0"));
-            UISlider length = UIElements.MatchLengthSliders[0];
-            length.onChange.Add(new EventDelegate(UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>(), "SelectMatchLength"));
-            length.value = 1;
+            foreach (Transform card in new[] { General, Game })
+            {
+                Click(UIElements.MainMenu[0].Find("Settings/Buttons/" + card.name.Split(' ')[0]));
+                Assert.Equal(card == General ? UIManager.SubPage.GeneralSettings : UIManager.SubPage.GameSettings, UIManager.CurrentSubPage);
+                foreach (string t in shown.Keys.Where(t => card.Find(t) != null)) Click(card.Find(t));
+                foreach (var (radio, value) in new[] { ("Orientation", 0), ("AILevel", 2), ("AnimationSpeed", 0) })
+                    if (card.Find(radio) != null) Click(card.Find(radio + "/" + value));
+                Click(card.Find("Back"));
+                Assert.Equal(UIManager.SubPage.Settings, UIManager.CurrentSubPage);
+            }
+            UIElements.MatchLengthSliders[0].value = 1;
             General.Find("Language").GetComponent<UIPopupList>().value = "Italiano";
             EngineLoop.SendApplicationQuit();
             Restart();
@@ -300,7 +237,9 @@ namespace Scopa.Tests
 
             // in a match, the in-game settings' picker
             PlayMatch();
+            UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().InGameSettings();
             EngineLoop.Run(1);
+            Assert.True(UIElements.GameUI[0].Find("InGame Settings").gameObject.activeInHierarchy);
             Center(UIElements.GameUI[0].Find("InGame Settings/Card/Table/Table Game P"), "4");
             Assert.Equal("table_orange", BetterPrefs.GetString("Table"));
             Assert.All(UIElements.TableBackgrounds, b => Assert.Equal("table_orange", b.spriteName));
