@@ -233,12 +233,15 @@ namespace Scopa.Host
             "UI/{o}/Main Menu/Footer/Main/d/Ls/Single:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/d/Ls/Multi:UIButton,BoxCollider",
             "UI/{o}/Main Menu/Footer/Main/d/Ls/Fortunato:UIButton,BoxCollider", "UI/{o}/Main Menu/Footer/Main/d/Ls/Abbandoni:UIButton,BoxCollider",
             "UI/{o}/Game/InGame Settings:UIPanel", "Popups/{o}/Info/Title:UILabel", "Popups/{o}/Info/Text:UILabel", "Popups/{o}/Info/OK:UIButton,BoxCollider", "Popups/{o}/Info/Again:UIButton,BoxCollider",
+            "Popups/{o}/Nick/nick/Sprite:UIInput", "Popups/{o}/Nick/Ok:UISprite,UIButton,BoxCollider",
+            "Popups/{o}/Nick/social/Facebook:UIButton,BoxCollider", "Popups/{o}/Nick/social/Twitter:UIButton,BoxCollider", "Popups/{o}/Nick/social/Gplus:UIButton,BoxCollider",
+            "Popups/{o}/Confirmation:ConfirmationPopup", "Popups/{o}/Confirmation/Question:UILabel", "Popups/{o}/Confirmation/Yes:UIButton,BoxCollider", "Popups/{o}/Confirmation/No:UIButton,BoxCollider",
         };
 
         /// <summary>
         /// The menu as the UI scene's inspector wires it: the cards and their page transitions (a tween per group that the
         /// UIManagers play, art blank: a transition keeps the look and takes its time), Back, the footer's buttons, the
-        /// leaderboards list, the in-game settings page, the tournament info popup
+        /// leaderboards list, the in-game settings page, the tournament info, nickname and confirmation popups
         /// </summary>
         static void MenuInspector(Transform root)
         {
@@ -294,6 +297,16 @@ namespace Scopa.Host
                 info.gameObject.SetActive(false);
                 Click(info.Find("OK"), relay, "InfoOK");
                 Click(info.Find("Again"), relay, "InfoAgain");
+                Transform nick = root.Find("Popups/" + o + "/Nick");
+                nick.gameObject.SetActive(false);
+                nick.Find("nick/Sprite").GetComponent<UIInput>().onChange.Add(new EventDelegate(relay, "OnNickChanged"));
+                Click(nick.Find("Ok"), relay, "SetNickname");
+                foreach (var (network, method) in new[] { ("Facebook", "NickLogFB"), ("Twitter", "NickLogT"), ("Gplus", "NickLogG") })
+                    Click(nick.Find("social/" + network), relay, method);
+                ConfirmationPopup confirm = root.Find("Popups/" + o + "/Confirmation").GetComponent<ConfirmationPopup>();
+                confirm.gameObject.SetActive(false);
+                Click(confirm.transform.Find("Yes"), confirm, "YesClick");
+                Click(confirm.transform.Find("No"), confirm, "NoClick");
             }
         }
 
