@@ -20,7 +20,7 @@ namespace Scopa.Host
             "Landscape Container:UIWidget",
             "Table:UIPanel",
             "Table/{o}:UIPanel",
-            "Table/{o}/Background:UISprite",
+            "Table/{o}/Background:UISprite,TableChecker",
             "Table/{o}/P1:UISprite", "Table/{o}/P1/Rotation", "Table/{o}/P1/Sprite:UISprite",
             "Table/{o}/P2:UISprite", "Table/{o}/P2/Rotation", "Table/{o}/P2/Sprite:UISprite",
             "Table/{o}/P3:UISprite", "Table/{o}/P3/Rotation", "Table/{o}/P3/Sprite:UISprite",

@@ -38,7 +38,7 @@ namespace Scopa.Tests
         // The game starts: menu shown, the user's purchases loaded.
         static ButtonsRelay Start()
         {
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
             Assert.True(Until(() => UIManager.menuReady && IAPDBManager.LoadedUser));
             return UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>();
         }
@@ -81,36 +81,28 @@ namespace Scopa.Tests
             Assert.True(IAPDBManager.AdsDisabled);
         }
 
-        // The VIP page's offer card, once the store's products are in
-        static StorieNatale Shop()
+        // The player taps the menu's VIP (story) button: the page shows the offer card, with its price once the store's products are in;
+        // returns its buy button
+        static GameObject Shop()
         {
             IAP.Products.Add(new IAPProduct { productId = AppLoader.DefaultVIPsku, title = "VIP", price = "2,99 €", currencyCode = "EUR" });
             Start();
-            GameObject page = new GameObject("VIP");
-            page.SetActive(false);
-            foreach (string path in new[] { "Container/Y", "Container/N/Restore", "Container/N/Card/Button/Spinner", "Container/N/Card/Button/Label", "Container/N/Card/Extra" })
-            {
-                Transform t = page.transform;
-                foreach (string n in path.Split('/'))
-                    t = t.Find(n) ?? new GameObject(n) { transform = { parent = t } }.transform;
-            }
-            Transform card = page.transform.Find("Container/N/Card");
-            UIButton buy = card.Find("Button").gameObject.AddComponent<UIButton>();
-            buy.gameObject.AddComponent<BoxCollider>();
-            card.Find("Button/Label").gameObject.AddComponent<UILabel>();
-            card.Find("Extra").gameObject.AddComponent<UILabel>();
-            StorieNatale vip = page.AddComponent<StorieNatale>();
-            page.SetActive(true);
-            Assert.True(Until(() => buy.isEnabled));
-            return vip;
+            UICamera.Notify(UIElements.MainMenu[0].Find("Footer/Main/Storie").gameObject, "OnClick", null);
+            Assert.True(Until(() => AppLoader.Storie));
+            Transform buy = UIElements.Storie[0].Find("Container/N/Card/Button");
+            Assert.True(Until(() => buy.GetComponent<UIButton>().isEnabled));
+            Assert.Equal(UIManager.SubPage.Storie, UIManager.CurrentSubPage);
+            Assert.False(UIElements.Storie[0].Find("Container/Y").gameObject.activeSelf);
+            Assert.EndsWith("2,99 €", buy.Find("Label").GetComponent<UILabel>().text);
+            return buy.gameObject;
         }
 
         [Fact]
         public void A_purchase_on_the_unpaid_store_grants_nothing()
         {
-            StorieNatale vip = Shop();
+            GameObject buy = Shop();
 
-            vip.Buy();
+            UICamera.Notify(buy, "OnClick", null);
 
             Assert.True(Until(() => !UIManager.IsSpinnerOpen(14)));
             Assert.Contains("purchaseConsumableProduct " + AppLoader.DefaultVIPsku, IAP.Calls);
@@ -122,10 +114,10 @@ namespace Scopa.Tests
         {
             using var validator = new ReceiptServer();
             IAPHelper.ValidationURL = validator.Url;
-            StorieNatale vip = Shop();
+            GameObject buy = Shop();
             IAP.TestPurchase(AppLoader.DefaultVIPsku, "{\"orderId\":\"GPA.1234\",\"productId\":\"" + AppLoader.DefaultVIPsku + "\"}", "signature");
 
-            vip.Buy();
+            UICamera.Notify(buy, "OnClick", null);
 
             Assert.True(Until(() => !UIManager.IsSpinnerOpen(14)));
             Assert.Contains("\"orderId\":\"GPA.1234\"", Assert.Single(validator.Posted));

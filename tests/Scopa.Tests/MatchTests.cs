@@ -149,25 +149,5 @@ namespace Scopa.Tests
             Assert.Equal(27, play.card.globalID);
             Assert.Equal(new[] { 4, 12 }, Ids(play.toTake));
         }
-
-        [Fact]
-        public void The_christmas_story_is_refused_after_its_expiry_date()
-        {
-            GameObject story = new GameObject("Storie Natale"), normal = new GameObject("Storie");
-            SwapNataleObjects swap = new GameObject("Swap").AddComponent<SwapNataleObjects>();
-            swap.natale = new[] { story };
-            swap.normale = new[] { normal };
-
-            AppLoader.NataleExpireDate = AppLoader.SafeNow.AddDays(-1);
-            swap.enabled = false;
-            swap.enabled = true;
-            Assert.False(story.activeSelf);
-            Assert.True(normal.activeSelf);
-
-            AppLoader.NataleExpireDate = AppLoader.SafeNow.AddDays(1);
-            swap.enabled = false;
-            swap.enabled = true;
-            Assert.True(story.activeSelf);
-        }
     }
 }

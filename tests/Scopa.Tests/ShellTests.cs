@@ -141,6 +141,43 @@ namespace Scopa.Tests
         }
 
         [Fact]
+        public void The_info_page_opens_from_the_footer_and_Back_closes_it()
+        {
+            Start();
+            Transform back = UIElements.BackButtons[0].transform;
+            Click(UIElements.MainMenu[0].Find("Footer/Main/Info"));
+            Assert.True(EngineLoop.RunUntil(() => AppLoader.Info && back.localScale == Vector3.one, 5));
+
+            Assert.Equal(UIManager.SubPage.Info, UIManager.CurrentSubPage);
+            Transform page = UIElements.MainMenu[0].Find("Info");
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal("Info", page.Find("Horizontal").GetComponent<UICenterOnChild>().centeredObject.name);
+
+            Click(back);
+            EngineLoop.Run(1);
+            Assert.Equal(UIManager.SubPage.None, UIManager.CurrentSubPage);
+            Assert.Equal(Vector3.zero, back.localScale);
+        }
+
+        [Fact]
+        public void The_christmas_story_is_offered_until_its_expiry_date()
+        {
+            AppLoader.NataleExpireDate = DateTime.Now.AddDays(-1);
+            Start();
+            Transform footer = UIElements.MainMenu[0].Find("Footer/Main");
+            Assert.False(footer.Find("Storie Natale").gameObject.activeSelf);
+            Assert.True(footer.Find("Storie").gameObject.activeSelf);
+
+            AppLoader.NataleExpireDate = DateTime.Now.AddDays(1);
+            EngineLoop.SendApplicationQuit();
+            Restart();
+            Start();
+            footer = UIElements.MainMenu[0].Find("Footer/Main");
+            Assert.True(footer.Find("Storie Natale").gameObject.activeSelf);
+            Assert.False(footer.Find("Storie").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void The_device_language_chooses_the_strings_and_English_stands_in_for_the_rest()
         {
             Start();
@@ -232,11 +269,11 @@ namespace Scopa.Tests
             EngineLoop.SendApplicationQuit();
             Restart();
             Start();
-            OpenSettings();
-            Assert.All(UIElements.TableBackgrounds, b => Assert.Equal("table_blue", b.spriteName));
 
-            // in a match, the in-game settings' picker
+            // in a match, the in-game settings' picker, before the Settings page has loaded
             PlayMatch();
+            Assert.All(UIElements.TableBackgrounds, b => Assert.Equal("table_blue", b.spriteName));
+            Assert.False(AppLoader.Settings);
             UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().InGameSettings();
             EngineLoop.Run(1);
             Assert.True(UIElements.GameUI[0].Find("InGame Settings").gameObject.activeInHierarchy);
@@ -254,7 +291,7 @@ namespace Scopa.Tests
             Start();
             DeckSelection.DownloadedDecks["Francesi"] = new AssetBundle(francesi);   // downloaded before, in the cache
             OpenSettings();
-            UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().GraphicSettings();
+            Click(UIElements.MainMenu[0].Find("Settings/Buttons/Graphics"));
             Transform picker = Picker("Deck", "Deck Main P");
             Assert.Equal("1", picker.GetComponent<UICenterOnChild>().centeredObject.name);
             Assert.Same(atlas, UIManager.GetAtlas(BetterPrefs.GetString("Deck")));
@@ -274,13 +311,13 @@ namespace Scopa.Tests
         {
             Start();
             OpenSettings();
-            UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().GraphicSettings();
+            Click(UIElements.MainMenu[0].Find("Settings/Buttons/Graphics"));
             Transform picker = Picker("Deck", "Deck Main P");
             Center(picker, "2");
             GameObject download = picker.parent.Find("Download Button Panel").gameObject;
             Assert.True(download.activeSelf);
 
-            picker.GetComponent<DeckSelection>().DownloadDeck();
+            Click(download.transform.Find("Button"));
             EngineLoop.Run(1);
 
             Assert.Equal("Napoletane", BetterPrefs.GetString("Deck"));
