@@ -42,7 +42,7 @@ namespace Scopa.Tests
 
 
 
-        static void SaveEntry(string id, string leaderboard, long score)
+        internal static void SaveEntry(string id, string leaderboard, long score)
         {
             var entry = new LeaderboardEntry { id = id, le = leaderboard, sco = score, dat = DateTime.Now.ToTimeStamp(), Name = id, Pic = "-" };
             Assert.Null(Await<AmazonDynamoDBResult>(cb => Common.context.SaveAsync(entry, r => cb(r))).Exception);

@@ -15,8 +15,8 @@ using static Scopa.Tests.DataTests;
 namespace Scopa.Tests
 {
     /// <summary>
-    /// Achievements, statistics, tournaments and Google Play Games fed by the end of a match, through the Managers scene's
-    /// objects, with the users and leaderboards on dynalite.
+    /// Leaderboards, achievements, statistics, tournaments, the nickname and Google Play Games fed by the end of a match,
+    /// from the start and the menu's own taps, with the users and leaderboards on dynalite.
     /// </summary>
     public class ProgressTests : DynamoTest, IDisposable
     {
@@ -90,55 +90,65 @@ namespace Scopa.Tests
             return m;
         }
 
-        static Transform Add(Transform parent, string path, params Type[] components)
+        // A tap on the button at this path under "UI Root"; frames run on for the given seconds
+        static void Tap(string path, float seconds = 1)
         {
-            foreach (string n in path.Split('/'))
-            {
-                Transform c = parent.Find(n);
-                if (c == null)
-                {
-                    c = new GameObject(n).transform;
-                    c.parent = parent;
-                    c.gameObject.layer = parent.gameObject.layer;
-                }
-                parent = c;
-            }
-            foreach (Type t in components) parent.gameObject.AddComponent(t);
-            return parent;
+            UICamera.Notify(UIElements.UIRoot.Find(path).gameObject, "OnClick", null);
+            EngineLoop.Run(seconds);
         }
+
+        // An object of the portrait main menu (a page once loaded)
+        static Transform Page(string name) => UIElements.MainMenu[0].Find(name);
+
+        const string Footer = "UI/Portrait/Main Menu/Footer/Main/", Back = "UI/Portrait/Main Menu/Back Container/Back", Card = "UI/Portrait/Main Menu/Cards/SinglePlayer/Card/Content/";
+
+        // From a match's end back to the main menu
+        static void Home()
+        {
+            Program.Menu().InGameHome();
+            EngineLoop.Run(2);
+        }
+
+        // The single-player card, tapped as a player does
+        static void SinglePlayerCard()
+        {
+            GameObject card = UIElements.MainMenu[0].Find("Cards/SinglePlayer").gameObject;
+            UICamera.Notify(card, "OnPress", true);
+            UICamera.Notify(card, "OnPress", false);
+            EngineLoop.Run(2);
+        }
+
+        // The footer's leaderboards list, and one of its leaderboards tapped; returns the page's list
+        static Transform Leaderboard(string button)
+        {
+            Tap(Footer + "d");
+            Tap(Footer + "d/Ls/" + button, 2);
+            return Page("Leaderboards/Leaderboard/Scroll View");
+        }
+
+        // The rows the list shows, in order: position, name, score
+        static IEnumerable<string> Shown(Transform scrollView) => scrollView.Find("Grid").Cast<Transform>().Where(r => r.gameObject.activeSelf).OrderBy(r => r.name)
+            .Select(r => string.Join(" ", new[] { "Position", "Name", "Score" }.Select(n => r.Find(n).GetComponent<UILabel>().text)));
 
         [Fact]
         public void A_won_match_unlocks_its_achievement_and_counts_in_the_statistics()
         {
             BetterPrefs.SetInt("AILevel", 2);
-            Scenes.BuildMatch();
-            Transform page = Add(UIElements.MainMenu[0], "Statistics");
-            page.gameObject.SetActive(false);
-            foreach (string mode in new[] { "Single Player", "Multiplayer", "Bluetooth" })
-                foreach (string row in new[] { "Wins/2p", "Wins/4p", "Wins/Scopone", "Wins/TotalH", "Wins/Total", "Gioco/Denari", "Gioco/Primiera", "Gioco/Sette", "Gioco/Carte", "Gioco/Scope" })
-                {
-                    Transform r = Add(page, "Horizontal/" + mode + "/Scroll View/" + row);
-                    Add(r, "Total", typeof(UILabel));
-                    Add(r, "Percent", typeof(UILabel));
-                    Add(r, "Bar", typeof(UIProgressBar));
-                }
-            StatsDragManager drag = Add(page, "Drag", typeof(StatsDragManager)).GetComponent<StatsDragManager>();
-            drag.drags = page.Find("Horizontal").Cast<Transform>().Select(c => c.gameObject.AddComponent<UIDragScrollView>()).ToArray();
-            drag.center = Add(page, "Horizontal", typeof(UIScrollView), typeof(UICenterOnChild)).GetComponent<UICenterOnChild>();
-            StatisticsUI ui = page.gameObject.AddComponent<StatisticsUI>();
-            page.gameObject.SetActive(true);
+            Scenes.BuildStart();
 
             EndHand(Best, new[] { 7, 3 });
-            ui.Fill();
             EngineLoop.Run(1);
 
             Assert.Equal(1f, AchievementsManager.Progress[Achievement.WinHard]);
             Assert.Equal(0.1f, AchievementsManager.Progress[Achievement.Win10], 4);
             Assert.Equal(0f, AchievementsManager.Progress[Achievement.WinMedium]);
             Assert.Equal("INVINCIBILE", UIElements.Popups.Find("Portrait/Achievement/Element/Title").GetComponent<UILabel>().text);
+            Home();
+            Tap(Footer + "Statistics", 2);
             Statistics s = StatisticsManager.MyStatistics;
             Assert.Equal((1, 1, 1, 1, 1), (s.SinglePlayed2p, s.SingleWins2p, s.SingleWonHard, s.SingleHandsWon2p, s.SingleSette));
-            Transform wins = page.Find("Horizontal/Single Player/Scroll View/Wins/2p");
+            Assert.Equal(UIManager.SubPage.Statistics, UIManager.CurrentSubPage);
+            Transform wins = Page("Statistics/Horizontal/Single Player/Scroll View/Wins/2p");
             Assert.Equal(("1", "100%"), (wins.Find("Total").GetComponent<UILabel>().text, wins.Find("Percent").GetComponent<UILabel>().text));
 
             EngineLoop.SendApplicationQuit();
@@ -151,47 +161,116 @@ namespace Scopa.Tests
         public void A_progressive_achievement_completes_at_its_goal_and_the_next_one_is_listed()
         {
             BetterPrefs.SetFloat("AchievementPlay5", 0.8f);   // four matches played before
-            Scenes.BuildMatch();
-            Transform card = Add(UIElements.MainMenu[0], "Achievements/Card");
-            card.gameObject.SetActive(false);
-            AchievementsScrollView list = card.gameObject.AddComponent<AchievementsScrollView>();
-            list.scrollview = Add(card, "Scroll View", typeof(UIPanel), typeof(UIScrollView));
-            for (int i = 0; i < 6; i++)
-            {
-                Transform e = Add(list.scrollview, "E" + i, typeof(UIButton), typeof(BoxCollider2D), typeof(UIDragScrollView));
-                foreach (string n in new[] { "Progress", "Icon", "Back" }) Add(e, n, typeof(UISprite));
-                foreach (string n in new[] { "Progress/Percent", "Icon/Number", "Title", "Description" }) Add(e, n, typeof(UILabel));
-            }
-            card.gameObject.SetActive(true);
-            Assert.Equal(0.8f, AchievementsManager.Progress[Achievement.Play5]);
+            Scenes.BuildStart();
+            Program.Menu();
+            Tap(Footer + "Achievements", 2);
+            AchievementsScrollView list = Page("Achievements/Card").GetComponent<AchievementsScrollView>();
+            IEnumerable<string> shown = list.scrollview.Cast<Transform>().OrderBy(e => e.name).Select(e => e.Find("Title").GetComponent<UILabel>().text + " " + e.Find("Progress/Percent").GetComponent<UILabel>().text);
+            Assert.Equal(Enum.GetValues<Achievement>().Length, list.data.Count);
+            Assert.Contains("APPASSIONATO 80%", shown);
             Assert.False(AchievementsManager.IsVisible(Achievement.Play50));
+            Tap(Back);
 
             EndHand(new[] { 0, 1, 2, 3, 4 }, new[] { 0, 8 });   // a match lost
-            list.Enable();
+            Home();
+            Tap(Footer + "Achievements", 2);
 
             Assert.Equal(1f, AchievementsManager.Progress[Achievement.Play5]);
             Assert.Equal(0f, AchievementsManager.Progress[Achievement.Win10]);
             Assert.True(list.data.IndexOf(Achievement.Play50) < list.data.IndexOf(Achievement.Win50));
-            var shown = list.scrollview.Cast<Transform>().Select(e => e.Find("Title").GetComponent<UILabel>().text + " " + e.Find("Progress/Percent").GetComponent<UILabel>().text);
             Assert.Equal(new[] { "APPASSIONATO 100%", "APPASSIONATO II 2%" }, shown.Skip(list.data.IndexOf(Achievement.Play5)).Take(2));
         }
 
         [Fact]
-        public void A_tournament_score_reaches_its_leaderboard()
+        public void Each_leaderboard_lists_its_scores_in_order_with_my_row_and_a_score_just_sent_shows_on_reopening()
+        {
+            BetterPrefs.SetString("Nickname", "me-" + device);
+            BetterPrefs.SetBool("ShownNickPopup", true);
+            var boards = new[] { ("Single", "Single Player Production", "Single Player"), ("Multi", "Multiplayer Production", "Multiplayer"), ("Fortunato", "Abbandoni Production", "Fortunato"), ("Abbandoni", "n15", "Abbandoni") };
+            Scenes.BuildStart();
+            Assert.True(Until(() => SyncManager.Ready));
+            foreach (var (button, id, _) in boards)
+            {
+                SaveEntry(button + "-top-" + device, id, 1000000);
+                SaveEntry(button + "-low-" + device, id, 1);
+            }
+            Program.Menu();
+            Transform list = null;
+            foreach (var (button, id, title) in boards)
+            {
+                list = Leaderboard(button);
+                Assert.True(Until(() => Shown(list).Any(r => r.Contains(button + "-top-"))));
+                Assert.Equal(new[] { button + "-top-" + device, button + "-low-" + device }, Shown(list).Select(r => r.Split(' ')[1]).Where(n => n.EndsWith(device)));
+                Assert.True(Page("Leaderboards/Title/" + title).gameObject.activeSelf);
+                Tap(Back);
+            }
+
+            EndHand(Best, new[] { 7, 3 });   // 4 points sent
+            Assert.True(Until(() => Await<List<LeaderboardElement>>(cb => SyncManager.GetScores(boards[0].Item2, cb, 1000, LeaderboardType.Normal)).Any(e => e.id == device)));
+            Home();
+            list = Leaderboard("Single");
+
+            Assert.True(Until(() => Shown(list).Any(r => r.Contains("me-" + device))));
+            string[] mine = Shown(list).Where(r => r.Contains(device)).ToArray();
+            Assert.Equal(new[] { "Single-top-" + device, "me-" + device, "Single-low-" + device }, mine.Select(r => r.Split(' ')[1]));
+            Assert.EndsWith("me-" + device + " 4", mine[1]);
+            Transform me = Page("Leaderboards/Leaderboard/Me");
+            Assert.Equal((mine[1].Split(' ')[0], "4"), (me.Find("Position").GetComponent<UILabel>().text, me.Find("Score").GetComponent<UILabel>().text));
+        }
+
+        [Fact]
+        public void A_nickname_too_short_or_blank_leaves_OK_disabled_and_a_good_one_is_saved_and_shown_in_the_leaderboard()
+        {
+            Scenes.BuildStart();
+            Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null));
+            SaveEntry(device, "Single Player Production", 5);
+            Program.Menu();
+            Leaderboard("Single");
+            Transform nick = UIElements.Popups.Find("Portrait/Nick");
+            UIInput input = nick.Find("nick/Sprite").GetComponent<UIInput>();
+            UIButton ok = nick.Find("Ok").GetComponent<UIButton>();
+            Assert.True(nick.gameObject.activeSelf);
+
+            foreach (string bad in new[] { "      ", "Ann", " Ann Rossi", "Ann Rossi " })
+            {
+                input.value = bad;
+                Assert.False(ok.isEnabled);
+            }
+            input.value = "Ann Rossi";
+            Assert.True(ok.isEnabled);
+            Tap("Popups/Portrait/Nick/Ok");
+
+            Assert.False(nick.gameObject.activeSelf);
+            Assert.True(Until(() => Await<StorageUser>(cb => UsersManager.GetUser(device, cb)).Social11Name == "Ann Rossi"));
+            Tap(Back);
+            Transform list = Leaderboard("Single");
+            Assert.True(Until(() => Shown(list).Any(r => r.Contains("Ann Rossi 5"))));
+            Assert.Equal("Ann Rossi", Page("Leaderboards/Leaderboard/Me/Name").GetComponent<UILabel>().text);
+        }
+
+        [Fact]
+        public void A_tournament_played_from_its_card_reaches_its_leaderboard()
         {
             string id = "T-" + device;
             BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(-1));   // the cache has expired
             Serve(Feed(id, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
             Assert.True(Until(() => TournamentsManager.GotTournamentData && SyncManager.Ready && UsersManager.Me != null));
-            Tournament t = TournamentsManager.GetActiveTournament(TournamentType.SinglePlayer);
-            TournamentsManager.Participate(t);
+            Program.Menu();
+            SinglePlayerCard();
+            Tap(Card + "Main/Tournament");
+            Tap("Popups/Portrait/Info/OK");   // the tournaments' info, once
+            Transform popup = UIElements.Popups.Find("Portrait/Tournament");
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.StartsWith("Coppa", popup.Find("Background/Description").GetComponent<UILabel>().text);
+            Tap("Popups/Portrait/Tournament/Participate", 2);
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.True(TournamentsManager.myTournamentsData.ContainsKey(id));
+            Transform side = UIElements.UIRoot.Find(Card + "Tournament");
+            Assert.True(side.gameObject.activeSelf);
+            Assert.Equal("-", side.Find("Description").GetComponent<UILabel>().text);
 
-            EndHand(Best, new[] { 7, 3 }, () =>
-            {
-                UIManager.CurrentSubPage = UIManager.SubPage.Singleplayer;
-                UIManager.Instance.PlayTournament();
-            });
+            EndHand(Best, new[] { 7, 3 }, () => Tap(Card + "Tournament/Play", 0));
 
             Assert.True(Until(() => Await<List<LeaderboardElement>>(cb => SyncManager.GetScores(id, cb, 10, LeaderboardType.Normal)).Any(e => e.id == device && e.score == 4)));
             Assert.Equal(4, TournamentsManager.myTournamentsData[id].score);
@@ -199,6 +278,10 @@ namespace Scopa.Tests
             Assert.Equal(1f, AchievementsManager.Progress[Achievement.Tournament]);
             Assert.Equal(0.1f, AchievementsManager.Progress[Achievement.Play10T], 4);
             Assert.True(Until(() => Await<StorageUser>(cb => UsersManager.GetUser(device, cb)).Tournaments?.GetValueOrDefault(id)?.score == 4));
+            Home();
+            SinglePlayerCard();
+            Tap(Card + "Main/Tournament", 2);
+            Assert.True(Until(() => Shown(side.Find("Scroll View")).Any(r => r.EndsWith(" 4"))));
         }
 
         [Fact]
@@ -206,17 +289,19 @@ namespace Scopa.Tests
         {
             Cache(Feed("T-old", DateTime.Now.AddDays(-8), DateTime.Now.AddDays(-1)));
             BetterPrefs.SetString("MyTournamentData", "{\"tournaments\":[{\"id\":\"T-old\",\"timeFrame\":0,\"score\":9,\"scoreID\":\"t\"}]}");
-            Scenes.BuildMatch();
-            EngineLoop.Run(1);
+            BetterPrefs.SetBool("TournamentInfo", true);
+            Scenes.BuildStart();
+            Program.Menu();
             Tournament t = TournamentsManager.tournaments.Single();
 
             Assert.True(TournamentsManager.myTournamentsData.ContainsKey("T-old"));
             Assert.True(TournamentsManager.IsExpired(t));
             Assert.False(TournamentsManager.IsRightTime(t));
             Assert.Null(TournamentsManager.GetActiveTournament(TournamentType.SinglePlayer));
-            UIManager.CurrentSubPage = UIManager.SubPage.Singleplayer;
-            UIManager.Instance.PlayTournament();
-            EngineLoop.Run(2);
+            SinglePlayerCard();
+            Tap(Card + "Main/Tournament", 2);
+            Assert.True(UIElements.UIRoot.Find(Card + "Tournament/Ended").gameObject.activeSelf);
+            Tap(Card + "Tournament/Play", 2);
             Assert.Null(MatchManager.CurrentMatch);
 
             EngineLoop.SendApplicationPause(true);
@@ -235,7 +320,7 @@ namespace Scopa.Tests
             foreach (var (a, total, steps, unlocked) in new[] { ("WIN3ROW", 0, 0, false), ("WINHARD", 1, 0, false), ("WIN50", 50, 10, false), ("SCOPA10", 10, 5, false), ("NAPOLEONE", 0, 0, true) })
                 PlayGamesClient.Achievements["GPG_ACHIEVEMENT_" + a] = new PlayGamesAchievement { Id = "GPG_ACHIEVEMENT_" + a, TotalSteps = total, CurrentSteps = steps, Unlocked = unlocked };
 
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
 
             Assert.True(Until(() => PlayGamesClient.Calls.Contains("LoadAchievements") && !UIManager.IsSpinnerOpen(0)));
             Assert.Equal(40, PlayGamesClient.Scores["GPG_LEADERBOARD_SINGLE_PLAYER"]);

@@ -327,6 +327,8 @@ public class SyncManager : BetterMonoBehaviour<SyncManager>
 	/// </summary>
 	public static void SendScore(string leaderboard, long score, Action<bool> callback, bool increment = false, bool absolute = false, string name = null, long gScore = -1)
 	{
+		Action<bool> sent = callback;
+		callback = stored => { if (stored) LeaderboardPanel.ForceRefresh(leaderboard); if (sent != null) sent(stored); };
 		if (increment)
 		{
 			LeaderboardsManager.IncrementScore(leaderboard, score, callback);

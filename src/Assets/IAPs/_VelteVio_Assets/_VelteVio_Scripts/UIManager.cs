@@ -93,6 +93,9 @@ public partial class UIManager : BetterMonoBehaviour<UIManager> {
 	private void _Statistics () {
 		var had = AppLoader.Statistics;
 		AppLoader.LoadStatistics (delegate {
+			for (var i = 0; i < UIElements.MainMenu.Length; i++) {
+				UIElements.MainMenu [i].Find ("Statistics").GetComponent<StatisticsUI> ().Fill ();
+			}
 			foreach (var i in UIElements.BackButtons) {
 				foreach (var s in i.GetComponents<TweenScale> ()) {
 					if (s.tweenGroup == -106) {
