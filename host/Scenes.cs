@@ -351,11 +351,12 @@ namespace Scopa.Host
         {
             Project();
 
-            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).Concat(Online()).ToArray());
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
             MenuInspector(root.transform);
+            OnlineInspector(root.transform);
             Pages();
             foreach (Transform p in root.transform.Find("Popups"))
             {

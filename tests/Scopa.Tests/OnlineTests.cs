@@ -152,25 +152,32 @@ namespace Scopa.Tests
         }
     }
 
+    /// <summary>
+    /// Online play from the start and the menu's taps: the Multiplayer card connects, a match kind opens the details card with
+    /// the friends list, RandomOpponent or a friend's row starts the match; in game the chat panel and the players' info.
+    /// </summary>
     public class OnlineTests : EngineTest, IDisposable
     {
         protected readonly List<Peer> Peers = new List<Peer>();
         protected long Offline;
-        protected MultiplayerManager Manager;
+        protected readonly ButtonsRelay Menu;
+        protected readonly MultiplayerManager Manager;
         protected readonly List<string> Seen = new List<string>();
         protected readonly List<Move> Received = new List<Move>();
 
         public OnlineTests()
         {
+            Debug.Quiet = true;
             UnityEngine.Random.InitState(7);
             PhotonServer.Reset();
             PhotonServer.Clock = () => (long)(Time.realtimeSinceStartup * 1000) + Offline;
             Program.ReturningPlayer();
             PlayerPrefs.SetString("App42Username", "me");
             PlayerPrefs.SetString("Nickname", "Mario");
-            Scenes.BuildMatch();
-            EngineLoop.RunUntil(() => UIManager.menuReady, 30);
-            UIManager.CurrentSubPage = UIManager.SubPage.MultiPlayer;
+            BetterPrefs.SetBool("ShownNickPopup", true);
+            BetterPrefs.SetString("Favorites", "[{\"i\":\"bob\",\"na\":\"Bob\",\"p\":\"-\"}]");
+            Scenes.BuildStart();
+            Menu = Program.Menu();
             Manager = MultiplayerManager.Instance;
             Manager.OnUserPausedEvent += u => Seen.Add("paused " + u.ID);
             Manager.OnUserResumedEvent += u => Seen.Add("resumed " + u.ID);
@@ -203,6 +210,17 @@ namespace Scopa.Tests
             return done();
         }, seconds);
 
+        // The player taps a button once it shows
+        protected void Tap(Transform button)
+        {
+            Assert.True(Run(() => button.gameObject.activeInHierarchy));
+            UICamera.Notify(button.gameObject, "OnClick", null);
+        }
+
+        protected static Transform Popup(string name) => UIElements.Popups.Find(UIElements.Portrait + "/" + name);
+
+        protected static Transform GameUI(string path) => UIElements.GameUI[0].Find(path);
+
         public static List<string> Values(JSONNode array)
         {
             var l = new List<string>();
@@ -210,18 +228,32 @@ namespace Scopa.Tests
             return l;
         }
 
-        protected Peer StartRandomMatch(int players = 2)
+        // The player taps the menu's Multiplayer card (it connects), then a kind of match: the details card with the friends list.
+        protected void OpenMultiplayer(Action kind)
         {
-            Manager.Connect();
+            Transform card = UIElements.MainMenu[0].Find("Cards/Multiplayer");
+            UICamera.Notify(card.gameObject, "OnPress", true);
+            UICamera.Notify(card.gameObject, "OnPress", false);
             Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.InLobby));
-            UIManager.MultiplayerNumber = players;
-            Manager.LookForRandom(players);
+            kind();
+            Assert.True(Run(() => UIElements.MultiplayerDetailsCards[0].activeInHierarchy && !UIElements.MainMenuTween.IsPlaying));
+            Assert.Equal(UIManager.SubPage.MultiDetails, UIManager.CurrentSubPage);
+        }
+
+        // The friend's row on the details card, once listed
+        protected static Transform Row(string id) => UIElements.MultiplayerDetailsCards[0].transform.Find("Friends/Scroll View/Grid").Cast<Transform>()
+            .FirstOrDefault(r => r.gameObject.activeSelf && r.Find("ID").GetChild(0).name == id);
+
+        protected Peer StartRandomMatch(int players = 2, bool scopone = false)
+        {
+            OpenMultiplayer(scopone ? Menu.MultiScopone : players == 2 ? Menu.Multiplayer2 : Menu.Multiplayer4);
+            Menu.RandomOpponent();
             Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.WaitingForMatch));
             Peer last = null;
             for (int i = 1; i < players; i++)
             {
                 last = AddPeer("peer" + i);
-                last.OpJoinRandomRoom(new Hashtable { { "n", players }, { "s", MatchManager.IsScopone }, { "t", -1 } }, (byte)players);
+                last.OpJoinRandomRoom(new Hashtable { { "n", players }, { "s", scopone }, { "t", -1 } }, (byte)players);
             }
             Assert.True(Run(() => Seen.Any(s => s.StartsWith("INITIALIZE")) && Peers.All(p => p.Moves.Any(m => m.type == Move.Type.INITIALIZE))));
             return last;
@@ -255,8 +287,7 @@ namespace Scopa.Tests
         [InlineData(4, true)]
         public void An_online_match_ends_with_the_same_score_on_both_sides(int players, bool scopone)
         {
-            MatchManager.IsScopone = scopone;
-            Peer peer = StartRandomMatch(players);
+            Peer peer = StartRandomMatch(players, scopone);
             Tally tally = new Tally(peer.Init, scopone);
             Assert.Equal(Values(peer.Init["o"]), Manager.CurrentRoom.matchOrder);
             Assert.False(peer.CurrentRoom.IsOpen);
@@ -303,46 +334,77 @@ namespace Scopa.Tests
             Assert.True(Run(() => bob.Statuses.Contains("me:2")));
             Assert.True(Manager.IsConnected);
             Assert.Contains("me connect", PhotonServer.Requests);
+            Assert.Equal("BOB", Row("bob").Find("Name").GetComponent<UILabel>().text);
+            Assert.Equal(LocalizationManager.GetString("play"), Row("bob").Find("Button/Label").GetComponent<UILabel>().text);
+
+            // back to the multiplayer card, then to the menu: the friend sees the player offline
+            Menu.BackSubPage();
+            Assert.True(Run(() => UIManager.CurrentSubPage == UIManager.SubPage.MultiPlayer && !UIElements.MultiplayerDetailsCards[0].activeInHierarchy));
+            Tap(UIElements.MainMenu[0].Find("Back Container/Back"));
+            Assert.True(Run(() => bob.Statuses.Last() == "me:0"));
         }
 
+        // Bob, a favourite of the player, is online; the player opens the two-player details card: Bob's row shows him online.
         Peer OnlineFriend()
         {
             Peer bob = AddPeer("bob");
-            SyncManager.Buddies.Add(new LeaderboardElement(1, "bob", "Bob", "-"));
-            Manager.Connect();
-            Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.InLobby && Manager.IsPlayerOnline("bob")));
+            OpenMultiplayer(Menu.Multiplayer2);
+            Assert.True(Run(() => Manager.IsPlayerOnline("bob") && Row("bob")?.Find("Pic/Frame Online/Online").GetComponent<UISprite>().color == Color.green));
             return bob;
         }
 
         [Fact]
-        public void An_invite_accepted_brings_both_players_to_a_hidden_room_and_the_host_deals()
+        public void An_invite_from_a_friends_row_takes_the_player_to_the_room_the_friend_makes()
         {
             Peer bob = OnlineFriend();
 
-            // the game invites: the friend makes the room and says so, the game joins it
-            Manager.InvitePlayer(new Invite("me", "bob", "Mario", "-", 2, false, false));
+            Tap(Row("bob").Find("Button"));
+
             Assert.True(Run(() => bob.Messages.Count == 1));
             Assert.True(Invite.TryParseInvite(bob.Messages[0].Substring(3), out Invite sent));
-            Assert.Equal("Mario", sent.name);
+            Assert.Equal(("Mario", 2), (sent.name, sent.numberOfPlayers));
             bob.OpCreateRoom(sent.RoomName() + "12345", new RoomOptions { MaxPlayers = 2, IsVisible = false, CustomRoomProperties = new Hashtable { { "n", 2 }, { "s", false }, { "t", -1 } } }, TypedLobby.Default);
             Assert.True(Run(() => bob.State == ClientState.Joined));
             bob.Say("me", "{\"r\":\"i-_mebob12345\"}");
             Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.WaitingForMatch));
             Assert.Equal("i-_mebob12345", Manager.CurrentRoom.ID);
-            Manager.LeaveRoom();
-            bob.OpLeaveRoom(false);
-            Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.InLobby && bob.State == ClientState.JoinedLobby));
+        }
 
-            // the friend invites: the game makes the room and says so, the friend joins it, the game deals
+        [Fact]
+        public void On_the_four_player_card_a_friends_row_asks_friends_or_opponents_and_its_star_unfavours_him()
+        {
+            Peer bob = AddPeer("bob");
+            OpenMultiplayer(Menu.Multiplayer4);
+            Assert.True(Run(() => Manager.IsPlayerOnline("bob")));
+            Transform row = Row("bob"), twin = UIElements.MultiplayerDetailsCards[1].transform.Find("Friends/Scroll View/Grid").GetChild(0);
+
+            Tap(row.Find("Button"));
+            Assert.True(row.Find("C").gameObject.activeSelf && twin.Find("A").gameObject.activeSelf && !row.Find("Pic").gameObject.activeSelf);
+            Tap(row.Find("C"));
+            Assert.True(Run(() => bob.Messages.Count == 1 && !row.Find("C").gameObject.activeSelf && !twin.Find("C").gameObject.activeSelf));
+            Assert.True(Invite.TryParseInvite(bob.Messages[0].Substring(3), out Invite sent));
+            Assert.Equal((4, true), (sent.numberOfPlayers, sent.friends));
+
+            Tap(row.Find("Pic/Fav"));
+            Assert.True(Run(() => Row("bob") == null));
+            Assert.DoesNotContain("bob", BetterPrefs.GetString("Favorites"));
+        }
+
+        [Fact]
+        public void An_invite_accepted_on_the_popup_brings_the_friend_to_a_hidden_room_and_the_host_deals()
+        {
+            Peer bob = OnlineFriend();
+
+            // Bob invites to scopone: the popup asks, the player taps Yes; the game makes the room and says so, Bob joins, the game deals
             bob.Say("me", new Invite("bob", "me", "Bob", "-", 2, false, true).ToJSON());
-            Assert.True(Run(() => Seen.Contains("invited by bob")));
-            Manager.AcceptInvite();
+            Tap(Popup("Invite/Yes"));
             Assert.True(Run(() => bob.Messages.Any(m => m.StartsWith("me:{\"r\":\"i-_bobme"))));
             bob.OpJoinRoom(JSON.Parse(bob.Messages.Last().Substring(3))["r"].Value);
             Assert.True(Run(() => bob.Moves.Any(m => m.type == Move.Type.INITIALIZE)));
             Assert.Equal(MultiplayerManager.State.InMatch, Manager.CurrentState);
             Assert.True(Manager.CurrentRoom.isScopone);
             Assert.False(bob.CurrentRoom.IsVisible);
+            Assert.True(Run(() => !Popup("Invite").gameObject.activeSelf));
         }
 
         [Fact]
@@ -350,33 +412,72 @@ namespace Scopa.Tests
         {
             Peer bob = OnlineFriend();
 
-            Manager.InvitePlayer(new Invite("me", "bob", "Mario", "-", 2, false, false));
+            Tap(Row("bob").Find("Button"));
             Assert.True(Run(() => bob.Messages.Count == 1));
             bob.Say("me", "{\"r\":\"REFUSE\"}");
             Assert.True(Run(() => Seen.Contains("refused by bob")));
             Assert.Equal(MultiplayerManager.State.InLobby, Manager.CurrentState);
 
-            Manager.InvitePlayer(new Invite("me", "bob", "Mario", "-", 2, false, false));
-            Manager.CancelInvite();
+            // the player cancels from the spinner
+            Tap(Row("bob").Find("Button"));
+            Tap(Popup("Spinner/Cancel"));
             Assert.True(Run(() => bob.Messages.Contains("me:{\"r\":\"CANCEL\"}")));
             Assert.Equal(MultiplayerManager.State.InLobby, Manager.CurrentState);
+            Assert.False(Popup("Spinner").gameObject.activeSelf);
 
             bob.Say("me", new Invite("bob", "me", "Bob", "-", 2, false, false).ToJSON());
             Assert.True(Run(() => Seen.Contains("invited by bob")));
             bob.Say("me", "{\"r\":\"CANCEL\"}");
             Assert.True(Run(() => Seen.Contains("canceled by bob")));
             Assert.Null(Manager.CurrentInvite);
+            Assert.False(Popup("Invite/Yes").gameObject.activeSelf);
         }
 
         [Fact]
-        public void A_chat_message_travels_as_a_move_both_ways()
+        public void A_chat_line_shows_in_the_panel_and_a_typed_one_reaches_the_other()
         {
             Peer peer = StartRandomMatch();
+            Transform chat = GameUI("Chat/Frame");
+            UIInput input = chat.Find("Background/Text Area/Label").GetComponent<UIInput>();
+            IEnumerable<string> Said() => peer.Moves.Where(m => m.type == Move.Type.CHAT_MESSAGE && m.sender_id == "me").Select(m => m.move);
+            List<string> Lines() => chat.Find("Background/Scroll View/Lines").Cast<Transform>().Select(l => l.Find("Text").GetComponent<UILabel>().text).ToList();
 
+            // a line from the other shows in the closed panel, and the chat button counts it
             peer.Send(new Move(0, Move.Type.CHAT_MESSAGE, "peer1", "ciao", "-"));
-            Manager.SendMove(new Move(0, Move.Type.CHAT_MESSAGE, "me", "buongiorno", "-"));
+            Assert.True(Run(() => Lines().Contains("ciao")));
+            Assert.True(GameUI("Chat Button Container/Chat/Counter").gameObject.activeSelf);
 
-            Assert.True(Run(() => Seen.Contains("CHAT_MESSAGE peer1 ciao") && peer.Moves.Any(m => m.type == Move.Type.CHAT_MESSAGE && m.move == "buongiorno")));
+            Tap(GameUI("Chat Button Container/Chat"));
+            Assert.True(Run(() => chat.gameObject.activeInHierarchy && chat.GetComponent<UIPanel>().alpha == 1f));
+            Tap(chat.Find("Background/Send"));  // an empty line sends nothing
+            input.value = "buongiorno";
+            Tap(chat.Find("Background/Send"));
+            Assert.True(Run(() => Said().Any() && Lines().Contains("buongiorno")));
+            Assert.Equal(new[] { "buongiorno" }, Said());
+            Assert.Equal("", input.value);
+
+            Tap(chat.Find("Overlay"));
+            Assert.True(Run(() => !chat.gameObject.activeSelf));
+            Assert.False(GameUI("Chat Button Container/Chat/Counter").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void The_players_info_shows_the_opponent_to_report_or_favour()
+        {
+            StartRandomMatch();
+            Tap(GameUI("Players Button Container/Players"));
+            Transform p3 = Popup("Players Info/P3");
+            Assert.True(p3.gameObject.activeInHierarchy);
+            Assert.Equal("Peer peer1", p3.Find("Name").GetComponent<UILabel>().text);
+
+            Tap(p3.Find("Report"));
+            Tap(p3.Find("Add Button"));
+            Assert.Contains(Application.OpenedURLs, u => u.StartsWith("mailto:") && u.Contains("peer1"));
+            Assert.Contains(SyncManager.Buddies, b => b.id == "peer1" && b.score == -1);
+            Assert.Contains("peer1", BetterPrefs.GetString("Favorites"));
+
+            Tap(Popup("Players Info/Close"));
+            Assert.False(Popup("Players Info").gameObject.activeSelf);
         }
 
         [Fact]
@@ -416,9 +517,11 @@ namespace Scopa.Tests
             other.OpLeaveRoom(false);
             Assert.True(Run(() => Seen.Contains("left " + other.UserId) && Manager.CurrentRoom.ContainsBot(other.UserId)));
 
-            Manager.LeaveRoom();
+            Menu.InGameSettings();
+            Menu.InGameHome();
             Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.InLobby));
             Assert.Null(Manager.CurrentRoom);
+            Assert.Equal(UIManager.SubPage.MultiDetails, UIManager.CurrentSubPage);
             Assert.Contains(peer.Events, e => e.Code == EventCode.Leave && e[ParameterCode.IsInactive] is false);
         }
 
