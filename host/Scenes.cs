@@ -201,7 +201,7 @@ namespace Scopa.Host
                 t.centerOnChild = t.GetComponent<UICenterOnChild>();
                 t.centersOnChild = pickers.Where(x => x != t).Select(x => x.centerOnChild ?? x.GetComponent<UICenterOnChild>()).ToList();
             }
-            foreach (UISlider length in root.gameObject.GetComponentsInChildren<UISlider>(true))
+            foreach (UISlider length in root.gameObject.GetComponentsInChildren<UISlider>(true).Where(s => s.transform.parent.name == "Length Selector"))
             {
                 length.onChange.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "SelectMatchLength"));
             }
@@ -351,12 +351,13 @@ namespace Scopa.Host
         {
             Project();
 
-            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).Concat(Progress()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).Concat(Progress()).Concat(Online()).ToArray());
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
             MenuInspector(root.transform);
             ProgressInspector(root.transform);
+            OnlineInspector(root.transform);
             Pages();
             foreach (Transform p in root.transform.Find("Popups"))
             {
