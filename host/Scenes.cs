@@ -341,7 +341,7 @@ namespace Scopa.Host
         }
 
         // The Managers scene's objects that only the start uses
-        static readonly string[] Shell = { "GAv3:GoogleAnalyticsV3,Daltebex.Analytics", "Localization Manager:LocalizationManager", "Push Manager:Daltebex.Dynamo.PushManager" };
+        static readonly string[] Shell = { "GAv3:GoogleAnalyticsV3,Daltebex.Analytics", "Localization Manager:LocalizationManager", "Push Manager:Daltebex.Dynamo.PushManager", "Social Manager:SocialManager" };
 
         /// <summary>
         /// The start as Unity leaves it: "UI Root" with AppLoader and the splash, and the roots of the UI, Table and Managers
@@ -351,11 +351,12 @@ namespace Scopa.Host
         {
             Project();
 
-            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).ToArray());
+            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).Concat(Menu).Concat(InGameTables()).Concat(SocialPopups()).ToArray());
             GameObject ms = Build("Managers", Managers.Concat(Shell).ToArray());
             root.transform.Find("Camera").tag = "MainCamera";
             Inspector(root.transform, ms.transform);
             MenuInspector(root.transform);
+            SocialInspector(root.transform);
             Pages();
             foreach (Transform p in root.transform.Find("Popups"))
             {

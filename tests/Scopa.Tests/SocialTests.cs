@@ -8,6 +8,7 @@ using Amazon.SimpleNotificationService;
 using Amazon.SimpleNotificationService.Model;
 using Daltebex.Dynamo;
 using Facebook.Unity;
+using GooglePlayServices;
 using Prime31;
 using Scopa.Host;
 using SimpleJSON;
@@ -18,15 +19,15 @@ using Xunit;
 namespace Scopa.Tests
 {
     /// <summary>
-    /// Social login and friends, unlinking, sharing, push invites and local reminders, through the UI's handlers,
-    /// SocialManager and SocialCommon, on the Facebook, Twitter, SNS and Android bridge stand-ins and dynalite.
-    /// Google Play Games sign-in is left untested here (its wrapper is another issue's).
+    /// Social login and friends, unlinking, sharing, push invites and local reminders, from the start and the menu's taps,
+    /// on the Facebook, Twitter, Google Play Games, SNS and Android bridge stand-ins and dynalite.
     /// </summary>
     public class SocialTests : DynamoTest, IDisposable
     {
 
         public SocialTests(Dynalite dynalite) : base(dynalite)
         {
+            UnityEngine.Debug.Quiet = true;
             BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(1));
             BetterPrefs.SetString("TournamentsList", "{\"tournaments\":[]}");
             Program.ReturningPlayer();
@@ -46,27 +47,26 @@ namespace Scopa.Tests
             TwitterCombo.Calls.Clear();
             TwitterManager.loginSucceededEvent = TwitterManager.loginFailedEvent = TwitterManager.requestDidFailEvent = null;
             TwitterManager.requestDidFinishEvent = null;
+            PlayGamesClient.Clear();
             lock (AmazonSimpleNotificationServiceClient.Requests) AmazonSimpleNotificationServiceClient.Requests.Clear();
         }
 
-        // The match scenes with the Managers scene's push and social managers; the user is ready.
-        static void StartScenes()
+        static void Tap(Transform button) => UICamera.Notify(button.gameObject, "OnClick", null);
+
+        static Transform Popup(string name) => UIElements.Popups.Find(UIElements.Portrait + "/" + name);
+
+        // The start, to the main menu; the user is ready. Returns the menu's buttons.
+        static ButtonsRelay Start()
         {
-            Threader.Init();
-            Scenes.BuildMatch();
-            Transform ms = GameObject.Find("Managers").transform;
-            foreach (Type t in new[] { typeof(PushManager), typeof(SocialManager) })
-                new GameObject(t.Name).AddComponent(t).transform.parent = ms;
-            Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && UIManager.menuReady));
+            Scenes.BuildStart();
+            ButtonsRelay menu = Program.Menu();
+            Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null));
+            return menu;
         }
 
-
-
-        // Ann taps the network's button in Settings; of her friends there Bob plays Scopa (his id is mapped to his user), Eve doesn't.
-        void LogIn(SocialNetwork network)
+        // Ann's accounts: of her friends there Bob plays Scopa (his id is mapped to his user), Eve doesn't.
+        void Accounts(SocialNetwork network)
         {
-            StartScenes();
-            MultiplayerCardUI.Instances = new List<MultiplayerCardUI>();  // the main menu's multiplayer card has woken
             string ann = "ann" + device, bob = "bob" + device;
             Assert.True(Await<bool>(cb => UsersManager.AddSocialMapping(new SocialProfile(network, bob, "Bob", "-"), cb, "u-" + bob)));
             FB.LoginUserId = ann;
@@ -77,17 +77,29 @@ namespace Scopa.Tests
             TwitterCombo.Answers["/1.1/account/verify_credentials.json"] = "{\"id_str\":\"" + ann + "\",\"name\":\"Ann Rossi\",\"profile_image_url\":\"http://pic/ann\"}";
             TwitterCombo.Answers["/1.1/friends/list.json"] = "{\"users\":[{\"id_str\":\"" + bob + "\",\"name\":\"Bob\",\"profile_image_url\":\"-\"},"
                 + "{\"id_str\":\"eve\",\"name\":\"Eve\",\"profile_image_url\":\"-\"}],\"next_cursor\":0}";
+            PlayGamesClient.Account = new PlayGamesPlayer { Id = ann, DisplayName = "Ann Rossi", AvatarUrl = "http://pic/ann" };
+            PlayGamesClient.Friends.AddRange(new[] { new PlayGamesPlayer { Id = bob, DisplayName = "Bob", AvatarUrl = "-" }, new PlayGamesPlayer { Id = "eve", DisplayName = "Eve", AvatarUrl = "-" } });
+        }
 
-            if (network == SocialNetwork.Facebook) UIManager.Instance.FacebookLogin();
-            else UIManager.Instance.TwitterLogin();
+        // From the menu, Ann taps the network's login; the spinner shows until her friends are in.
+        ButtonsRelay LogIn(SocialNetwork network)
+        {
+            ButtonsRelay menu = Start();
+            Accounts(network);
+
+            if (network == SocialNetwork.Facebook) menu.FacebookLogin();
+            else if (network == SocialNetwork.Twitter) menu.TwitterLogin();
+            else menu.GooglePlusLogin();
 
             Assert.NotNull(UIManager.GetSpinner(UIManager.SN_LOGIN_SPINNER_ID));
             Assert.True(Until(() => SocialManager.GotBuddies && UIManager.GetSpinner(UIManager.SN_LOGIN_SPINNER_ID) == null));
+            return menu;
         }
 
         [Theory]
         [InlineData(SocialNetwork.Facebook)]
         [InlineData(SocialNetwork.Twitter)]
+        [InlineData(SocialNetwork.GooglePlus)]
         public void A_login_links_the_profile_to_the_user_and_adds_the_friends_who_play_to_the_buddies(SocialNetwork network)
         {
             LogIn(network);
@@ -101,21 +113,33 @@ namespace Scopa.Tests
         }
 
         [Fact]
-        public void Unlinking_Facebook_from_Settings_logs_out_goes_back_to_the_device_user_and_drops_its_friends()
+        public void The_nickname_popups_Twitter_button_closes_it_and_logs_in()
         {
-            LogIn(SocialNetwork.Facebook);
-            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
-            {
-                var popup = new GameObject("Confirmation");
-                popup.SetActive(false);
-                popup.transform.parent = UIElements.Popups.Find(o);
-                popup.AddComponent<ConfirmationPopup>();
-                new GameObject("Question").AddComponent<UILabel>().transform.parent = popup.transform;
-            }
+            Start();
+            Transform menu = UIElements.MainMenu[0];
+            Accounts(SocialNetwork.Twitter);
+            Tap(menu.Find("Footer/Main/d"));
+            Tap(menu.Find("Footer/Main/d/Ls/Single"));
+            Assert.True(Popup("Nick").gameObject.activeSelf);
 
-            UIManager.Instance.FacebookLogin();
-            UIElements.Confirmations[0].YesClick();
+            Tap(Popup("Nick/social/Twitter"));
 
+            Assert.False(Popup("Nick").gameObject.activeSelf);
+            Assert.True(BetterPrefs.GetBool("ShownNickPopup"));
+            Assert.True(Until(() => SyncManager.GetLocalProfile(SocialNetwork.Twitter)?.ID == "ann" + device));
+        }
+
+        [Fact]
+        public void Unlinking_Facebook_from_the_menu_asks_then_logs_out_goes_back_to_the_device_user_and_drops_its_friends()
+        {
+            ButtonsRelay menu = LogIn(SocialNetwork.Facebook);
+
+            menu.FacebookLogin();
+            Assert.True(Popup("Confirmation").gameObject.activeSelf);
+            Assert.Equal("SEI SICURO DI VOLER\nSCOLLEGARE FACEBOOK?", Popup("Confirmation/Question").GetComponent<UILabel>().text);
+            Tap(Popup("Confirmation/Yes"));
+
+            Assert.False(Popup("Confirmation").gameObject.activeSelf);
             Assert.True(Until(() => SyncManager.MyUsername == device && UIManager.GetSpinner(UIManager.REMOVE_SOCIAL_SPINNER_ID) == null && SocialManager.GotBuddies));
             Assert.False(FB.IsLoggedIn);
             Assert.False(SyncManager.LoggedOneSN);
@@ -140,31 +164,54 @@ namespace Scopa.Tests
         }
 
         [Fact]
-        public void A_result_is_shared_on_Facebook_and_Twitter_with_the_text_of_the_share_popup()
+        public void A_push_invite_that_reaches_the_device_shows_who_invites_and_Yes_sets_off_to_join_them()
         {
-            StartScenes();
-            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
-                new GameObject("Text Area").AddComponent<UIInput>().transform.parent = UIElements.Popups.Find(o + "/Share/Frame");
+            Start();
+            string push = new Invite("u-bob", SyncManager.MyUsername, "Bob", "-", 2, false, false).ToJSON();
+
+            GameObject.Find("Push Manager").SendMessage("OnPushReceived", push);   // the notification plugin
+
+            Assert.True(Until(() => Popup("PushInvite").GetComponent<UIWidget>().alpha == 1f));
+            Assert.True(Popup("PushInvite").gameObject.activeSelf);
+            Assert.EndsWith("\nBob", Popup("PushInvite/Title").GetComponent<UILabel>().text);
+            Assert.Equal(("u-bob", 2), (UIManager.PushInviteID, UIManager.PushInviteType));
+            Tap(Popup("PushInvite/Yes"));
+
+            Assert.True(SyncManager.Instance.joiningInvite);
+            Assert.Equal(MultiplayerManager.State.Connecting, MultiplayerManager.Instance.CurrentState);
+            Assert.True(Until(() => !Popup("PushInvite").gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void A_result_is_shared_on_Facebook_and_Twitter_with_the_text_typed_in_the_share_popup()
+        {
+            Start();
             UnityEngine.Random.InitState(7);
             Match m = Program.Play(2, false);
             FB.LoginUserId = "ann";
             FB.GraphAnswers["/ann/feed"] = "{\"id\":\"post-1\"}";
             TwitterCombo.LoginUsername = "ann";
             TwitterCombo.Answers["/1.1/statuses/update.json"] = "{\"id_str\":\"tweet-1\"}";
+            UIInput[] text = UIElements.ShareInputs;
 
-            UIManager.Instance.OpenShareWindow();
-            Assert.True(Until(() => UIElements.ShareInputs[0].value.Length > 0));
-            UIManager.Instance.ShareActivateFB();
-            UIManager.Instance.ShareActivateTwitter();
-            Assert.True(Until(() => BetterPrefs.GetBool("ShareFB", false) && BetterPrefs.GetBool("ShareTwitter", false)));
-            string text = UIElements.ShareInputs[1].value;
-            UIManager.Instance.OnShareSubmit();
+            Tap(UIElements.EndGame[0].Find("Share/Button Container/Button"));
+            Assert.True(Until(() => text[0].value.Length > 0));
+            Assert.StartsWith("Ho fatto " + m.Me.GetTeam().Points + " punti a #Scopa! ", text[0].value);
+            Tap(Popup("Share/Frame/SubTitle/Facebook"));
+            Tap(Popup("Share/Frame/SubTitle/Twitter"));
+            Assert.True(Until(() => Popup("Share/Frame/SubTitle/Facebook/Sprite").gameObject.activeSelf && Popup("Share/Frame/SubTitle/Twitter/Sprite").gameObject.activeSelf));
+            Assert.False(Popup("Share/Frame/SubTitle/Gplus/Sprite").gameObject.activeSelf);
+            text[0].value = string.Empty;
+            Tap(Popup("Share/Frame/Send"));   // nothing to post
+            Assert.Empty(FB.Calls.Where(c => c.Contains("/ann/feed")));
+            Assert.True(Popup("Share").gameObject.activeSelf);
+            text[0].value = "Vinto a Scopa!";
+            Assert.Equal("Vinto a Scopa!", text[1].value);
+            Tap(Popup("Share/Frame/Send"));
 
-            Assert.True(Until(() => UIElements.Toasts[0].text == LocalizationManager.GetString("toast_shareok")));
-            Assert.StartsWith("Ho fatto " + m.Me.GetTeam().Points + " punti a #Scopa! ", text);
-            Assert.EndsWith(" #VelteVio", text);
-            Assert.Contains(FB.Calls, c => c.StartsWith("API POST /ann/feed {\"message\":\"" + text + "\","));
-            Assert.Contains("postStatusUpdate " + text + " https://game.example/download", TwitterCombo.Calls);
+            Assert.True(Until(() => UIElements.Toasts[0].text == LocalizationManager.GetString("toast_shareok") && !Popup("Share").gameObject.activeSelf));
+            Assert.Contains(FB.Calls, c => c.StartsWith("API POST /ann/feed {\"message\":\"Vinto a Scopa!\","));
+            Assert.Contains("postStatusUpdate Vinto a Scopa! https://game.example/download", TwitterCombo.Calls);
         }
 
         [Fact]
@@ -173,7 +220,7 @@ namespace Scopa.Tests
             DateTime tomorrow = DateTime.Now.AddDays(1);
             BetterPrefs.SetString(tomorrow.DayOfWeek.ToString().Substring(0, 2) + "Tt", "20:00");
             BetterPrefs.SetString("Nickname", "Anna Bianchi");
-            new GameObject("Social Manager").AddComponent<SocialManager>();
+            Start();
 
             EngineLoop.SendApplicationPause(true);
 

@@ -189,6 +189,12 @@ namespace Daltebex.Dynamo
 		{
 		}
 		
+		// Push ricevuta: il plugin la consegna qui (UnitySendMessage); un invito di un amico mostra il popup
+		public void OnPushReceived(string json) {
+			Invite invite;
+			if(Invite.TryParseInvite(json, out invite)) UIManager.ShowPushInvitePopup(invite.name, invite.fromID, invite.numberOfPlayers);
+		}
+		
 		public static void UnregisterDevice(Action callback)
 		{
 			if(!string.IsNullOrEmpty(PushManager.Instance._endpointArn)) {
