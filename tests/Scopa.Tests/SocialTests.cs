@@ -113,6 +113,29 @@ namespace Scopa.Tests
         }
 
         [Fact]
+        public void The_leaderboards_Friends_side_lists_the_friends_who_play_and_All_lists_everyone()
+        {
+            LogIn(SocialNetwork.Facebook);
+            BetterPrefs.SetBool("ShownNickPopup", true);
+            DataTests.SaveEntry("u-bob" + device, "Single Player Production", 30);
+            DataTests.SaveEntry("zed" + device, "Single Player Production", 1000000);
+            Transform menu = UIElements.MainMenu[0];
+            Tap(menu.Find("Footer/Main/d"));
+            Tap(menu.Find("Footer/Main/d/Ls/Single"));
+            Assert.True(Until(() => AppLoader.Leaderboards));
+            Transform grid = menu.Find("Leaderboards/Leaderboard/Scroll View/Grid");
+            IEnumerable<string> Shown() => grid.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.Find("Name").GetComponent<UILabel>().text);
+            Assert.True(Until(() => Shown().Contains("zed" + device)));
+
+            menu.Find("Leaderboards/Leaderboard/Switcher").GetComponent<UISlider>().value = 1;
+            Assert.True(Until(() => Shown().Contains("u-bob" + device)));
+            Assert.DoesNotContain("zed" + device, Shown());
+
+            menu.Find("Leaderboards/Leaderboard/Switcher").GetComponent<UISlider>().value = 0;
+            Assert.True(Until(() => Shown().Contains("zed" + device)));
+        }
+
+        [Fact]
         public void The_nickname_popups_Twitter_button_closes_it_and_logs_in()
         {
             Start();
@@ -203,7 +226,7 @@ namespace Scopa.Tests
             Assert.False(Popup("Share/Frame/SubTitle/Gplus/Sprite").gameObject.activeSelf);
             text[0].value = string.Empty;
             Tap(Popup("Share/Frame/Send"));   // nothing to post
-            Assert.Empty(FB.Calls.Where(c => c.Contains("/ann/feed")));
+            Assert.DoesNotContain(FB.Calls, c => c.Contains("/ann/feed"));
             Assert.True(Popup("Share").gameObject.activeSelf);
             text[0].value = "Vinto a Scopa!";
             Assert.Equal("Vinto a Scopa!", text[1].value);
