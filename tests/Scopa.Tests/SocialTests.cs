@@ -187,7 +187,7 @@ namespace Scopa.Tests
         }
 
         [Fact]
-        public void A_push_invite_that_reaches_the_device_shows_who_invites_and_Yes_sets_off_to_join_them()
+        public void A_push_invite_that_reaches_the_device_shows_who_invites_and_Yes_goes_online_to_join_them()
         {
             Start();
             string push = new Invite("u-bob", SyncManager.MyUsername, "Bob", "-", 2, false, false).ToJSON();
@@ -201,8 +201,9 @@ namespace Scopa.Tests
             Tap(Popup("PushInvite/Yes"));
 
             Assert.True(SyncManager.Instance.joiningInvite);
-            Assert.Equal(MultiplayerManager.State.Connecting, MultiplayerManager.Instance.CurrentState);
             Assert.True(Until(() => !Popup("PushInvite").gameObject.activeSelf));
+            Assert.True(Until(() => MultiplayerManager.Instance.CurrentState == MultiplayerManager.State.InLobby));
+            Assert.Equal(UIManager.SubPage.MultiPlayer, UIManager.CurrentSubPage);
         }
 
         [Fact]

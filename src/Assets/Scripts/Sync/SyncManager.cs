@@ -398,14 +398,14 @@ public class SyncManager : BetterMonoBehaviour<SyncManager>
 	}
 
 	/// <summary>
-	/// Invito accettato dalla push: entra nella lobby e aspetta la partita dell'amico
+	/// Invito accettato dalla push: va alla pagina multiplayer (che si collega alla lobby) e aspetta la partita dell'amico
 	/// </summary>
 	public IEnumerator ReceivedPushInvite(string id, int type)
 	{
 		Log("Push invite from " + id + " type " + type);
 		joiningInvite = true;
-		if (!MultiplayerManager.Instance.IsConnected)
-			MultiplayerManager.Instance.Connect();
+		if (UIManager.CurrentSubPage != UIManager.SubPage.MultiPlayer && UIManager.CurrentSubPage != UIManager.SubPage.MultiDetails)
+			yield return StartCoroutine(UIManager.GoToSubMenu("MP"));
 		float start = Time.realtimeSinceStartup;
 		while (MultiplayerManager.Instance.CurrentState != MultiplayerManager.State.InMatch && Time.realtimeSinceStartup - start < 30f)
 			yield return null;
