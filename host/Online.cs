@@ -66,7 +66,7 @@ namespace Scopa.Host
                 card.slider.onChange.Add(new EventDelegate(card, "SliderSelected"));
 
                 Transform chat = root.Find(ChatFrame.Replace("{o}", o)), game = root.Find("UI/" + o + "/Game");
-                OnlinePanel(chat, 900, 950);
+                Fade(chat, 900, 950);
                 chat.Find("Background/Text Area/Label").GetComponent<UIInput>().onChange.Add(new EventDelegate(relay, "ChatInputOnChange"));
                 Click(chat.Find("Background/Send"), relay, "ChatSendButton");
                 Click(chat.Find("Overlay"), relay, "ForceCloseChat");
@@ -83,7 +83,7 @@ namespace Scopa.Host
                 }
 
                 Transform invite = root.Find("Popups/" + o + "/Invite");
-                OnlinePanel(invite, 9005, 9105);
+                Fade(invite, 9005, 9105);
                 Click(invite.Find("Yes"), relay, "AcceptInvite");
                 Click(invite.Find("No"), relay, "RefuseInvite");
             }
@@ -99,17 +99,6 @@ namespace Scopa.Host
             GameObject line = Build("Chat Line", new[] { ":UISprite", "Text:UILabel", "Player Indicator:UISprite", "Emoticon:UISprite" });
             Resources.Register("Chat/Chat Line", line);
             line.SetActive(true);
-        }
-
-        /// <summary>
-        /// A panel that the given tween groups show (alpha 0 to 1) and hide (1 to 0); hidden at the start
-        /// </summary>
-        static void OnlinePanel(Transform panel, int show, int hide)
-        {
-            TweenAlpha fadeIn = Tween<TweenAlpha>(panel, show), fadeOut = Tween<TweenAlpha>(panel, hide);
-            (fadeIn.from, fadeIn.to, fadeOut.from, fadeOut.to) = (0f, 1f, 1f, 0f);
-            panel.GetComponent<UIPanel>().alpha = 0f;
-            panel.gameObject.SetActive(false);
         }
     }
 }

@@ -94,10 +94,7 @@ namespace Scopa.Host
                     Tween<TweenAlpha>(content, group + 1);
                 }
                 Transform popup = root.Find("Popups/" + o + "/Tournament");
-                popup.GetComponent<UIWidget>().alpha = 0;
-                popup.gameObject.SetActive(false);
-                TweenAlpha show = Tween<TweenAlpha>(popup, 7750), hide = Tween<TweenAlpha>(popup, 7751);
-                (show.from, show.to, hide.from, hide.to) = (0f, 1f, 1f, 0f);
+                Fade(popup, 7750, 7751);
                 Click(popup.Find("Participate"), relay, "Participate");
                 Click(popup.Find("Back"), relay, "BackTournamentPopup");
             }

@@ -199,7 +199,7 @@ namespace Scopa.Host
             foreach (TableSelection t in pickers)
             {
                 t.centerOnChild = t.GetComponent<UICenterOnChild>();
-                t.centersOnChild = pickers.Where(x => x != t).Select(x => x.centerOnChild ?? x.GetComponent<UICenterOnChild>()).ToList();
+                t.centersOnChild = pickers.Where(x => x != t).Select(x => x.GetComponent<UICenterOnChild>()).ToList();
             }
             foreach (UISlider length in root.gameObject.GetComponentsInChildren<UISlider>(true).Where(s => s.transform.parent.name == "Length Selector"))
             {
@@ -290,9 +290,7 @@ namespace Scopa.Host
                     Tween<TweenAlpha>(l, 309);
                     Tween<TweenAlpha>(l, 409);
                 }
-                Transform settings = root.Find("UI/" + o + "/Game/InGame Settings");
-                TweenAlpha open = Tween<TweenAlpha>(settings, 300), close = Tween<TweenAlpha>(settings, 350);
-                (open.from, open.to, close.from, close.to) = (0f, 1f, 1f, 0f);
+                Fade(root.Find("UI/" + o + "/Game/InGame Settings"), 300, 350);
                 Transform info = root.Find("Popups/" + o + "/Info");
                 info.gameObject.SetActive(false);
                 Click(info.Find("OK"), relay, "InfoOK");
@@ -318,6 +316,17 @@ namespace Scopa.Host
             T tween = t.gameObject.AddComponent<T>();
             (tween.tweenGroup, tween.duration, tween.enabled) = (group, duration, false);
             return tween;
+        }
+
+        /// <summary>
+        /// A page or popup that the given tween groups show (alpha 0 to 1) and hide (1 to 0); hidden at the start
+        /// </summary>
+        static void Fade(Transform panel, int show, int hide)
+        {
+            TweenAlpha fadeIn = Tween<TweenAlpha>(panel, show), fadeOut = Tween<TweenAlpha>(panel, hide);
+            (fadeIn.from, fadeIn.to, fadeOut.from, fadeOut.to) = (0f, 1f, 1f, 0f);
+            panel.GetComponent<UIRect>().alpha = 0f;
+            panel.gameObject.SetActive(false);
         }
 
         /// <summary>

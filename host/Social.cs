@@ -52,13 +52,8 @@ namespace Scopa.Host
                 Click(share.Find("Close"), relay, "CloseShareWindow");
                 Click(invite.Find("Yes"), relay, "AcceptPushInvite");
                 Click(invite.Find("No"), relay, "RefusePushInvite");
-                foreach (var (popup, group) in new[] { (share.parent, 9002), (invite, 9006) })
-                {
-                    popup.GetComponent<UIWidget>().alpha = 0f;
-                    popup.gameObject.SetActive(false);
-                    TweenAlpha show = Tween<TweenAlpha>(popup, group), hide = Tween<TweenAlpha>(popup, group + 100);
-                    (show.from, show.to, hide.from, hide.to) = (0f, 1f, 1f, 0f);
-                }
+                Fade(share.parent, 9002, 9102);
+                Fade(invite, 9006, 9106);
             }
         }
     }
