@@ -57,6 +57,17 @@ namespace Scopa.Tests
             return true;
         }
 
+        // A tap on a button, as NGUI delivers it
+        protected static void Click(Transform button) => UICamera.Notify(button.gameObject, "OnClick", null);
+
+        // A tap on the portrait menu's card of that name (CardButton): press, then release
+        protected static void TapCard(string card)
+        {
+            GameObject go = UIElements.MainMenu[0].Find("Cards/" + card).gameObject;
+            UICamera.Notify(go, "OnPress", true);
+            UICamera.Notify(go, "OnPress", false);
+        }
+
         protected static T Await<T>(Action<Action<T>> call)
         {
             bool done = false;

@@ -231,9 +231,7 @@ namespace Scopa.Tests
         // The player taps the menu's Multiplayer card (it connects), then a kind of match: the details card with the friends list.
         protected void OpenMultiplayer(Action kind)
         {
-            Transform card = UIElements.MainMenu[0].Find("Cards/Multiplayer");
-            UICamera.Notify(card.gameObject, "OnPress", true);
-            UICamera.Notify(card.gameObject, "OnPress", false);
+            TapCard("Multiplayer");
             Assert.True(Run(() => Manager.CurrentState == MultiplayerManager.State.InLobby));
             kind();
             Assert.True(Run(() => UIElements.MultiplayerDetailsCards[0].activeInHierarchy && !UIElements.MainMenuTween.IsPlaying));

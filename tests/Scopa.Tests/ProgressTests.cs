@@ -112,9 +112,7 @@ namespace Scopa.Tests
         // The single-player card, tapped as a player does
         static void SinglePlayerCard()
         {
-            GameObject card = UIElements.MainMenu[0].Find("Cards/SinglePlayer").gameObject;
-            UICamera.Notify(card, "OnPress", true);
-            UICamera.Notify(card, "OnPress", false);
+            TapCard("SinglePlayer");
             EngineLoop.Run(2);
         }
 

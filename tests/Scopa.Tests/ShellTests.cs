@@ -93,15 +93,11 @@ namespace Scopa.Tests
         /// </summary>
         static void OpenSettings()
         {
-            Transform card = UIElements.MainMenu[0].Find("Cards/Settings");
-            UICamera.Notify(card.gameObject, "OnPress", true);
-            UICamera.Notify(card.gameObject, "OnPress", false);
+            TapCard("Settings");
             Assert.True(EngineLoop.RunUntil(() => AppLoader.Settings, 5));
             EngineLoop.Run(2);
             Assert.Equal(UIManager.SubPage.Settings, UIManager.CurrentSubPage);
         }
-
-        static void Click(Transform t) => UICamera.Notify(t.gameObject, "OnClick", null);
 
         static Transform General => UIElements.MainMenu[0].Find("Settings/General Card");
         static Transform Game => UIElements.MainMenu[0].Find("Settings/Game Card");

@@ -51,8 +51,6 @@ namespace Scopa.Tests
             lock (AmazonSimpleNotificationServiceClient.Requests) AmazonSimpleNotificationServiceClient.Requests.Clear();
         }
 
-        static void Tap(Transform button) => UICamera.Notify(button.gameObject, "OnClick", null);
-
         static Transform Popup(string name) => UIElements.Popups.Find(UIElements.Portrait + "/" + name);
 
         // The start, to the main menu; the user is ready. Returns the menu's buttons.
@@ -120,8 +118,8 @@ namespace Scopa.Tests
             DataTests.SaveEntry("u-bob" + device, "Single Player Production", 30);
             DataTests.SaveEntry("zed" + device, "Single Player Production", 1000000);
             Transform menu = UIElements.MainMenu[0];
-            Tap(menu.Find("Footer/Main/d"));
-            Tap(menu.Find("Footer/Main/d/Ls/Single"));
+            Click(menu.Find("Footer/Main/d"));
+            Click(menu.Find("Footer/Main/d/Ls/Single"));
             Assert.True(Until(() => AppLoader.Leaderboards));
             Transform grid = menu.Find("Leaderboards/Leaderboard/Scroll View/Grid");
             IEnumerable<string> Shown() => grid.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.Find("Name").GetComponent<UILabel>().text);
@@ -141,11 +139,11 @@ namespace Scopa.Tests
             Start();
             Transform menu = UIElements.MainMenu[0];
             Accounts(SocialNetwork.Twitter);
-            Tap(menu.Find("Footer/Main/d"));
-            Tap(menu.Find("Footer/Main/d/Ls/Single"));
+            Click(menu.Find("Footer/Main/d"));
+            Click(menu.Find("Footer/Main/d/Ls/Single"));
             Assert.True(Popup("Nick").gameObject.activeSelf);
 
-            Tap(Popup("Nick/social/Twitter"));
+            Click(Popup("Nick/social/Twitter"));
 
             Assert.False(Popup("Nick").gameObject.activeSelf);
             Assert.True(BetterPrefs.GetBool("ShownNickPopup"));
@@ -160,7 +158,7 @@ namespace Scopa.Tests
             menu.FacebookLogin();
             Assert.True(Popup("Confirmation").gameObject.activeSelf);
             Assert.Equal("SEI SICURO DI VOLER\nSCOLLEGARE FACEBOOK?", Popup("Confirmation/Question").GetComponent<UILabel>().text);
-            Tap(Popup("Confirmation/Yes"));
+            Click(Popup("Confirmation/Yes"));
 
             Assert.False(Popup("Confirmation").gameObject.activeSelf);
             Assert.True(Until(() => SyncManager.MyUsername == device && UIManager.GetSpinner(UIManager.REMOVE_SOCIAL_SPINNER_ID) == null && SocialManager.GotBuddies));
@@ -198,7 +196,7 @@ namespace Scopa.Tests
             Assert.True(Popup("PushInvite").gameObject.activeSelf);
             Assert.EndsWith("\nBob", Popup("PushInvite/Title").GetComponent<UILabel>().text);
             Assert.Equal(("u-bob", 2), (UIManager.PushInviteID, UIManager.PushInviteType));
-            Tap(Popup("PushInvite/Yes"));
+            Click(Popup("PushInvite/Yes"));
 
             Assert.True(SyncManager.Instance.joiningInvite);
             Assert.True(Until(() => !Popup("PushInvite").gameObject.activeSelf));
@@ -218,20 +216,20 @@ namespace Scopa.Tests
             TwitterCombo.Answers["/1.1/statuses/update.json"] = "{\"id_str\":\"tweet-1\"}";
             UIInput[] text = UIElements.ShareInputs;
 
-            Tap(UIElements.EndGame[0].Find("Share/Button Container/Button"));
+            Click(UIElements.EndGame[0].Find("Share/Button Container/Button"));
             Assert.True(Until(() => text[0].value.Length > 0));
             Assert.StartsWith("Ho fatto " + m.Me.GetTeam().Points + " punti a #Scopa! ", text[0].value);
-            Tap(Popup("Share/Frame/SubTitle/Facebook"));
-            Tap(Popup("Share/Frame/SubTitle/Twitter"));
+            Click(Popup("Share/Frame/SubTitle/Facebook"));
+            Click(Popup("Share/Frame/SubTitle/Twitter"));
             Assert.True(Until(() => Popup("Share/Frame/SubTitle/Facebook/Sprite").gameObject.activeSelf && Popup("Share/Frame/SubTitle/Twitter/Sprite").gameObject.activeSelf));
             Assert.False(Popup("Share/Frame/SubTitle/Gplus/Sprite").gameObject.activeSelf);
             text[0].value = string.Empty;
-            Tap(Popup("Share/Frame/Send"));   // nothing to post
+            Click(Popup("Share/Frame/Send"));   // nothing to post
             Assert.DoesNotContain(FB.Calls, c => c.Contains("/ann/feed"));
             Assert.True(Popup("Share").gameObject.activeSelf);
             text[0].value = "Vinto a Scopa!";
             Assert.Equal("Vinto a Scopa!", text[1].value);
-            Tap(Popup("Share/Frame/Send"));
+            Click(Popup("Share/Frame/Send"));
 
             Assert.True(Until(() => UIElements.Toasts[0].text == LocalizationManager.GetString("toast_shareok") && !Popup("Share").gameObject.activeSelf));
             Assert.Contains(FB.Calls, c => c.StartsWith("API POST /ann/feed {\"message\":\"Vinto a Scopa!\","));
