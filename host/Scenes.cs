@@ -38,6 +38,7 @@ namespace Scopa.Host
             "UI/{o}/Game/Chat Button Container:UIWidget",
             "UI/{o}/Game/Players Button Container:UIWidget",
             "UI/{o}/Game/Match End",
+            "UI/{o}/Game/Points:ShowPoints", "UI/{o}/Game/Points/P1/Label:UILabel", "UI/{o}/Game/Points/P2/Label:UILabel", "UI/{o}/Game/Points/P3/Label:UILabel",
             "Popups:OptimizedPlayTween",
             "Popups/{o}:UIPanel",
             "Popups/{o}/Spinner", "Popups/{o}/Spinner/Text:UILabel", "Popups/{o}/Spinner/Cancel:UIButton",
@@ -123,46 +124,6 @@ namespace Scopa.Host
         public const int Common = 8, PortraitLayer = 9, LandscapeLayer = 10;
 
         /// <summary>
-        /// Builds the scenes' objects for a match, wired, and wakes them; returns "UI Root"
-        /// </summary>
-        public static Transform BuildMatch()
-        {
-            Project();
-
-            GameObject root = Build("UI Root", Root.Concat(LengthSelectors()).Concat(EndScreen()).Concat(Lobby()).ToArray());
-            GameObject ms = Build("Managers", Managers);
-            ms.transform.Find("Local Multiplayer Manager").gameObject.AddComponent<NetworkView>();  // AppLoader's part at start
-            root.transform.Find("Camera").tag = "MainCamera";
-            Wire(root.transform, ms.transform);
-            root.SetActive(true);
-            ms.SetActive(true);
-            return root.transform;
-        }
-
-        static void Wire(Transform root, Transform ms)
-        {
-            Inspector(root, ms);
-            UIManager ui = ms.Find("UI Manager").GetComponent<UIManager>();
-            ui.MainMenuPanels = new List<GameObject>();
-            ui.GameplayPanels = new List<GameObject> { root.Find("Table").gameObject, root.Find("Moving").gameObject, root.Find("UI/Portrait/Game").gameObject, root.Find("UI/Landscape/Game").gameObject };
-
-            OrientationManager om = ms.Find("Orientation Manager").GetComponent<OrientationManager>();
-            om.PortraitContainer = root.Find("Portrait Container").GetComponent<UIWidget>();
-            om.LandscapeContainer = root.Find("Landscape Container").GetComponent<UIWidget>();
-            om.Portraits = new[] { "Table", "Moving", "UI", "Popups" }.Select(p => root.Find(p + "/Portrait").GetComponent<UIPanel>()).ToArray();
-            om.Landscapes = new[] { "Table", "Moving", "UI", "Popups" }.Select(p => root.Find(p + "/Landscape").GetComponent<UIPanel>()).ToList();
-
-            foreach (string o in new[] { UIElements.Portrait, UIElements.Landscape })
-            {
-                TableManager tm = ms.Find("Table Manager " + o).GetComponent<TableManager>();
-                tm.TablePanel = root.Find("Table");
-                tm.MovingPanel = root.Find("Moving");
-                tm.InterfacePanel = root.Find("UI/" + o + "/Game");
-                tm.Overlay = root.Find("Moving/" + o + "/Overlay").GetComponent<UISprite>();
-            }
-        }
-
-        /// <summary>
         /// The values the scenes' inspector gives the managers and buttons (AppLoader sets the rest)
         /// </summary>
         static void Inspector(Transform root, Transform ms)
@@ -178,6 +139,8 @@ namespace Scopa.Host
                 ms.Find("Table Manager " + o).GetComponent<TableManager>().Orientation = o;
                 Transform newMatch = root.Find("UI/" + o + "/Game/Match End/New Match Container/New Match");
                 newMatch.GetComponent<UIButton>().onClick.Add(new EventDelegate(root.Find("UI").GetComponent<ButtonsRelay>(), "RepeatMatch"));
+                ShowPoints points = root.Find("UI/" + o + "/Game/Points").GetComponent<ShowPoints>();
+                (points.P1, points.P2, points.P3) = (points.transform.Find("P1").gameObject, points.transform.Find("P2").gameObject, points.transform.Find("P3").gameObject);
 
                 LocalMultiplayerUI lobby = root.Find("UI/" + o + "/Main Menu/Cards/Bluetooth").GetComponent<LocalMultiplayerUI>();
                 lobby.main = lobby.transform.Find("Main").gameObject;

@@ -12,16 +12,16 @@ namespace Scopa.Tests
     /// <summary>
     /// Bluetooth play between two phones (LocalMultiplayerManager over the plugin and the legacy networking): the other phone is a NetworkPeer.
     /// </summary>
-    public class BluetoothTests : EngineTest, IDisposable
+    public class BluetoothTests : DynamoTest, IDisposable
     {
         readonly ButtonsRelay menu;
 
-        public BluetoothTests()
+        public BluetoothTests(Dynalite dynalite) : base(dynalite)
         {
             Debug.Quiet = true;
             UnityEngine.Random.InitState(11);
             Program.ReturningPlayer();
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
             menu = Program.Menu();
         }
 

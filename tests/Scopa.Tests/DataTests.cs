@@ -16,7 +16,7 @@ namespace Scopa.Tests
 {
     /// <summary>
     /// Users, scores, social links, purchases and push on DynamoDB (dynalite), through SyncManager and the game's managers,
-    /// with the Managers scene's objects and a frame loop.
+    /// from the start that the host builds, with a frame loop.
     /// </summary>
     public class DataTests : DynamoTest
     {
@@ -28,19 +28,13 @@ namespace Scopa.Tests
             BetterPrefs.SetString("TournamentsList", "{\"tournaments\":[]}");
         }
 
-        // The Managers scene: the user is loaded (or created) at start.
+        // The start: the Managers scene loads (or creates) the user.
         static void StartManagers()
         {
             Threader.Init();
-            var managers = new GameObject("Managers");
-            managers.AddComponent<StatisticsManager>();
-            managers.AddComponent<TournamentsManager>();
-            managers.AddComponent<PushManager>();
-            managers.AddComponent<SyncManager>();
+            Scenes.BuildStart();
             Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && IAPDBManager.LoadedUser));
         }
-
-
 
         internal static void SaveEntry(string id, string leaderboard, long score)
         {

@@ -10,14 +10,15 @@ namespace Scopa.Tests
     /// <summary>
     /// A single-player match against the computer, as the host plays it, and the rules it rests on.
     /// </summary>
-    public class MatchTests : EngineTest
+    public class MatchTests : DynamoTest
     {
-        public MatchTests()
+        public MatchTests(Dynalite dynalite) : base(dynalite)
         {
             Debug.Quiet = true;
             UnityEngine.Random.InitState(7);
             Program.ReturningPlayer();
-            Scenes.BuildMatch();
+            Scenes.BuildStart();
+            Program.Menu();
         }
 
         [Theory]

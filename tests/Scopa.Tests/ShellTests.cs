@@ -124,7 +124,9 @@ namespace Scopa.Tests
                 Assert.Equal(UIManager.SubPage.Settings, UIManager.CurrentSubPage);
             }
             UIElements.MatchLengthSliders[0].value = 1;
-            General.Find("Language").GetComponent<UIPopupList>().value = "Italiano";
+            UIPopupList language = General.Find("Language").GetComponent<UIPopupList>();
+            Assert.Equal(new[] { "English", "Italian" }, language.items);
+            language.value = "Italian";
             EngineLoop.SendApplicationQuit();
             Restart();
 
@@ -133,7 +135,7 @@ namespace Scopa.Tests
             Assert.Equal(2, BetterPrefs.GetInt("AILevel", 1));
             Assert.Equal(0, BetterPrefs.GetInt("AnimationSpeed", 1));
             Assert.Equal(1, BetterPrefs.GetInt("MatchLength", 0));
-            Assert.Equal("Italiano", Localization.language);
+            Assert.Equal("Italian", Localization.language);
         }
 
         [Fact]
@@ -276,6 +278,31 @@ namespace Scopa.Tests
             Center(UIElements.GameUI[0].Find("InGame Settings/Card/Table/Table Game P"), "4");
             Assert.Equal("table_orange", BetterPrefs.GetString("Table"));
             Assert.All(UIElements.TableBackgrounds, b => Assert.Equal("table_orange", b.spriteName));
+        }
+
+        [Fact]
+        public void With_show_points_on_a_match_shows_each_sides_points_and_with_it_off_hides_them()
+        {
+            Program.ReturningPlayer();
+            Start();
+            foreach (bool on in new[] { true, false })
+            {
+                OpenSettings();
+                Click(UIElements.MainMenu[0].Find("Settings/Buttons/Game"));
+                Click(Game.Find("ShowPoints"));
+                Click(Game.Find("Back"));
+                PlayMatch();
+                Match m = MatchManager.CurrentMatch;
+                Assert.True(EngineLoop.RunUntil(() => { if (!m.MatchEnded) Program.Tap(m); return m.MatchEnded; }, 600));
+                EngineLoop.Run(1);
+
+                Transform points = UIElements.GameUI[0].Find("Points");
+                Assert.Equal(new[] { on, false, on }, new[] { "P1", "P2", "P3" }.Select(p => points.Find(p).gameObject.activeSelf));
+                if (on) Assert.Equal(m.Teams.Select(t => t.Points.ToString()), new[] { "P1", "P3" }.Select(p => points.Find(p + "/Label").GetComponent<UILabel>().text));
+                Assert.True(m.Teams.Sum(t => t.Points) > 0);
+                UIElements.UIRoot.Find("UI").GetComponent<ButtonsRelay>().InGameHome();
+                Assert.True(EngineLoop.RunUntil(() => UIManager.CurrentPage == UIPage.MainMenu, 10));
+            }
         }
 
         [Fact]
