@@ -30,7 +30,6 @@ namespace Scopa.Tests
             Ad.Calls.Clear();
             IAP.Calls.Clear();
             IAP.Products.Clear();
-            Threader.Init();
         }
 
 

@@ -31,7 +31,6 @@ namespace Scopa.Tests
         // The start: the Managers scene loads (or creates) the user.
         static void StartManagers()
         {
-            Threader.Init();
             Scenes.BuildStart();
             Assert.True(Until(() => SyncManager.Ready && UsersManager.Me != null && IAPDBManager.LoadedUser));
         }

@@ -28,7 +28,6 @@ namespace Scopa.Tests
         {
             Debug.Quiet = true;
             PlayGamesClient.Clear();
-            Threader.Init();
             Program.ReturningPlayer();
             Cache("{\"tournaments\":[]}");
         }
