@@ -61,7 +61,11 @@ public class Communication
 					this.end = end.Date;
 					this.type = type;
 					this.action = action;
+				} else {
+					throw new FormatException ();
 				}
+			} else {
+				throw new FormatException ();
 			}
 		} else {
 			throw new FormatException ();
