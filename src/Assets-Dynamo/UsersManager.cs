@@ -800,6 +800,7 @@ namespace Daltebex.Dynamo
 							get.ExecuteAsync((results)=>{
 								if(results.Exception != null) {
 									Common.LogError("Get Push ANRs From Social exception:\n" + results.Exception.Message);
+									catched = true;
 								} else {
 									Common.Log("Get Push ANRs From Social completed correctly.");
 									if(get.Results != null) {
@@ -1127,16 +1128,17 @@ namespace Daltebex.Dynamo
 			if (!Common.usePHP) {
 				ThreadPool.QueueUserWorkItem((System.Object t) => {
 
+					List<string> ids = new List<string> (app42IDs);
 					bool go = false;
 					
 					bool catched = false;
 					try {
-						while(app42IDs.Count > 0 && !catched) {
+						while(ids.Count > 0 && !catched) {
 							go = false;
 							BatchGet<StorageUser> get = Common.context.CreateBatchGet<StorageUser>();
-							for(int i = app42IDs.Count-1; i >= 0; i--) {
-								get.AddKey(app42IDs[i], "0");
-								app42IDs.RemoveAt(i);
+							for(int i = ids.Count-1; i >= 0; i--) {
+								get.AddKey(ids[i], "0");
+								ids.RemoveAt(i);
 								if(get.Keys.Count == 100)
 									break;
 							}
