@@ -42,7 +42,15 @@ public class GridToWidth : UIWidget
 		numberOfElements = grid.GetChildList().Count;
 		
 		if(numberOfElements > 0)
-			StartCoroutine(_Refresh());
+		{
+			if(gameObject.activeInHierarchy)
+				StartCoroutine(_Refresh());
+			else
+			{
+				grid.cellWidth = (float)width/(float)numberOfElements;
+				grid.repositionNow = true;
+			}
+		}
 	}
 	
 	IEnumerator _Refresh()
