@@ -224,7 +224,7 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
                 UIManager.GoToMainMenu();
                 yield break;
             }
-            while (BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom.matchOrder.Count != BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom.numberOfPlayers)
+            while (BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom != null && BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom.matchOrder.Count != BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom.numberOfPlayers)
             {
                 yield return 0;
             }
