@@ -72,6 +72,7 @@ public class ArenaInterstitial :  global::InterstitialInterface
 	public void ShowInterstitial(Action Callback = null)
 	{
 		if (isReady()) {
+			isArenaInterstitialReady = false;
             if (Callback != null) {
 				Callback();
 			}
