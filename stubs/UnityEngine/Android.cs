@@ -29,6 +29,8 @@ namespace UnityEngine
         }
     }
 
+    public class AndroidJavaException : Exception { }
+
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) { this.className = className; }

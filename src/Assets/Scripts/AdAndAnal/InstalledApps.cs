@@ -15,7 +15,9 @@ public static class InstalledApps
 			AndroidJavaObject pm = activity.Call<AndroidJavaObject>("getPackageManager");
 			foreach (string app in Apps)
 			{
-				bool installed = pm.Call<string>("getInstallerPackageName", app) != null;
+				bool installed;
+				try { installed = pm.Call<AndroidJavaObject>("getPackageInfo", app, 0) != null; }
+				catch (AndroidJavaException) { installed = false; }
 				Anal.LogEvent("InstalledApps", app, installed ? "yes" : "no");
 			}
 		}
