@@ -26,7 +26,7 @@ public static class PresageConfig
         {
             if (j != null)
             {
-                if (j[JSON_ON] != null && j[JSON_TIMES_OPENED] != null && j[JSON_TIMES_OPENED].AsInt != 0
+                if (j[JSON_ON] != null && j[JSON_ON].AsBool && j[JSON_TIMES_OPENED] != null && j[JSON_TIMES_OPENED].AsInt != 0
                     && j[JSON_TIMES_END_MATCH] != null && j[JSON_TIMES_END_MATCH].AsInt != 0)
                 {
                     MatchEndTimes = j[JSON_TIMES_END_MATCH].AsInt;
