@@ -44,7 +44,11 @@ public class AdaptiveScrollView<T> : MonoBehaviour
         for(int i = 0; i  < availableElements; i++)
         {       
             elements[i].name = i.ToString(ZEROS);
-            SetItem(elements[i], data[i]);
+            elements[i].gameObject.SetActive(i < data.Count);
+            if(i < data.Count)
+            {
+                SetItem(elements[i], data[i]);
+            }
         }
         SetLayout();
         scroll.ResetPosition();
