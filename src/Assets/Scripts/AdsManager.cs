@@ -756,7 +756,7 @@ public class AdsManager : MonoBehaviour {
 		} else if(fullMediation) {
 			InterstitialInterface mediation = GetFullMediation();
 			if (mediation != null) {
-				mediation.ShowInterstitial (null);
+				mediation.ShowInterstitial (Callback);
 			}
 		}
 	}
@@ -818,7 +818,7 @@ public class AdsManager : MonoBehaviour {
 				//check if the ad is loaded or state is fail: if so -> show it, else go further
 				if (((InterstitialInterface)pair.Key).isReady()) {
 					if(debug){ Debug.Log(TAG + " ShowMediumCPMInterstitial " + pair.Value); }
-					((InterstitialInterface)pair.Key).ShowInterstitial ();
+					((InterstitialInterface)pair.Key).ShowInterstitial (Callback);
 					break;
 				}
 			}
