@@ -192,6 +192,7 @@ public class StorieNatale : MonoBehaviour
 	}
 
 	void OnEnable() {
+		IAPDBManager.OnUserLoaded -= OnEnable;
 		IAPDBManager.OnUserLoaded += OnEnable;
 		ResetData();
 		lastResult = null;
