@@ -546,6 +546,8 @@ public class DynamoAddSocialNetwork {
 			bestStats = onlineUser;
 		} else if (localHasStats && !onlineHasStats) {
 			bestStats = localUser;
+		} else {
+			bestStats = onlineUser;
 		}
 
 		try
