@@ -289,8 +289,15 @@ public class TournamentsManager: BetterMonoBehaviour<TournamentsManager>, IPrope
                 yield break;
             }
         }
-        tournaments = new List<Tournament>();
-        GotTournamentData = true;
+        if (!BetterPrefs.GetString("TournamentsList", string.Empty).Equals(string.Empty))
+        {
+            LoadTournamentData();
+        }
+        else
+        {
+            tournaments = new List<Tournament>();
+            GotTournamentData = true;
+        }
         UIManager.Instance.LogError("Error downloading tournament data");
     }
 
