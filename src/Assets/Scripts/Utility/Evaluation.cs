@@ -184,21 +184,17 @@ public static class  Evaluation
     public static bool ContainsList(this List<List<TableCard>> list, List<TableCard> a)
     {
         
-        int matchValue = 0;
-        foreach (TableCard t in a)
-        {
-            matchValue += (t.Card.globalID + 1) * (t.Card.globalID + 1);
-        }
         foreach (List<TableCard> tList in list)
         {
             int value = 0;
             foreach (TableCard t in tList)
             {
-                value += (t.Card.globalID + 1) * (t.Card.globalID + 1);
+                if (a.Exists(x => x.Card.globalID == t.Card.globalID))
+                    value++;
             }
             
             
-            if(value == matchValue )
+            if(value == a.Count && tList.Count == a.Count )
                 return true;
         }
         return false;
