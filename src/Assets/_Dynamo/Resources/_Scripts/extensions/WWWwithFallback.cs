@@ -23,29 +23,30 @@ public class MultiWWW
 	
 	public MultiWWW(Action<WWW> callback, params string[] urls)
 	{
+		callbackWWW = callback;
+		type = WWW_REQUEST;
 		if(urls == null || urls.Length == 0)
 		{
 			Return(null);
 			return;
 		}
-		callbackWWW = callback;
 		callbackAsset = null;
 		this.urls = urls;
 		monoObject = new GameObject("MultiWWWmono");
 		MonoBehaviour.DontDestroyOnLoad(monoObject);
 		mono = monoObject.AddComponent<MultiWWWmono>();
 		index = 0;
-		type = WWW_REQUEST;
 		Attempt();
 	}
 	public MultiWWW(Action<AssetBundle> callback, int version, params string[] urls)
 	{
+		callbackAsset = callback;
+		type = ASSET_BUNDLE;
 		if(urls == null || urls.Length == 0)
 		{
 			Return(null);
 			return;
 		}
-		callbackAsset = callback;
 		callbackWWW = null;
 		asset_version = version;
 		this.urls = urls;
@@ -53,7 +54,6 @@ public class MultiWWW
 		MonoBehaviour.DontDestroyOnLoad(monoObject);
 		mono = monoObject.AddComponent<MultiWWWmono>();
 		index = 0;
-		type = ASSET_BUNDLE;
 		Attempt();
 	}
 
