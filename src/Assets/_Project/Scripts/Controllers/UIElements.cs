@@ -76,8 +76,15 @@ public class UIElements
 
     public static void Reset()
     {
+        _BackButtons = null;
         _ChatInputs = null;
         _Confirmations = null;
+        _MessagesContainers = null;
+        _NickInputs = null;
+        _NickOKs = null;
+        _RematchButtons = null;
+        _RematchLabels = null;
+        _TableBackgrounds = null;
         _EndGame = null;
         _EndGameTween = null;
         _EndGameUI = null;
