@@ -454,7 +454,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                 Achievement key2 = achievement2;
                 Dictionary<Achievement, float> progress3 = Progress;
                 Achievement? achievement4 = achievementData2.lockedBy;
-                AchievementData achievementData3 = new AchievementData(achievement2);
+                AchievementData achievementData3 = new AchievementData(achievement4.Value);
                 progress2[key2] = Mathf.Clamp01(progress3[achievement4.Value] / (float)achievementData2.number * (float)achievementData3.number);
             }
         }
@@ -480,7 +480,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
 
     private void OnApplicationPause(bool paused)
     {
-        if (!paused)
+        if (paused)
         {
             OnApplicationQuit();
         }
