@@ -1037,6 +1037,11 @@ public class Statistics: IPropertyConverter, AppWarpStatistics {
 
                 if (stats[i] != null && stats[i].Statistics != null)
                 {
+                    if (bestStat == null || bestStat.Statistics == null)
+                    {
+                        bestStat = stats[i];
+                        continue;
+                    }
                     int totalSingle = TryGetValue(stats[i].Statistics, INDEX_SinglePlayed2p, 0) + TryGetValue(stats[i].Statistics, INDEX_SinglePlayed4p, 0);
                     int totalMultis = TryGetValue(stats[i].Statistics, INDEX_MultiPlayed2p, 0) + TryGetValue(stats[i].Statistics, INDEX_MultiPlayed4p, 0);
 
