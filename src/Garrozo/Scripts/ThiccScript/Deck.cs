@@ -399,7 +399,7 @@ public class Deck {
                 yield break;
             }
             if (CardsLeft == 0 && OnDeckFinished != null) {
-                OnDeckFinished(MatchManager.PreviousPlayer(from));
+                OnDeckFinished(MatchManager.PreviousPlayer(from == -1 ? MatchManager.CurrentMatch.Dealer : from));
             }
             dealing = false;
             MatchManager.NextTurn();
