@@ -107,9 +107,8 @@ namespace Daltebex.Dynamo
 		[DynamoDBProperty("mig")]
 		public List<string> MigratedDevices;
 
-		public StorageUser ()
+		public StorageUser () : this (String.Empty)
 		{
-			new StorageUser (String.Empty);
 		}
 
 
@@ -523,7 +522,7 @@ namespace Daltebex.Dynamo
 					innerJSON ["a"] = kvp.Value.scoreAll.ToString();
 					innerJSON ["t"] = kvp.Value.scoreDay.ToString();
 					innerJSON ["w"] = kvp.Value.scoreWeek.ToString();
-					innerJSON ["d"] = kvp.Value.lastSent.ToString (DATE_FORMAT);
+					innerJSON ["d"] = kvp.Value.lastSent.ToString (DATE_FORMAT, CultureInfo.InvariantCulture);
 					list [-1] = innerJSON; // -1 is a shortcut for "Add"
 				}
 				JSONClass ret = new JSONClass ();
