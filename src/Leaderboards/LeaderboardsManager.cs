@@ -647,15 +647,15 @@ namespace Daltebex.Dynamo
                                     {
                                         if (resultSet.Exception.GetType() == typeof(AmazonUnmarshallingException))
                                         {
-                                            if (retryWithLimit == -1)
+                                            if (internalLimit == -1)
                                             {
                                                 retryWithLimit = 10;
                                             }
-                                            else if (retryWithLimit == 10)
+                                            else if (internalLimit == 10)
                                             {
                                                 retryWithLimit = 3;
                                             }
-                                            else if (retryWithLimit == 3)
+                                            else if (internalLimit == 3)
                                             {
                                                 retryWithLimit = -1;
                                             }
@@ -727,7 +727,7 @@ namespace Daltebex.Dynamo
 
             List<LeaderboardEntry> ret = new List<LeaderboardEntry>();
 
-            if (ids != null && ids.Count == 0)
+            if (ids == null || ids.Count == 0)
             {
                 if (callback != null)
                 {
@@ -791,6 +791,7 @@ namespace Daltebex.Dynamo
                                     if (results.Exception != null)
                                     {
                                         Common.LogError("Get Scores From leaderboard " + leaderboard + " " + limits.ToString() + " friends true exception:\n" + results.Exception.Message);
+                                        catched = true;
                                     }
                                     else
                                     {
