@@ -78,6 +78,7 @@ public class LeaderboardPanel : MonoBehaviour {
 	private bool portrait = false;
 
 	private static Dictionary<string, Texture> cache = new Dictionary<string, Texture>();
+	private static Dictionary<UITexture, string> picRequests = new Dictionary<UITexture, string>();
 
 	private bool Inited = false;
 	void Awake() {
@@ -184,7 +185,7 @@ public class LeaderboardPanel : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		if (autoFillOnEnable && (!Leaderboards[CurrentLeaderboard].loaded)) {
+		if (autoFillOnEnable && (CurrentLeaderboard == null || !Leaderboards.ContainsKey(CurrentLeaderboard) || !Leaderboards[CurrentLeaderboard].loaded)) {
 			GetData ();
 		} else {
 			ResetView ();
@@ -282,6 +283,8 @@ public class LeaderboardPanel : MonoBehaviour {
 			LeaderboardName = leaderboard;
 		if (!Leaderboards.ContainsKey(LeaderboardName))
 			Leaderboards.Add(LeaderboardName, new Leaderboard());
+		if (Loading && CurrentLeaderboard != null && CurrentLeaderboard != LeaderboardName)
+			Leaderboards[CurrentLeaderboard].cancelLoad = true;
 		CurrentLeaderboard = LeaderboardName;
 		foreach (LeaderboardPanel lp in AlsoFill) {
 			if (lp == null)
@@ -299,6 +302,8 @@ public class LeaderboardPanel : MonoBehaviour {
 	public void GetDataUsersOnce(List<string> users, Action<int> callback = null) {
 		if (!Leaderboards.ContainsKey(LeaderboardName + "USERS"))
 			Leaderboards.Add(LeaderboardName + "USERS", new Leaderboard());
+		if (Loading && CurrentLeaderboard != null && CurrentLeaderboard != LeaderboardName + "USERS")
+			Leaderboards[CurrentLeaderboard].cancelLoad = true;
 		CurrentLeaderboard = LeaderboardName + "USERS";
 		foreach (LeaderboardPanel lp in AlsoFill) {
 			if (lp == null)
@@ -359,7 +364,9 @@ public class LeaderboardPanel : MonoBehaviour {
 			
 			users.AddOnce (SyncManager.MyUsername);
 
-			SyncManager.GetScoreByUsers(LeaderboardName, users, CheckAndFillUsers, firstRequestScores);
+			var pendingUsers = Leaderboards[CurrentLeaderboard];
+			pendingUsers.cancelLoad = false;
+			SyncManager.GetScoreByUsers(LeaderboardName, users, list => { if (!pendingUsers.cancelLoad) CheckAndFillUsers(list); }, firstRequestScores);
 
 		} catch(Exception e) {
 			BetterMonoBehaviour<SyncManager>.Instance.Log (e.Message + e.StackTrace);
@@ -408,7 +415,9 @@ public class LeaderboardPanel : MonoBehaviour {
 					if (lp.Spinner != null)
 						lp.Spinner.SetActive(true);
 				}
-			SyncManager.GetScores(LeaderboardName, CheckAndFillAll, firstRequestScores, LeaderboardType.Normal);
+			var pending = Leaderboards[CurrentLeaderboard];
+			pending.cancelLoad = false;
+			SyncManager.GetScores(LeaderboardName, list => { if (!pending.cancelLoad) CheckAndFillAll(list); }, firstRequestScores, LeaderboardType.Normal);
 
 		} catch(Exception e) {
 			Debug.LogError(e.Message + e.StackTrace);
@@ -921,6 +930,7 @@ public class LeaderboardPanel : MonoBehaviour {
 				if (prefSocial != null)
 					data.picURL = prefSocial.pic;
 			}
+			picRequests[pic] = data.picURL;
 			if (data.picURL == null || data.picURL.Equals(string.Empty) || data.picURL.Equals("-"))
 				pic.mainTexture = DefaultPic;
 			else
@@ -929,11 +939,15 @@ public class LeaderboardPanel : MonoBehaviour {
 	}
 	
 	private static IEnumerator SetPic(UITexture texture, string picURL, LeaderboardPanel instance) {
+		picRequests[texture] = picURL;
 		if (cache.ContainsKey(picURL) && cache[picURL] != null) {
 			texture.mainTexture = cache[picURL];
 		} else if (picURL != null && !picURL.Equals(string.Empty) && texture != null && !picURL.Equals("-")) {
 			WWW w = new WWW(picURL);
 			yield return w;
+			string wanted;
+			if (picRequests.TryGetValue(texture, out wanted) && wanted != picURL)
+				yield break;
 			if (w.error == null || w.error.ToLowerInvariant().Equals("null"))
 				if (w.texture != null) {
 					texture.mainTexture = w.texture;
