@@ -111,6 +111,11 @@ public class MM_PhotonMono : MonoBehaviour
                 this.lastRoomName = this.game.CurrentRoom.Name;
                 this.lastRoomActorNr = this.game.LocalPlayer.ID;
             }
+            else if (this.game.IsConnectedAndReady && this.game.CurrentRoom == null && !this.isResuming)
+            {
+                this.lastRoomName = null;
+                this.lastRoomActorNr = -1;
+            }
             if (this.master.NeedConnection() && !this.isResuming && (BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentState != MultiplayerManager.State.Connecting && BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentState != MultiplayerManager.State.Disconnecting && BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentState != MultiplayerManager.State.LeavingRoom || BetterMonoBehaviour<MultiplayerManager>.Instance.DesiredState == MultiplayerManager.State.InLobby))
             {
                 if (this.checkConnection < 0.75f)
