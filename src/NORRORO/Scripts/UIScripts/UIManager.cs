@@ -78,6 +78,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
     public static int tournamentTime = -1;
     public static string ForceShareText = null;
     static bool playingScopaAnim = false;
+    static bool retryingTransformLookup = false;
 
     [NonSerialized]
     public bool inGameSettingsOpen = false;
@@ -209,8 +210,18 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
         catch(Exception e)
         {
             Debug.LogError(e.StackTrace);
+            if(retryingTransformLookup)
+                return null;
             UIElements.Reset();
-            return TransformfromSubPage(s);
+            retryingTransformLookup = true;
+            try
+            {
+                return TransformfromSubPage(s);
+            }
+            finally
+            {
+                retryingTransformLookup = false;
+            }
         }
     }
 
