@@ -704,6 +704,7 @@ public class Player
 
 
         currentCard = c;
+        currentPossibilities.Clear();
         currentPossibilities.AddRange(possibilities);
     }
 
@@ -927,7 +928,7 @@ public class Player
         if(GotCards != null)
             GotCards(index, cards);
 
-        if(denari_c < 5 && team.Denari.Count > 5)
+        if(denari_c <= 5 && team.Denari.Count > 5)
             if(GotDenari != null)
                 GotDenari(index);
 
