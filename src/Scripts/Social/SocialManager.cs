@@ -1036,6 +1036,11 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
                     {
                         GooglePlayGames.GetFriends(GPLUS_FRIENDS, GotGplusString);
                     }
+                    else if (--socialNetworks == 0)
+                    {
+                        GotBuddies = true;
+                        RefreshBuddies(bds);
+                    }
                 }, true);
             }
         }
