@@ -478,6 +478,7 @@ public class DynamoRemoveSocialNetwork {
 					FinalizeAndInvokeCallback(s ? RESULT_SUCCESS_REUSE_ID : RESULT_FAIL_GENERIC_ERROR);
 				}
 			} catch {
+				FinalizeAndInvokeCallback(RESULT_FAIL_GENERIC_ERROR);
 			}
 		});
 	}
