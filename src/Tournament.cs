@@ -31,7 +31,7 @@ public class Tournament
 
     public Tournament(JSONNode data)
     {
-        _JSON = (string)data;
+        _JSON = data.ToString();
         
         title = data["title"].Value;
 
