@@ -187,7 +187,7 @@ public class MM_Photon : IMultiplayerManager
 
 		Hashtable propsToSet = PhotonHelpers.CreateRoomProperties(numberOfPlayers, isScopone, invite);
 		if (invite == null) propsToSet.Add("m", 20f);
-		else propsToSet.Add("m", RETRY_SEND_MOVE_ATTEMPS);
+		else propsToSet.Add("m", 20f);
 
 		RoomOptions options = new RoomOptions() {
 			MaxPlayers = Convert.ToByte(numberOfPlayers),
