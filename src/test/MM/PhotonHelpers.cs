@@ -109,7 +109,8 @@ public static class PhotonHelpers
             ht.TryGetValue("h", out h);
             ht.TryGetValue("v", out v);
             ht.TryGetValue("o", out o);
-            ht.TryGetValue("m", out m);
+            object mv;
+            if (ht.TryGetValue("m", out mv)) m = mv;
 
             MultiplayerRoom ret = new MultiplayerRoom(room.Name, (int)n, (bool)s);
             try
