@@ -533,7 +533,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
 	List<UITweener> GetEntranceTweeners(Transform element)
 	{
 		Transform t = element;
-		while (!t.name.Equals (PORTRAIT) || !t.name.Equals (LANDSCAPE)) 
+		while (!t.name.Equals (PORTRAIT) && !t.name.Equals (LANDSCAPE)) 
 		{
 			if(t.parent==null)
 			{
