@@ -66,6 +66,9 @@ namespace Scopa.Tests
             Assert.Equal(4, sums.Count);
             Assert.Contains(new[] { 1, 12 }, sums);
             Assert.Contains(new[] { 22, 31 }, sums);
+
+            Table(0, 13, 30, 33);                               // 1, 4, 1, 4: 1 + 4 twice over, in four pairs
+            Assert.Equal(4, Evaluation.GetPossibilities(new Card(4)).Count);   // a 5
         }
 
         [Fact]
@@ -79,6 +82,21 @@ namespace Scopa.Tests
             while (m.Deck.CardsLeft > 0) m.Deck.Cards.RemoveAt(0);
             team.UpdatePoints(new List<Card> { new Card(5), new Card(15) });
             Assert.Single(team.Scope);
+        }
+
+        [Fact]
+        public void Taking_a_sixth_denari_wins_their_majority()
+        {
+            Match m = Table(29);
+            Player me = m.Players[0];
+            me.GetTeam().UpdatePoints(new[] { 20, 21, 22, 23, 24 }.Select(i => new Card(i)).ToList());   // five denari
+            int got = -1;
+            me.GotDenari += i => got = i;
+
+            me.TakeCards(new List<Card> { new Card(29) }, false);
+            EngineLoop.RunUntil(() => got >= 0, 5);
+
+            Assert.Equal(me.index, got);
         }
 
         [Fact]

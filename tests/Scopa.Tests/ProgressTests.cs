@@ -148,6 +148,8 @@ namespace Scopa.Tests
             Transform wins = Page("Statistics/Horizontal/Single Player/Scroll View/Wins/2p");
             Assert.Equal(("1", "100%"), (wins.Find("Total").GetComponent<UILabel>().text, wins.Find("Percent").GetComponent<UILabel>().text));
 
+            EngineLoop.SendApplicationPause(true);   // in the background, where the system may end the app
+            Assert.Equal(1f, PlayerPrefs.GetFloat("AchievementWinHard"));
             EngineLoop.SendApplicationQuit();
             PlayerPrefs.Reload();
             Assert.Equal(1f, PlayerPrefs.GetFloat("AchievementWinHard"));
@@ -279,6 +281,22 @@ namespace Scopa.Tests
             SinglePlayerCard();
             Tap(Card + "Main/Tournament", 2);
             Assert.True(Until(() => Shown(side.Find("Scroll View")).Any(r => r.EndsWith(" 4"))));
+        }
+
+        [Fact]
+        public void With_the_tournaments_file_out_of_reach_the_saved_list_and_my_entries_stay()
+        {
+            string id = "T-" + device;
+            Cache(Feed(id, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
+            BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(-1));   // the cache has expired
+            BetterPrefs.SetString("MyTournamentData", "{\"tournaments\":[{\"id\":\"" + id + "\",\"timeFrame\":0,\"score\":9,\"scoreID\":\"t\"}]}");
+            TournamentsManager.TournamentsURL = "http://127.0.0.1:1/game_data/tournaments.json";   // nothing answers there
+            Scenes.BuildStart();
+            Program.Menu();
+
+            Assert.Equal(id, TournamentsManager.GetActiveTournament(TournamentType.SinglePlayer)?.leaderboardID);
+            EngineLoop.SendApplicationPause(true);
+            Assert.Contains(id, BetterPrefs.GetString("MyTournamentData"));
         }
 
         [Fact]

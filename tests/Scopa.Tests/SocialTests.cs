@@ -111,6 +111,25 @@ namespace Scopa.Tests
         }
 
         [Fact]
+        public void At_a_later_start_a_refused_Google_sign_in_still_ends_the_friends_loading()
+        {
+            LogIn(SocialNetwork.GooglePlus);
+            BetterPrefs.SetBool("ShownNickPopup", true, true);
+            string endpoint = Common.Endpoint;
+            Restart();
+            (Common.Endpoint, SystemInfo.deviceUniqueIdentifier) = (endpoint, device);
+            PlayGamesClient.Clear();   // the player cancels the sign-in
+            Start();
+            Transform menu = UIElements.MainMenu[0];
+            Click(menu.Find("Footer/Main/d"));
+            Click(menu.Find("Footer/Main/d/Ls/Single"));
+            Assert.True(Until(() => AppLoader.Leaderboards));
+            menu.Find("Leaderboards/Leaderboard/Switcher").GetComponent<UISlider>().value = 1;   // the Friends side
+
+            Assert.True(Until(() => SocialManager.GotBuddies && !menu.Find("Leaderboards/Leaderboard/Scroll View").GetComponents<LeaderboardPanel>().Any(p => p.Loading)));
+        }
+
+        [Fact]
         public void The_leaderboards_Friends_side_lists_the_friends_who_play_and_All_lists_everyone()
         {
             LogIn(SocialNetwork.Facebook);
