@@ -12,7 +12,7 @@ public class BDArenaAchievements : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaAchievementsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaAchievementsPlugin");
 		payloadClass.CallStatic("loadAchievements", GetAndroidActivity());
     }
 	
@@ -25,7 +25,7 @@ public class BDArenaAchievements : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaAchievementsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaAchievementsPlugin");
 		payloadClass.CallStatic("reportAchievement", GetAndroidActivity(), achievementId, percentComplete);
     }
 	

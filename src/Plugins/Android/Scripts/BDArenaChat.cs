@@ -14,7 +14,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("connect", GetAndroidActivity());
     }
              
@@ -25,7 +25,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("disconnect", GetAndroidActivity());
     }
 
@@ -36,7 +36,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return false;}
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		return payloadClass.CallStatic<bool>("isConnected", GetAndroidActivity());
     }
              
@@ -51,7 +51,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getRoomsList", GetAndroidActivity());
     }
 	
@@ -65,7 +65,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("joinRoom", GetAndroidActivity(), roomName, returnsPlayersList);
     }
 	
@@ -77,7 +77,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("leaveRoom", GetAndroidActivity(), roomName);
     }
 	
@@ -90,7 +90,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("sendMessageInRoom", GetAndroidActivity(), message, roomName);
     }
 	
@@ -107,7 +107,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("sendPrivateMessageToPlayer", GetAndroidActivity(), message, auid);
     }
 	
@@ -123,7 +123,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getNumberOfPlayersInRoom", GetAndroidActivity(), roomName);
     }
 	
@@ -134,7 +134,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getNumberOfPlayersGlobal", GetAndroidActivity());
     }
 	
@@ -146,7 +146,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getPlayersListForRoom", GetAndroidActivity(), roomName);
     }
 
@@ -158,7 +158,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getRoomsForPlayerWithAuid", GetAndroidActivity(), auid);
     }
 
@@ -170,7 +170,7 @@ public class BDArenaChat : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaChatPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaChatPlugin");
 		payloadClass.CallStatic("getStatusForPlayerWithAuid", GetAndroidActivity(), auid);
     }
 

@@ -17,7 +17,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("initialize", GetAndroidActivity(), manager.appKey, manager.runInSandboxEnvironment, manager.showNotificationPanel);
     }
     
@@ -28,7 +28,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("auth", GetAndroidActivity());
     }
              
@@ -39,7 +39,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return false; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		return payloadClass.CallStatic<bool>("isLocalPlayerAuthenticated", GetAndroidActivity());
     }
     
@@ -50,7 +50,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return false; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		return payloadClass.CallStatic<bool>("isLocalPlayerRegistered", GetAndroidActivity());
     }
     
@@ -61,7 +61,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return null; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		string jsonStr = payloadClass.CallStatic<string>("getLocalPlayerData", GetAndroidActivity());
 		return new BDArenaPlayerData(jsonStr);
     }
@@ -78,7 +78,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("getDataForPlayer", GetAndroidActivity(), auid);
     }
 
@@ -90,7 +90,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("getDataForPlayers", GetAndroidActivity(), auids, auids.Length);
     }
              
@@ -109,7 +109,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 #if !UNITY_EDITOR
 		Debug.Log("The 'shouldAutoplay' param is only valid in iOS environment!");
 #endif
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("requestAdClip", GetAndroidActivity(), shouldAutoplay);
     }
 
@@ -126,7 +126,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		Debug.Log("The 'shouldAutoplay' param is only valid in iOS environment!");
 #endif
 		AndroidJavaClass payloadClass = 
-			new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+			new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("requestAdClip", 
 			                    GetAndroidActivity(), 
 			                    shouldAutoplay, 
@@ -158,7 +158,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("requestInterstitial", GetAndroidActivity());
     }
     
@@ -169,7 +169,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		payloadClass.CallStatic("requestGhostOverAd", GetAndroidActivity());
     }
     
@@ -180,7 +180,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 			BDArenaConnectorManager manager = GetArenaConnectorManager();
 			if (manager == null) { return; }
 			
-			AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+			AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 			payloadClass.CallStatic("playGhostOverAd", GetAndroidActivity());
     }
              
@@ -226,7 +226,7 @@ public class BDArenaConnectorCore : BDArenaAbstractConnector {
 		
 		AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activityObject = playerClass.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaCorePlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaCorePlugin");
 		
 		payloadClass.CallStatic("showConsole", activityObject, showMeSection, showLeaderboardsSection, showAchievementsSection, configJson);
     }

@@ -12,7 +12,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("getLeaderboards", GetAndroidActivity());
     }
 
@@ -25,7 +25,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("setScore", GetAndroidActivity(), score, toLeaderboardWithId);
     }
 
@@ -38,7 +38,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("setHighscore", GetAndroidActivity(), highscore, toLeaderboardWithId);
     }
 
@@ -51,7 +51,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("postScore", GetAndroidActivity(), score, toLeaderboardWithId);
     }
 
@@ -65,7 +65,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("getScoreForLeaderboardWithId", GetAndroidActivity(), leaderboardId, start, limit);
     }
 	
@@ -78,7 +78,7 @@ public class BDArenaLeaderboards : BDArenaAbstractConnector {
 		BDArenaConnectorManager manager = GetArenaConnectorManager();
 		if (manager == null) { return; }
 		
-		AndroidJavaClass payloadClass = new AndroidJavaClass("com.alreren.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
+		AndroidJavaClass payloadClass = new AndroidJavaClass("com.bitdrome.bdarenaconnector.unity.BDArenaLeaderboardsPlugin");
 		payloadClass.CallStatic("getScoreForPlayerWithAuid", GetAndroidActivity(), auid, leaderboardId);
     }
 	
