@@ -35,7 +35,7 @@ namespace Daltebex.Dynamo
 					if (converted != null)
 						return converted.name;
 				}
-				return SafeGet(Social11Name);
+				return SafeGet(Nickname);
 			}
 		}
 		
@@ -91,7 +91,7 @@ namespace Daltebex.Dynamo
 		public List<string> Social4Devices;
 
 		[DynamoDBProperty("nic")]
-		public string Social11Name;
+		public string Nickname;
 		[DynamoDBProperty("las")]
 		public DateTime LastEdit;
 
@@ -122,7 +122,7 @@ namespace Daltebex.Dynamo
 			si3= null; Social3Name= null; Social3Pic= null; Social3Devices = new List<string>();
 			si4= null; Social4Name= null; Social4Pic= null; Social4Devices = new List<string>();
 
-			Social11Name = "Player " + (app42ID.Length >= 8 ? app42ID.Substring (0, 8) : app42ID);
+			Nickname = "Player " + (app42ID.Length >= 8 ? app42ID.Substring (0, 8) : app42ID);
 			MigratedDevices = new List<string>();
 			
 			Achievements = new Dictionary <Achievement, float>();
@@ -184,7 +184,7 @@ namespace Daltebex.Dynamo
 				}
 			}
 
-			Social11Name = Utils.TryReadJSON (json ["nic"]);
+			Nickname = Utils.TryReadJSON (json ["nic"]);
 
 			DateTime lastSeen = DateTime.Now;
 			if (DateTime.TryParse (Utils.TryReadJSON (json ["las"], string.Empty), out lastSeen))
@@ -232,7 +232,7 @@ namespace Daltebex.Dynamo
 				Statistics = new Dictionary<string, int>();
 			}
 
-			#region _6_Devices
+			#region MigratedDevices
 			MigratedDevices = new List<string>();
 			if (json["mig"] != null)
 			{
@@ -452,7 +452,7 @@ namespace Daltebex.Dynamo
 						ret+= s + ",";
 				ret = ret.TrimEnd (new char[]{','}) + "]\n";
 			}
-			ret += "Social11Name=" + SafeGet (Social11Name);
+			ret += "Nickname=" + SafeGet (Nickname);
 
 			ret += "\nSCORES:\n";
 			if (Scores != null)
@@ -564,7 +564,7 @@ namespace Daltebex.Dynamo
 			ret.Scores = LeaderboardsManager.MyScores;
 			ret.Achievements = AchievementsManager.Progress;
 
-			ret.Social11Name = SyncManager.DisplayNickname;
+			ret.Nickname = SyncManager.DisplayNickname;
 			foreach (SocialProfile p in SyncManager.SocialNetworksOnDevice)
 			{
 				if (p.network == SocialNetwork.Facebook)
@@ -660,7 +660,7 @@ namespace Daltebex.Dynamo
 				E.AddDynamo (form, i++, "sd4", Social4Devices);
 			}
 			
-			#region _6_Devices
+			#region MigratedDevices
 			if (this.MigratedDevices != null && this.MigratedDevices.Count > 0)
 			{
 				E.AddDynamo (form, i++, "mig", MigratedDevices);
@@ -668,9 +668,9 @@ namespace Daltebex.Dynamo
 			#endregion
 			
 			
-			if (IsSet(Social11Name))
+			if (IsSet(Nickname))
 			{
-				E.AddDynamo (form, i++, "nic", Social11Name);
+				E.AddDynamo (form, i++, "nic", Nickname);
 			}
 			E.AddDynamo (form, i++, "las", LastEdit.ToString("yyyy-MM-dd\\THH:mm:ss.fff\\Z"));
 

@@ -300,21 +300,21 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
 
                 yield return new WaitForEndOfFrame();
 
-                bool staticnm = false;
-                bool nmalnm = false;
+                bool staticWasInactive = false;
+                bool nonStaticWasInactive = false;
                 bool c = false;
                 bool p = false;
 
                 if (TableManager.Static != null && !TableManager.Static.gameObject.activeSelf)
                 {
-                    staticnm = true;
+                    staticWasInactive = true;
                     TableManager.Static.transform.SetLocalPositionZ(-999999);
                     TableManager.Static.gameObject.SetActive(true);
                 }
 
                 if (TableManager.NonStatic != null && !TableManager.NonStatic.gameObject.activeSelf)
                 {
-                    nmalnm = true;
+                    nonStaticWasInactive = true;
                     TableManager.NonStatic.transform.SetLocalPositionZ(-999999);
                     TableManager.NonStatic.gameObject.SetActive(true);
                 }
@@ -364,13 +364,13 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                     }
                 }
 
-                if (staticnm)
+                if (staticWasInactive)
                 {
                     TableManager.Static.gameObject.SetActive(false);
                     TableManager.Static.transform.SetLocalPositionZ(0);
                 }
 
-                if (nmalnm)
+                if (nonStaticWasInactive)
                 {
                     TableManager.NonStatic.gameObject.SetActive(false);
                     TableManager.NonStatic.transform.SetLocalPositionZ(0);
@@ -433,21 +433,21 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
 
                 yield return new WaitForEndOfFrame();
 
-                bool staticnm = false;
-                bool nmalnm = false;
+                bool staticWasInactive = false;
+                bool nonStaticWasInactive = false;
                 bool c = false;
                 bool p = false;
 
                 if (TableManager.Static != null && !TableManager.Static.gameObject.activeSelf)
                 {
-                    staticnm = true;
+                    staticWasInactive = true;
                     TableManager.Static.transform.SetLocalPositionZ(-999999);
                     TableManager.Static.gameObject.SetActive(true);
                 }
 
                 if (TableManager.NonStatic != null && !TableManager.NonStatic.gameObject.activeSelf)
                 {
-                    nmalnm = true;
+                    nonStaticWasInactive = true;
                     TableManager.NonStatic.transform.SetLocalPositionZ(-999999);
                     TableManager.NonStatic.gameObject.SetActive(true);
                 }
@@ -499,13 +499,13 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                     }
                 }
 
-                if (staticnm)
+                if (staticWasInactive)
                 {
                     TableManager.Static.gameObject.SetActive(false);
                     TableManager.Static.transform.SetLocalPositionZ(0);
                 }
 
-                if (nmalnm)
+                if (nonStaticWasInactive)
                 {
                     TableManager.NonStatic.gameObject.SetActive(false);
                     TableManager.NonStatic.transform.SetLocalPositionZ(0);
@@ -600,21 +600,21 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                 }
             }
 
-            bool staticnm = false;
-            bool nmalnm = false;
+            bool staticWasInactive = false;
+            bool nonStaticWasInactive = false;
             bool c = false;
             bool p = false;
 
             if (TableManager.Static != null && !TableManager.Static.gameObject.activeSelf)
             {
-                staticnm = true;
+                staticWasInactive = true;
                 TableManager.Static.transform.SetLocalPositionZ(-999999);
                 TableManager.Static.gameObject.SetActive(true);
             }
 
             if (TableManager.NonStatic != null && !TableManager.NonStatic.gameObject.activeSelf)
             {
-                nmalnm = true;
+                nonStaticWasInactive = true;
                 TableManager.NonStatic.transform.SetLocalPositionZ(-999999);
                 TableManager.NonStatic.gameObject.SetActive(true);
             }
@@ -673,13 +673,13 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                 }
             }
 
-            if (staticnm)
+            if (staticWasInactive)
             {
                 TableManager.Static.gameObject.SetActive(false);
                 TableManager.Static.transform.SetLocalPositionZ(0);
             }
 
-            if (nmalnm)
+            if (nonStaticWasInactive)
             {
                 TableManager.NonStatic.gameObject.SetActive(false);
                 TableManager.NonStatic.transform.SetLocalPositionZ(0);
@@ -728,21 +728,21 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                 }
             }
 
-            bool staticnm = false;
-            bool nmalnm = false;
+            bool staticWasInactive = false;
+            bool nonStaticWasInactive = false;
             bool c = false;
             bool p = false;
 
             if (TableManager.Static != null && !TableManager.Static.gameObject.activeSelf)
             {
-                staticnm = true;
+                staticWasInactive = true;
                 TableManager.Static.transform.SetLocalPositionZ(-999999);
                 TableManager.Static.gameObject.SetActive(true);
             }
 
             if (TableManager.NonStatic != null && !TableManager.NonStatic.gameObject.activeSelf)
             {
-                nmalnm = true;
+                nonStaticWasInactive = true;
                 TableManager.NonStatic.transform.SetLocalPositionZ(-999999);
                 TableManager.NonStatic.gameObject.SetActive(true);
             }
@@ -803,13 +803,13 @@ public class OrientationManager : BetterMonoBehaviour<OrientationManager>
                 }
             }
 
-            if (staticnm)
+            if (staticWasInactive)
             {
                 TableManager.Static.gameObject.SetActive(false);
                 TableManager.Static.transform.SetLocalPositionZ(0);
             }
 
-            if (nmalnm)
+            if (nonStaticWasInactive)
             {
                 TableManager.NonStatic.gameObject.SetActive(false);
                 TableManager.NonStatic.transform.SetLocalPositionZ(0);

@@ -50,7 +50,7 @@ namespace Scopa.Tests
             StorageUser online = Await<Dictionary<string, StorageUser>>(cb => UsersManager.GetUsers(new List<string> { device }, cb))[device];
             Assert.False(Common.usePHP);
             Assert.Equal(device, online.id);
-            Assert.Equal("Player " + device.Substring(0, 8), online.Social11Name);
+            Assert.Equal("Player " + device.Substring(0, 8), online.Nickname);
             Assert.False(IAPDBManager.IsPaidUser);
         }
 

@@ -240,7 +240,7 @@ namespace Scopa.Tests
             Tap("Popups/Portrait/Nick/Ok");
 
             Assert.False(nick.gameObject.activeSelf);
-            Assert.True(Until(() => Await<StorageUser>(cb => UsersManager.GetUser(device, cb)).Social11Name == "Ann Rossi"));
+            Assert.True(Until(() => Await<StorageUser>(cb => UsersManager.GetUser(device, cb)).Nickname == "Ann Rossi"));
             Tap(Back);
             Transform list = Leaderboard("Single");
             Assert.True(Until(() => Shown(list).Any(r => r.Contains("Ann Rossi 5"))));

@@ -459,8 +459,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
             DateTime befana = new DateTime(now.Year, 1, 6, 12, 0, 0);
             if (now < befana)
             {
-                NotificationData hoopNotify = new NotificationData(LocalizationManager.GetString("wishesTitle"), LocalizationManager.GetString("wishesBefana"), "-", (int)NotificationsManager.Type.Generic);
-                NotificationsManager.ScheduleNotification(hoopNotify.ToJSON().ToString(), befana, (int)NotificationsManager.NotificationID.HappyNewYear + 1, false);
+                NotificationData befanaNotify = new NotificationData(LocalizationManager.GetString("wishesTitle"), LocalizationManager.GetString("wishesBefana"), "-", (int)NotificationsManager.Type.Generic);
+                NotificationsManager.ScheduleNotification(befanaNotify.ToJSON().ToString(), befana, (int)NotificationsManager.NotificationID.HappyNewYear + 1, false);
             }
         }
     }

@@ -206,13 +206,13 @@ public class StorieNatale : MonoBehaviour
 
 		if (valid)
 		{
-			UIProgressBar hellobar = active.transform.Find("Card/Completion/Bar").GetComponent<UIProgressBar>();
+			UIProgressBar completionBar = active.transform.Find("Card/Completion/Bar").GetComponent<UIProgressBar>();
 			Transform scrollView = active.transform.Find("Card/Scroll View");
 			Transform complete = active.transform.Find("Card/Complete");
 			UIScrollView scroll = scrollView.GetComponent<UIScrollView>();
 			scroll.ResetPosition();
 			int progress = IAPDBManager.thisDevice.progressN15 % 17;
-			hellobar.value = progress / 15f;
+			completionBar.value = progress / 15f;
 			int chall = Mathf.Clamp(Mathf.FloorToInt(progress / 3f), 0, 5);
 			UITexture pic = active.transform.Find("Card/Completion/Bar/Thumb/Pointer/Pic").GetComponent<UITexture>();
 

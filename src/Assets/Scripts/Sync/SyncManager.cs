@@ -38,8 +38,8 @@ public class SyncManager : BetterMonoBehaviour<SyncManager>
 		{
 			if (BetterPrefs.HasKey(NICKNAME_PREF))
 				return BetterPrefs.GetString(NICKNAME_PREF);
-			if (UsersManager.Me != null && StorageUser.IsSet(UsersManager.Me.Social11Name))
-				return UsersManager.Me.Social11Name;
+			if (UsersManager.Me != null && StorageUser.IsSet(UsersManager.Me.Nickname))
+				return UsersManager.Me.Nickname;
 			return "Player " + (MyUsername.Length >= 8 ? MyUsername.Substring(0, 8) : MyUsername);
 		}
 	}
@@ -73,7 +73,7 @@ public class SyncManager : BetterMonoBehaviour<SyncManager>
 		BetterPrefs.SetString(NICKNAME_PREF, nickname, true);
 		if (UsersManager.Me != null)
 		{
-			UsersManager.Me.Social11Name = nickname;
+			UsersManager.Me.Nickname = nickname;
 			UsersManager.SaveUser(UsersManager.Me, null);
 		}
 	}

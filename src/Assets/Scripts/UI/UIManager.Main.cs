@@ -771,10 +771,10 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
         {
             t = TournamentsManager.GetActiveTournament(TournamentType.Multiplayer);
         }
-        bool trinament = t != null && TournamentsManager.IsRightTime(t) && t.number == numberOfPlayers;
+        bool isTournament = t != null && TournamentsManager.IsRightTime(t) && t.number == numberOfPlayers;
         Anal.LogEvent("Game", "Start " + matchType.ToString() + (scopone ? " scopone" : string.Empty), string.Empty, numberOfPlayers);
         Anal.ReportStartMatch(matchType);
-        if(trinament)
+        if(isTournament)
         {
             Anal.LogEvent("Game Tournament", "Start " + matchType.ToString() + (scopone ? " scopone" : string.Empty), string.Empty, numberOfPlayers);
         }

@@ -542,18 +542,18 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
 			t = t.parent;
 		}
 		MenuAnimationHelper[] helper = t.GetComponentsInChildren<MenuAnimationHelper> ();
-		List<UITweener> tweePreeners = new List<UITweener>();
+		List<UITweener> tweeners = new List<UITweener>();
 		foreach (MenuAnimationHelper h in helper) 
 		{
 			if (h.transform != element) 
 			{
 				foreach (UITweener u in h.EntranceTween) 
 				{
-					tweePreeners.AddOnce (u);
+					tweeners.AddOnce (u);
 				}
 			}
 		}
-		return tweePreeners;
+		return tweeners;
 	}
 	public void MultiplayerDetails(){
 		CurrentSubPage = UIManager.SubPage.MultiDetails;
