@@ -270,7 +270,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
 
 	public void RefusePushInvite()
 	{
-		CloseSpinner(1);
+		CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
 		HidePushInvitePopup();
 	}
 

@@ -622,8 +622,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
             }
             else
             {
-                UIManager.CloseSpinner(12);
-                UIManager.CloseSpinner(10);
+                UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+                UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
 
                 Instance.LogError(result.Error);
             }
@@ -660,8 +660,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
                     FB.LogOut();
                 }
 
-                UIManager.CloseSpinner(12);
-                UIManager.CloseSpinner(10);
+                UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+                UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
 
                 UIManager.ShowError(ErrorString(r));
             }
@@ -688,7 +688,7 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
         TwitterManager.requestDidFinishEvent += GotMyTwitterData;
         TwitterManager.requestDidFailEvent += (string obj) => 
         {
-            UIManager.CloseSpinner(12);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
             BetterMonoBehaviour<SocialManager>.Instance.Log("failed twitter login " + obj);
         };
         TwitterCombo.performRequest("GET", "/1.1/account/verify_credentials.json");
@@ -736,8 +736,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
                     TwitterPic = string.Empty;
                 }
                 
-                UIManager.CloseSpinner(12);
-                UIManager.CloseSpinner(10);
+                UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+                UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
                 UIManager.ShowError(ErrorString(r));
             }
         });
@@ -757,8 +757,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
         {
             BetterMonoBehaviour<SocialManager>.Instance.Log("Google Login error");
             BetterPrefs.SetBool("ShownNickPopup", true);
-            UIManager.CloseSpinner(12);
-            UIManager.CloseSpinner(10);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+            UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             LoadBuddies();
         }
     }
@@ -788,8 +788,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
                 }
 
                 UIManager.ShowError(ErrorString(r));
-                UIManager.CloseSpinner(12);
-                UIManager.CloseSpinner(10);
+                UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+                UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             }
         });
     }
@@ -1053,8 +1053,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
                 gotBuddiesCallback();
             }
             gotBuddiesCallback = null;
-            UIManager.CloseSpinner(12);
-            UIManager.CloseSpinner(10);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+            UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             foreach (MultiplayerCardUI mpUI in MultiplayerCardUI.Instances)
             {
                 if (mpUI != null)
@@ -1215,8 +1215,8 @@ public partial class SocialManager : BetterMonoBehaviour<SocialManager>
 
         SyncManager.AddSocialNetworkBuddies(buddies, () => 
         {
-            UIManager.CloseSpinner(12);
-            UIManager.CloseSpinner(10);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+            UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             Log("added buddies");
             if (gotBuddiesCallback != null)
             {

@@ -498,7 +498,7 @@ public class StorieNatale : MonoBehaviour
 
 	public void Buy()
 	{
-		UIManager.OpenSpinner(14, null, null);
+		UIManager.OpenSpinner(UIManager.SFIDE_SPINNER_ID, null, null);
 
 		IAPManager.Instance.buyProduct(selectedOffer.sku, new Action<bool>((s1) =>
 		{
@@ -508,7 +508,7 @@ public class StorieNatale : MonoBehaviour
 				IAPDBManager.AddPurchase(PACK_ID,adsDays,new Action<bool>((s)=> {
 					Debug.Log("addpurchase " + s);
 
-					UIManager.CloseSpinner(14);
+					UIManager.CloseSpinner(UIManager.SFIDE_SPINNER_ID);
 					foreach (var v in UIElements.Storie)
 					{
 						if (v != null && v.GetComponent<StorieNatale>()!=null)
@@ -522,7 +522,7 @@ public class StorieNatale : MonoBehaviour
 			}
 			else
 			{
-				UIManager.CloseSpinner(14);
+				UIManager.CloseSpinner(UIManager.SFIDE_SPINNER_ID);
 			}
 		}));
 	}
@@ -534,7 +534,7 @@ public class StorieNatale : MonoBehaviour
 			return;
 		}
 
-		UIManager.OpenSpinner(14, null, null);
+		UIManager.OpenSpinner(UIManager.SFIDE_SPINNER_ID, null, null);
 		StartCoroutine(CloseSpinner(7));
 
 		IAPManager.Instance.RestorePurchases(new Action<string>((sku) =>
@@ -544,7 +544,7 @@ public class StorieNatale : MonoBehaviour
 				IAPDBManager.AddPurchase(PACK_ID, 0, new Action<bool>((s) => {
 					Debug.Log("addpurchase " + s);
 
-					UIManager.CloseSpinner(14);
+					UIManager.CloseSpinner(UIManager.SFIDE_SPINNER_ID);
 					foreach (var v in UIElements.Storie)
 					{
 						if (v != null && v.GetComponent<StorieNatale>() != null)
@@ -560,7 +560,7 @@ public class StorieNatale : MonoBehaviour
 	IEnumerator CloseSpinner(float delay)
 	{
 		yield return new WaitForSeconds(delay);
-		UIManager.CloseSpinner(14);
+		UIManager.CloseSpinner(UIManager.SFIDE_SPINNER_ID);
 
 
 	}

@@ -376,13 +376,13 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
         }
         ResetMatch();
         MenuPanels();
-        CloseSpinner(6);
-        CloseSpinner(5);
-        CloseSpinner(9);
-        CloseSpinner(1);
-        CloseSpinner(2);
-        CloseSpinner(4);
-        CloseSpinner(7);
+        CloseSpinner(INVITE_SEND_SPINNER_ID);
+        CloseSpinner(MULTIPLAYER_ROOM_SPINNER_ID);
+        CloseSpinner(MULTIPLAYER_CONNECTING_SPINNER_ID);
+        CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
+        CloseSpinner(PUSH_INVITE_S_SPINNER_ID);
+        CloseSpinner(INVITE_ACCEPT_SPINNER_ID);
+        CloseSpinner(REMATCH_SPINNER_ID);
         Anal.LogScreen("Home");
         Instance.consecutiveMatches = 0;
         CurrentSubPage = SubPage.None;
@@ -436,13 +436,13 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
     {
         ShowToast("Sei stato troppo a lungo\nfuori dal gioco");
         StartCoroutine(_GoToMultiDetails());
-        CloseSpinner(6);
-        CloseSpinner(5);
-        CloseSpinner(9);
-        CloseSpinner(1);
-        CloseSpinner(2);
-        CloseSpinner(4);
-        CloseSpinner(7);
+        CloseSpinner(INVITE_SEND_SPINNER_ID);
+        CloseSpinner(MULTIPLAYER_ROOM_SPINNER_ID);
+        CloseSpinner(MULTIPLAYER_CONNECTING_SPINNER_ID);
+        CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
+        CloseSpinner(PUSH_INVITE_S_SPINNER_ID);
+        CloseSpinner(INVITE_ACCEPT_SPINNER_ID);
+        CloseSpinner(REMATCH_SPINNER_ID);
     }
 
     void OnMultiplayerStateTimedOut(MultiplayerManager.State state)
@@ -480,7 +480,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
             CloseSpinner(MULTIPLAYER_ROOM_SPINNER_ID);
             CloseSpinner(MULTIPLAYER_CONNECTING_SPINNER_ID);
             CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
-            CloseSpinner(2);
+            CloseSpinner(PUSH_INVITE_S_SPINNER_ID);
             CloseSpinner(INVITE_ACCEPT_SPINNER_ID);
             CloseSpinner(REMATCH_SPINNER_ID);
             foreach(var s in UIElements.EndGame)
@@ -508,7 +508,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
                 else
                 {
                     CloseSpinner(MULTIPLAYER_ROOM_SPINNER_ID);
-                    CloseSpinner(1);
+                    CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
                     OpenSpinner(PUSH_INVITE_R_SPINNER_ID, null, "in attesa del giocatore...");
                 }
                 foreach(var s in UIElements.EndGame)
@@ -565,7 +565,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
                 CloseSpinner(MULTIPLAYER_CONNECTING_SPINNER_ID);
                 if(state != MultiplayerManager.State.InLobby || !SyncManager.Instance.joiningInvite)
                     CloseSpinner(PUSH_INVITE_R_SPINNER_ID);
-                CloseSpinner(2);
+                CloseSpinner(PUSH_INVITE_S_SPINNER_ID);
                 CloseSpinner(INVITE_ACCEPT_SPINNER_ID);
                 CloseSpinner(REMATCH_SPINNER_ID);
                 foreach(var s in UIElements.EndGame)

@@ -127,16 +127,16 @@ public partial class UIManager : BetterMonoBehaviour<UIManager> {
 		if (MultiplayerManager.Instance.implementation.NeedConnection () && MultiplayerManager.Instance.CurrentState != MultiplayerManager.State.Connecting) {
 			if (MultiplayerManager.Instance.IsRecovering) {
 				wasRecovering = true;
-				if (!IsSpinnerOpen (9)) {
+				if (!IsSpinnerOpen (MULTIPLAYER_CONNECTING_SPINNER_ID)) {
 					if (CurrentPage == UIPage.Game) {
-						OpenSpinner (9, null, "hai perso la connessione...\nrecupero le mosse saltate");
+						OpenSpinner (MULTIPLAYER_CONNECTING_SPINNER_ID, null, "hai perso la connessione...\nrecupero le mosse saltate");
 					} else {
-						OpenSpinner (9, null, "connessione al server");
+						OpenSpinner (MULTIPLAYER_CONNECTING_SPINNER_ID, null, "connessione al server");
 					}
 				}
 			} else if (wasRecovering) {
 				wasRecovering = false;
-				if (IsSpinnerOpen (9)) CloseSpinner (9);
+				if (IsSpinnerOpen (MULTIPLAYER_CONNECTING_SPINNER_ID)) CloseSpinner (MULTIPLAYER_CONNECTING_SPINNER_ID);
 			}
 		}
 		if (Input.GetKeyUp (KeyCode.Escape) && CurrentPage == UIPage.Game && MatchManager.CurrentMatch != null && MatchManager.CurrentMatch.HasStarted && !MatchManager.CurrentMatch.MatchEnded && !inGameSettingsOpen && !chatOpen && !TouchScreenKeyboard.visible) {

@@ -100,7 +100,7 @@ public partial class UIManager : BetterMonoBehaviour<UIManager>
         if (type == MatchManager.Type.SinglePlayer)
             MatchManager.InitMatch(players);
         CloseSpinner(START_MATCH_SPINNER_ID);
-        CloseSpinner(3);
+        CloseSpinner(LOCAL_MULTIPLAYER_SPINNER_ID);
     }
 
 	public static void ResetMatch()

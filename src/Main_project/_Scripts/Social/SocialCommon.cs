@@ -250,12 +250,12 @@ public class SocialCommon {
                 }
             } else {
 				Debug.Log ("Something wrong?, closing spinner");
-                UIManager.CloseSpinner(12);
-                UIManager.CloseSpinner(10);
+                UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+                UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             }
         } else {
-            UIManager.CloseSpinner(12);
-            UIManager.CloseSpinner(10);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+            UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
         }
 		FBLoginCallback = null;
     }
@@ -270,8 +270,8 @@ public class SocialCommon {
     }
 
 	private static void OnTwitterLoginFail(string r) {
-		UIManager.CloseSpinner(12);
-		UIManager.CloseSpinner(10);
+		UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+		UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
 		TwitterLoginCallback = null;
 		TwitterManager.loginFailedEvent -= OnTwitterLoginFail;
 	}
@@ -291,8 +291,8 @@ public class SocialCommon {
 		while(Time.realtimeSinceStartup - t < delay)
 			yield return 0;
 		
-		UIManager.CloseSpinner(12);
-		UIManager.CloseSpinner(10);
+		UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+		UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
 	}
 
 	public static void GplusLogin(Action<string, string, string> callback = null, bool silent = false) {
@@ -309,8 +309,8 @@ public class SocialCommon {
 			GplusLoginCallback = null;
         } else {
             BetterMonoBehaviour<SocialManager>.Instance.LogError("Gplus login error:", userID);
-            UIManager.CloseSpinner(12);
-            UIManager.CloseSpinner(10);
+            UIManager.CloseSpinner(UIManager.SN_LOGIN_SPINNER_ID);
+            UIManager.CloseSpinner(UIManager.ADD_SOCIAL_SPINNER_ID);
             UIManager.ShowToast("Errore di login");
             if(GplusLoginCallback != null)
                 GplusLoginCallback(null, null, null);

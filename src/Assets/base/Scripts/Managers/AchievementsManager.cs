@@ -200,7 +200,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
             Readjust(Achievement.Play10T, Achievement.Play50T, Achievement.Play100T);
             Readjust(Achievement.Win10Multi, Achievement.Win50Multi, Achievement.Win100Multi);
         }
-        UIManager.CloseSpinner(0);
+        UIManager.CloseSpinner(UIManager.ACHIEVEMENTS_SPINNER_ID);
         if (callback != null)
         {
             callback();
@@ -221,7 +221,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
         if (Extension.Contains(SyncManager.SocialNetworksOnDevice, SocialNetwork.GooglePlus))
         {
             BetterPrefs.SetBool("LinkedToGPG", true, true);
-            UIManager.OpenSpinner(0, null, "sinc. Google Play Games...");
+            UIManager.OpenSpinner(UIManager.ACHIEVEMENTS_SPINNER_ID, null, "sinc. Google Play Games...");
             if (!GooglePlayGames.IsLoggedIn)
             {
                 SocialCommon.GplusLogin(Map, true);
