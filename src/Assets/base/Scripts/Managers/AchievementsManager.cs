@@ -441,21 +441,16 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                     Progress[achievement2] = 1f;
                     continue;
                 }
-                Dictionary<Achievement, float> progress = Progress;
-                Achievement key = achievement2;
                 AchievementData achievementData = new AchievementData(achievement3.Value);
-                progress[key] = Mathf.Clamp01(Progress[achievement3.Value] / (float)new AchievementData(achievement2).number * (float)achievementData.number);
+                Progress[achievement2] = Mathf.Clamp01(Progress[achievement3.Value] / new AchievementData(achievement2).number * achievementData.number);
                 continue;
             }
             AchievementData achievementData2 = new AchievementData(achievement2);
             if (achievementData2.lockedBy.HasValue)
             {
-                Dictionary<Achievement, float> progress2 = Progress;
-                Achievement key2 = achievement2;
-                Dictionary<Achievement, float> progress3 = Progress;
                 Achievement? achievement4 = achievementData2.lockedBy;
                 AchievementData achievementData3 = new AchievementData(achievement4.Value);
-                progress2[key2] = Mathf.Clamp01(progress3[achievement4.Value] / (float)achievementData2.number * (float)achievementData3.number);
+                Progress[achievement2] = Mathf.Clamp01(Progress[achievement4.Value] / achievementData2.number * achievementData3.number);
             }
         }
         loadedFromDevice = true;
@@ -493,36 +488,36 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
         {
             return;
         }
-        bool flag = MatchManager.IsMultiMatchOver();
+        bool matchOver = MatchManager.IsMultiMatchOver();
         Team team = currentMatch.Me.GetTeam(null);
-        Team team2 = null;
-        foreach (Team team3 in currentMatch.Teams)
+        Team opponents = null;
+        foreach (Team t in currentMatch.Teams)
         {
-            if (team3 != team)
+            if (t != team)
             {
-                team2 = team3;
+                opponents = t;
                 break;
             }
         }
-        bool flag2 = winnerTeam == team;
-        bool flag3 = flag && Evaluation.GetTotalWinnerTeam(currentMatch) == team;
-        int num = 0;
-        int num2 = 0;
+        bool wonHand = winnerTeam == team;
+        bool wonMatch = matchOver && Evaluation.GetTotalWinnerTeam(currentMatch) == team;
+        int myPrimiera = 0;
+        int opponentsPrimiera = 0;
         foreach (Card item in team.Primiera)
         {
-            num += item.points;
+            myPrimiera += item.points;
         }
-        foreach (Card item2 in team2.Primiera)
+        foreach (Card item2 in opponents.Primiera)
         {
-            num2 += item2.points;
+            opponentsPrimiera += item2.points;
         }
-        bool flag4 = num > num2;
-        bool flag5 = team.Denari.Count > 5;
-        bool flag6 = BetterPrefs.GetBool("ReBello", false) && matchType == MatchManager.Type.SinglePlayer && team.ReBello;
+        bool bestPrimiera = myPrimiera > opponentsPrimiera;
+        bool denariMajority = team.Denari.Count > 5;
+        bool reBello = BetterPrefs.GetBool("ReBello", false) && matchType == MatchManager.Type.SinglePlayer && team.ReBello;
         bool setteBello = team.SetteBello;
         if (matchType == MatchManager.Type.SinglePlayer || matchType == MatchManager.Type.MultiPlayer)
         {
-            if (flag3)
+            if (wonMatch)
             {
                 IncreaseProgressable(Achievement.Win10, 1, true);
                 IncreaseProgressable(Achievement.Win50, 1, true);
@@ -563,7 +558,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                     IncreaseProgressable(Achievement.Win100Multi, 1, true);
                 }
             }
-            if (flag2)
+            if (wonHand)
             {
                 IncreaseProgressable(Achievement.WinH, 1, true);
                 IncreaseProgressable(Achievement.Win10H, 1, true);
@@ -585,7 +580,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                     UnlockAchievement(Achievement.Win10Row, true);
                 }
             }
-            if (flag)
+            if (matchOver)
             {
                 IncreaseProgressable(Achievement.Play5, 1, true);
                 IncreaseProgressable(Achievement.Play50, 1, true);
@@ -607,7 +602,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
             IncreaseProgressable(Achievement.Scopa10, team.Scope.Count, true);
             IncreaseProgressable(Achievement.Scopa50, team.Scope.Count, true);
             IncreaseProgressable(Achievement.Scopa100, team.Scope.Count, true);
-            if (flag5)
+            if (denariMajority)
             {
                 IncreaseProgressable(Achievement.Denari, 1, true);
                 IncreaseProgressable(Achievement.Denari3, 1, true);
@@ -623,7 +618,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                 IncreaseProgressable(Achievement.Sette50, 1, true);
                 IncreaseProgressable(Achievement.Sette100, 1, true);
             }
-            if (flag4)
+            if (bestPrimiera)
             {
                 IncreaseProgressable(Achievement.Primiera, 1, true);
                 IncreaseProgressable(Achievement.Primiera3, 1, true);
@@ -631,7 +626,7 @@ public class AchievementsManager : BetterMonoBehaviour<AchievementsManager>, IPr
                 IncreaseProgressable(Achievement.Primiera50, 1, true);
                 IncreaseProgressable(Achievement.Primiera100, 1, true);
             }
-            if (flag6)
+            if (reBello)
             {
                 IncreaseProgressable(Achievement.Re, 1, true);
                 IncreaseProgressable(Achievement.Re3, 1, true);
