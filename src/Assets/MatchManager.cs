@@ -148,9 +148,8 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
         {
             CurrentMatch = new Match(BetterMonoBehaviour<MultiplayerManager>.Instance.CurrentRoom, initMove);
         }
-        catch (Exception ex)
+        catch (Exception e)
         {
-            Exception e = ex;
             LogError(new object[]
             {
                 e.Message + e.StackTrace
@@ -170,9 +169,8 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
             {
                 UIManager.StartMatch(CurrentMatch.NumberOfPlayers, MatchManager.Type.MultiPlayer, false);
             }
-            catch (Exception ex2)
+            catch (Exception e)
             {
-                Exception e = ex2;
                 LogError(new object[]
                 {
                     e.Message + e.StackTrace
@@ -210,9 +208,8 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
                     "Init match done"
                 });
             }
-            catch (Exception ex3)
+            catch (Exception e)
             {
-                Exception e = ex3;
                 LogError(new object[]
                 {
                     e.Message + e.StackTrace
