@@ -186,8 +186,7 @@ public class MM_Photon : IMultiplayerManager
 		else properties = new string[] { "t", "n", "v", "s" };
 
 		Hashtable propsToSet = PhotonHelpers.CreateRoomProperties(numberOfPlayers, isScopone, invite);
-		if (invite == null) propsToSet.Add("m", 20f);
-		else propsToSet.Add("m", 20f);
+		propsToSet.Add("m", 20f);
 
 		RoomOptions options = new RoomOptions() {
 			MaxPlayers = Convert.ToByte(numberOfPlayers),
