@@ -45,6 +45,12 @@ namespace Scopa.Tests
         [Fact]
         public void At_match_start_a_player_without_VIP_sees_the_ready_interstitial_with_the_best_CPM()
         {
+            // an earlier start downloaded a cut configuration: the last whole one stays for this start
+            CPMmanager.cpmURL = Serve(Config.Substring(0, 40));
+            Start();
+            Assert.True(Until(() => CPMmanager.StartMatchConfig.Count == 0));
+            Restart();
+
             ButtonsRelay menu = Start();
             Ad.Calls.Clear();
 

@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Scopa.Host;
 using UnityEngine;
@@ -75,6 +78,25 @@ namespace Scopa.Tests
             call(r => { got = r; done = true; });
             Assert.True(Until(() => done));
             return got;
+        }
+
+        // A web server on loopback that answers one request with the body; its address
+        protected static string Serve(string body)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var feed = new HttpListener();
+            feed.Prefixes.Add(url);
+            feed.Start();
+            feed.GetContextAsync().ContinueWith(t =>
+            {
+                t.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
+                t.Result.Response.Close();
+                feed.Close();
+            });
+            return url;
         }
 
         static object Copy(object value)

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Daltebex.Dynamo;
 using GooglePlayServices;
 using Scopa.Host;
@@ -18,11 +15,10 @@ namespace Scopa.Tests
     /// Leaderboards, achievements, statistics, tournaments, the nickname and Google Play Games fed by the end of a match,
     /// from the start and the menu's own taps, with the users and leaderboards on dynalite.
     /// </summary>
-    public class ProgressTests : DynamoTest, IDisposable
+    public class ProgressTests : DynamoTest
     {
         // 21 cards, 6 denari, the settebello and the four sevens: carte, denari, primiera and settebello (4 points)
         static readonly int[] Best = { 26, 6, 16, 36, 20, 21, 22, 23, 24, 0, 1, 2, 3, 4, 5, 7, 8, 9, 10, 11, 12 };
-        HttpListener feed;
 
         public ProgressTests(Dynalite dynalite) : base(dynalite)
         {
@@ -30,11 +26,6 @@ namespace Scopa.Tests
             PlayGamesClient.Clear();
             Program.ReturningPlayer();
             Cache("{\"tournaments\":[]}");
-        }
-
-        public void Dispose()
-        {
-            feed?.Close();
         }
 
         static void Cache(string tournaments)
@@ -48,24 +39,6 @@ namespace Scopa.Tests
             string F(DateTime d) => d.ToString("MM/dd/yyyy HH:mm", CultureInfo.InvariantCulture);
             return "{\"expiry\":\"" + F(DateTime.Now.AddDays(1)) + "\",\"tournaments\":[{\"title\":\"Coppa\",\"description\":\"-\",\"description_en\":\"-\",\"numPlayers\":2," +
                 "\"type\":\"SINGLEPLAYER\",\"scoreType\":0,\"id_leaderboard\":\"" + id + "\",\"start\":\"" + F(start) + "\",\"end\":\"" + F(end) + "\"}]}";
-        }
-
-        // The tournaments file on a loopback web server, where the setting points
-        void Serve(string body)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            feed = new HttpListener();
-            feed.Prefixes.Add(url);
-            feed.Start();
-            feed.GetContextAsync().ContinueWith(t =>
-            {
-                t.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes(body));
-                t.Result.Response.Close();
-            });
-            TournamentsManager.TournamentsURL = url + "game_data/tournaments.json";
         }
 
         // A single-player match starts (from the menu, or the given call) after the given totals; I tap my last card of the
@@ -252,7 +225,7 @@ namespace Scopa.Tests
         {
             string id = "T-" + device;
             BetterPrefs.SetDateTime("TournamentExpiry", DateTime.Now.AddDays(-1));   // the cache has expired
-            Serve(Feed(id, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)));
+            TournamentsManager.TournamentsURL = Serve(Feed(id, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1))) + "game_data/tournaments.json";   // where the setting points
             Scenes.BuildStart();
             Assert.True(Until(() => TournamentsManager.GotTournamentData && SyncManager.Ready && UsersManager.Me != null));
             Program.Menu();

@@ -166,8 +166,6 @@ public class CPMmanager : MonoBehaviour {
 						Debug.Log (tag + " LoadCPMs: " + w.text);
 					}
 
-					BetterPrefs.SetString (LAST_CONFIG, w.text, true);
-
 					OpenAppConfig.Clear ();
 					StartMatchConfig.Clear ();
 					LeftMatchConfig.Clear ();
@@ -260,6 +258,8 @@ public class CPMmanager : MonoBehaviour {
 							Debug.Log (tag + " StartMatch Reading " + i.Value);
 						}
 					}
+
+					BetterPrefs.SetString (LAST_CONFIG, w.text, true);
 				} catch (Exception e) {
 					Debug.Log (tag + " Exception: " + e.Message);
 
