@@ -731,6 +731,10 @@ public class MatchManager : BetterMonoBehaviour<MatchManager>
         else if (CurrentMatch.Type == MatchManager.Type.MultiPlayer)
         {
             SyncManager.SendScore("Multiplayer Production", team.Points, new Action<bool>(this.SentScore), false, false, null, -1L);
+            if (AppLoader.SafeNow.Date <= AppLoader.NataleExpireDate.Date)
+            {
+                SyncManager.SendScore("Fortunato Production", team.Points, new Action<bool>(this.SentScore), false, false, null, -1L);
+            }
         }
         if (StorieNatale.currentProgress < 0 && activeTournament != null && CurrentMatch.NumberOfPlayers == activeTournament.number && activeTournament.scoreType == TournamentScoreType.Score)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Daltebex.Dynamo;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Chat;
 using ExitGames.Client.Photon.LoadBalancing;
@@ -156,7 +157,7 @@ namespace Scopa.Tests
     /// Online play from the start and the menu's taps: the Multiplayer card connects, a match kind opens the details card with
     /// the friends list, RandomOpponent or a friend's row starts the match; in game the chat panel and the players' info.
     /// </summary>
-    public class OnlineTests : EngineTest, IDisposable
+    public class OnlineTests : DynamoTest, IDisposable
     {
         protected readonly List<Peer> Peers = new List<Peer>();
         protected long Offline;
@@ -165,7 +166,7 @@ namespace Scopa.Tests
         protected readonly List<string> Seen = new List<string>();
         protected readonly List<Move> Received = new List<Move>();
 
-        public OnlineTests()
+        public OnlineTests(Dynalite dynalite) : base(dynalite)
         {
             Debug.Quiet = true;
             UnityEngine.Random.InitState(7);
@@ -290,6 +291,8 @@ namespace Scopa.Tests
             Assert.Equal(Values(peer.Init["o"]), Manager.CurrentRoom.matchOrder);
             Assert.False(peer.CurrentRoom.IsOpen);
 
+            AppLoader.NataleExpireDate = DateTime.Now.AddDays(1);
+
             Play(tally, peer.Moves, () => Ended(tally));
 
             Match m = MatchManager.CurrentMatch;
@@ -302,6 +305,9 @@ namespace Scopa.Tests
             Assert.Equal(points[mine], m.Me.GetTeam(null).Points);
             Assert.Equal(points[1 - mine], m.Teams.Single(t => t != m.Me.GetTeam(null)).Points);
             Assert.Equal(new[] { points[mine], points[1 - mine] }, MatchManager.MultiMatchData);
+            // in the Christmas days too, the statistics are stored once the scores are sent
+            Dictionary<string, int> mineStats = SyncManager.Instance.Statistics.CreateCompressedLocalDictionary();
+            Assert.True(Run(() => Await<StorageUser>(cb => UsersManager.GetUser("me", cb))?.Statistics is { } stored && mineStats.All(s => stored.GetValueOrDefault(s.Key) == s.Value)));
         }
 
         [Fact]
