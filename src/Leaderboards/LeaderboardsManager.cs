@@ -328,7 +328,7 @@ namespace Daltebex.Dynamo
                     Common.KEY
                 ));
 
-            WWW updateRequest = new WWW("http://leaderboard-backend.example/UpdateItemReturn.php", form);
+            WWW updateRequest = new WWW("https://leaderboard-backend.example/UpdateItemReturn.php", form);
             yield return updateRequest;
 
             if (string.IsNullOrEmpty(updateRequest.error) && updateRequest.text != "ERROR")
@@ -460,7 +460,7 @@ namespace Daltebex.Dynamo
                     Common.KEY
                 ));
 
-            WWW saveRequest = new WWW("http://leaderboard-backend.example/SaveItem.php", form);
+            WWW saveRequest = new WWW("https://leaderboard-backend.example/SaveItem.php", form);
             yield return saveRequest;
 
             if (string.IsNullOrEmpty(saveRequest.error) && saveRequest.text == "OK")
@@ -1227,7 +1227,7 @@ namespace Daltebex.Dynamo
                     id,
                     Common.KEY
                 ));
-            WWW req = new WWW("http://leaderboard-backend.example/DeleteItem.php", form);
+            WWW req = new WWW("https://leaderboard-backend.example/DeleteItem.php", form);
             yield return req;
 
             if (string.IsNullOrEmpty(req.error) && req.text == "OK")
