@@ -56,9 +56,9 @@ public class CPMmanager : MonoBehaviour {
 
 			JSONNode j = JSON.Parse (lastConfig);
 
-			float arenaCPM = j ["arenaCPM"].AsFloat;
+			ArenaCPM = j ["arenaCPM"].AsFloat;
 			if (debugEnabled) {
-				Debug.Log (tag + " Read ARENA_CPM: " + arenaCPM);
+				Debug.Log (tag + " Read ARENA_CPM: " + ArenaCPM);
 			}
 
 			OguryCPM = j ["oguryCPM"].AsFloat;
