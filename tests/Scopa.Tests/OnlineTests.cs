@@ -155,7 +155,8 @@ namespace Scopa.Tests
 
     /// <summary>
     /// Online play from the start and the menu's taps: the Multiplayer card connects, a match kind opens the details card with
-    /// the friends list, RandomOpponent or a friend's row starts the match; in game the chat panel and the players' info.
+    /// the friends list, RandomOpponent or a friend's row starts the match; in game the chat panel and the players' info;
+    /// the user's record on dynalite.
     /// </summary>
     public class OnlineTests : DynamoTest, IDisposable
     {
